@@ -1,0 +1,50 @@
+namespace App.Watching {
+    using System;
+    using System.IO;
+    using App.Storage;
+
+    /// <summary>
+    /// Reads the folder into a named snapshot on each change and passes it to every subscriber.
+    /// </summary>
+    public class FileWatcher
+    {
+        private string path;
+        private string name;
+        private FileSystemWatcher watcher;
+        private event Action<FileSnapshot> loaded;
+
+        public void AddLoaded(Action<FileSnapshot> handler) {
+            this.loaded += handler;
+        }
+
+        public void RemoveLoaded(Action<FileSnapshot> handler) {
+            this.loaded -= handler;
+        }
+        
+        public FileWatcher(string name, string path) {
+            this.path = path;
+            this.name = name;
+            this.watcher = new FileSystemWatcher(path);
+            this.watcher.Path = path;
+            this.watcher.EnableRaisingEvents = true;
+            this.watcher.IncludeSubdirectories = true;
+            this.watcher.Changed += new FileSystemEventHandler(this.OnChanged);
+        }
+        
+        public FileSnapshot Load() {
+            byte[] content = FileReader.A(path, true);
+            return new FileSnapshot(name, content, false);
+        }
+        
+        private void OnChanged(object sender, FileSystemEventArgs e) {
+            // Copying the event to a local keeps a handler removed on another thread from causing
+            // a null call after the check.
+            var handler = this.loaded;
+            if (handler != null) {
+                // Each Changed event reads the whole folder again, so one save that raises several
+                // events yields several snapshots.
+                handler.Invoke(this.Load());
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Platform
+{
+    public delegate void FailureRaised(System.Exception exception);
+}
+namespace Alerting
+{
+    /// <summary>
+    /// Reports a bundle rather than a bare exception, unlike FailureRaised.
+    /// </summary>
+    public delegate void ExceptionReported(Seldevel.ExceptionManagement.ExceptionBundle bundle);
+}

@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+namespace Requests
+{
+    /// <summary>
+    /// Ties each request handler to its response type through T0.
+    /// </summary>
+    public interface IRequestHandler<T0> : C.IRequest where T0 : C.IResponse
+    {
+        Task<T0> ExecuteRequest(Alerting.RequestMessage request);
+    }
+}

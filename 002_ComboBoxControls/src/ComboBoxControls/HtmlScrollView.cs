@@ -1,0 +1,672 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Seldevel.ScriptedDOMPage;
+
+using f;
+using d;
+using h;
+using I;
+using LiteHtmlSharp.Mac;
+using AppKit;
+using Foundation;
+using CoreGraphics;
+
+namespace ComboBoxControls
+{
+    public class HtmlScrollView : B.Bf, IDisposable
+    {
+        dm scriptedPage;
+        public B.BG GetScriptHandler() => scriptedPage.b();
+        public void SetScriptHandler(B.BG handler) => scriptedPage.A(handler);
+        public dm GetScriptedPage() => scriptedPage;
+
+        private LiteHtmlNSView htmlView;
+        private NSScrollView scrollView;
+        private gM radioGroups;
+        private gi resources;
+        private NSObject boundsObserver;
+        private NSObject frameObserver;
+
+        private bool disposed = false;
+
+        public bool IsFeatureEnabled() => CheckFeatureEnabled();
+
+        bool CheckFeatureEnabled() => AppHost.aJ();
+
+        private Dictionary<int, gL> controlsByTag = new Dictionary<int, gL>();
+        private Dictionary<gL, ControlHtmlElement> elementsByControl = new Dictionary<gL, ControlHtmlElement>();
+        private Dictionary<ControlHtmlElement, gL> controlsByElement = new Dictionary<ControlHtmlElement, gL>();
+
+        public HtmlScrollView(NSScrollView container, gi resourceProvider, string css)
+        {
+            resources = resourceProvider;
+
+            scrollView = container;
+            htmlView = new LiteHtmlNSView(new CGRect(new CGPoint(0, 0), container.ContentSize), css);
+
+            htmlView.LiteHtmlContainer.ImportCssRequest = ImportCss;
+            htmlView.LiteHtmlContainer.LoadImageCallback = LoadImage;
+            htmlView.LiteHtmlContainer.DocumentSizeKnown += OnDocumentSizeKnown;
+            htmlView.LiteHtmlContainer.AnchorClicked += OnAnchorClicked;
+            htmlView.LiteHtmlContainer.RenderHtmlRequested += RenderHtml;
+
+            scrollView.DocumentView = htmlView;
+            scrollView.AutohidesScrollers = true;
+            scrollView.HasHorizontalScroller = true;
+            scrollView.HasVerticalScroller = true;
+            // Bounds notifications are off by default for a clip view. Without this line,
+            // scrolling would not update the HTML viewport.
+            scrollView.ContentView.PostsBoundsChangedNotifications = true;
+            boundsObserver = NSNotificationCenter.DefaultCenter.AddObserver(NSView.BoundsChangedNotification, OnContentBoundsChanged, scrollView.ContentView);
+            frameObserver = NSNotificationCenter.DefaultCenter.AddObserver(NSView.FrameChangedNotification, OnFrameChanged, scrollView);
+
+            // Work queued by the scripted page is sent to the main thread through
+            // InvokeOnMainThread, so the AppKit views are only touched there.
+            scriptedPage = new dm(htmlView.LiteHtmlContainer, new B.Bg(((NSObject)AppHost.A()).InvokeOnMainThread), new Type[0]);
+            scriptedPage.A(LoadResourceText);
+            scriptedPage.A(CreateControl);
+            scriptedPage.A(() => AppHost.A((object)null));
+            scriptedPage.B(TestMagnetoConfiguration);
+            scriptedPage.B(TestSentinelConfiguration);
+            scriptedPage.PT += OnHostActionRequested;
+            scriptedPage.Pt += OnHostActionRequested;
+            scriptedPage.Pq += OpenAutoSentinelConfig;
+
+            radioGroups = new gM();
+        }
+
+        void OnHostActionRequested()
+        {
+             AppHost.A().w();
+        }
+
+        async void TestMagnetoConfiguration(string configuration)
+        {
+            var result = await AppHost.B().TestMagnetoConfiguration(configuration);
+            AlertService.A(result);
+        }
+
+        /// <summary>
+        /// Failures while testing are caught and reported here instead of escaping the async void
+        /// method.
+        /// </summary>
+        async void TestSentinelConfiguration()
+        {
+            try
+            {
+
+                var result = await AppHost.B().TestSentinelConfiguration();
+                AlertService.A(result);
+            }
+            catch (Exception ex)
+            {
+                ExceptionWrapper.b().b(ex);
+            }
+        }
+
+        /// <summary>
+        /// The link is fetched first and opened only if the user confirms the prompt. Any failure
+        /// goes to the exception handler, because an unhandled exception escaping an async void
+        /// method would not return to a caller.
+        /// </summary>
+        async void OpenAutoSentinelConfig()
+        {
+            try
+            {
+                string link = await AppHost.B().GetAutoSentinelConfigLink();
+                gX answer = await gx.A(ja.Strings.gB(), ja.Strings.gb(), ja.Strings.K(), null, link);
+                if (answer.A())
+                {
+                    fP.A(link);
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionWrapper.b().b(ex);
+            }
+        }
+
+        public void FocusFirstResponder()
+        {
+            NSView firstResponder = htmlView.Subviews.FirstOrDefault(view => view.AcceptsFirstResponder());
+            if (firstResponder != null)
+            {
+                // Becoming first responder is scheduled on the run loop instead of done at once,
+                // so it runs after the current event has finished. Only the first subview that
+                // accepts first responder is used, and nothing happens if there is none.
+                NSTimer.CreateScheduledTimer(TimeSpan.FromMilliseconds(1), timer =>
+                {
+                    firstResponder.BecomeFirstResponder();
+                });
+            }
+        }
+
+        public A.w GetPageState() => scriptedPage.A();
+        public void SetPageState(A.w state) => scriptedPage.A(state);
+
+        public LiteHtmlSharp.Container GetContainer() => scriptedPage.a();
+
+        public void RenderPage() => scriptedPage.B();
+
+        public void ExecuteScript(string script) => scriptedPage.A(script);
+
+        private void RenderHtml(string html)
+        {
+            htmlView.LoadHtml(html);
+        }
+
+        /// <summary>
+        /// The frame takes its width from the visible content area and its height from the laid-out
+        /// document. The page therefore scrolls vertically at the visible width. The viewport is
+        /// reset before the scripted page is told about the new size.
+        /// </summary>
+        private void OnDocumentSizeKnown(LiteHtmlSharp.LiteHtmlSize size)
+        {
+            htmlView.SetFrameSize(new CGSize(scrollView.ContentView.Bounds.Width, size.Height));
+            htmlView.SetViewport(new CGRect(scrollView.ContentView.Bounds.Location, scrollView.ContentView.Frame.Size));
+            scriptedPage.c();
+        }
+
+        /// <summary>
+        /// Called when the scroll view is resized. The viewport size is refreshed to match the new
+        /// visible area.
+        /// </summary>
+        private void OnFrameChanged(NSNotification notification)
+        {
+            htmlView.SetViewport(new CGRect(scrollView.ContentView.Bounds.Location, scrollView.ContentView.Frame.Size));
+        }
+
+        /// <summary>
+        /// Called when the user scrolls. The viewport origin follows the clip view's bounds, so the
+        /// page draws the visible region.
+        /// </summary>
+        private void OnContentBoundsChanged(NSNotification notification)
+        {
+            htmlView.SetViewport(new CGRect(scrollView.ContentView.Bounds.Location, scrollView.ContentView.Frame.Size));
+        }
+
+        /// <summary>
+        /// Only URLs starting with the configured prefix, compared without regard to case, are
+        /// passed to the system. All other anchors are ignored.
+        /// </summary>
+        private void OnAnchorClicked(string url)
+        {
+            if (url.StartsWith(ja.Strings.BG(), StringComparison.OrdinalIgnoreCase))
+            {
+                NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(url));
+            }
+        }
+
+        /// <summary>
+        /// The resource stream is turned into a CGImage at the image's own size, and that size is
+        /// reported to the renderer.
+        /// </summary>
+        private LiteHtmlSharp.CoreGraphics.ImageHolder LoadImage(string path)
+        {
+            NSImage image = new NSImage(NSData.FromStream(resources.B(path)));
+            CGRect rect = new CGRect(new CGPoint(0, 0), image.Size);
+            CGImage cgImage = image.AsCGImage(ref rect, null, null);
+            return new LiteHtmlSharp.CoreGraphics.ImageHolder()
+            {
+                Image = cgImage,
+                Size = image.Size
+            };
+        }
+
+        private void CreateControl(ControlHtmlElement element)
+        {
+            if (element is TextBoxControlHtmlElement)
+            {
+                CreateTextBox(element as TextBoxControlHtmlElement);
+            }
+            else if (element is RadioControlHtmlElement)
+            {
+                CreateRadioButton(element as RadioControlHtmlElement);
+            }
+            else if (element is CheckableControlHtmlElement)
+            {
+                CreateCheckBox(element as CheckableControlHtmlElement);
+            }
+            else if (element is ButtonControlHtmlElement)
+            {
+                CreateButton(element as ButtonControlHtmlElement);
+            }
+            else if (element is SelectControlHtmlElement)
+            {
+                CreateSelect(element as SelectControlHtmlElement);
+            }
+            else if (element is RangeControlHtmlElement)
+            {
+                CreateSlider(element as RangeControlHtmlElement);
+            }
+        }
+
+        /// <summary>
+        /// The three maps must stay in step: each bound element has exactly one control, and its
+        /// tag ident points to that control. A second bind for the same tag or element replaces the
+        /// earlier entry.
+        /// </summary>
+        private void BindControl(gL control, ControlHtmlElement element)
+        {
+            controlsByTag[element.LiteHtmlTagIdent] = control;
+            elementsByControl[control] = element;
+            controlsByElement[element] = control;
+
+            htmlView.AddSubview(control.A());
+
+            {
+                void OnPositionChanged(ControlHtmlElement sender, ControlElementPosition position)
+                {
+                    gk.A(control, position.X, position.Y);
+                }
+                element.RenderedPositionChanged += OnPositionChanged;
+            }
+
+            {
+                // A width of zero or less applies only the height, leaving the control's own width
+                // as it is.
+                void OnSizeChanged(ControlHtmlElement sender, ControlElementSize size)
+                {
+                    if (size.Width > 0)
+                    {
+                        gk.a(control, size.Width, size.Height);
+                    }
+                    else
+                    {
+                        gk.a(control, size.Height);
+                    }
+                }
+                element.SizeChanged += OnSizeChanged;
+            }
+
+            // Set while the native control pushes its own focus into the element, so that the
+            // GainedFocus event this raises does not call MakeFirstResponder again and start a
+            // focus loop between the view and the page.
+            bool isFocusing = false;
+            {
+                // Only focus changes that start in the page reach MakeFirstResponder. Changes that
+                // start from the native control return early.
+                void OnGainedFocus(ControlHtmlElement sender)
+                {
+                    if (isFocusing)
+                    {
+                        return;
+                    }
+                    control.A().Window.MakeFirstResponder(control.A());
+                }
+                element.GainedFocus += OnGainedFocus;
+            }
+
+            {
+                void OnDisabledChanged(ControlHtmlElement sender)
+                {
+                    control.A().Enabled = !sender.IsDisabled;
+                }
+                element.IsDisabledStateChanged += OnDisabledChanged;
+            }
+
+            {
+                // Detaches the native view and drops the tag entry. The element and control
+                // entries stay in the other two maps. An element that was never bound here throws.
+                void OnRemovedFromDom(ControlHtmlElement sender)
+                {
+                    gL existing;
+                    if (controlsByElement.TryGetValue(sender, out existing))
+                    {
+                        existing.A().RemoveFromSuperview();
+                        controlsByTag.Remove(element.LiteHtmlTagIdent);
+                    }
+                    else
+                    {
+                        throw new Exception(ja.Strings.gC());
+                    }
+                }
+                element.RemovedFromDom += OnRemovedFromDom;
+            }
+
+            {
+                // Native focus flows into the page through element.Focus(). The finally block
+                // resets the guard even if Focus throws, so later focus requests from the page are
+                // not ignored.
+                void OnControlFocused(gL sender)
+                {
+                    isFocusing = true;
+                    try
+                    {
+                        element.Focus();
+                    }
+                    finally
+                    {
+                        isFocusing = false;
+                    }
+                }
+                control.B(OnControlFocused);
+            }
+            {
+                void OnControlBlurred(gL sender)
+                {
+                    element.Blur();
+                }
+                control.A(OnControlBlurred);
+            }
+
+            // Initial size, enabled state and tooltip are applied after the event handlers are
+            // attached. The control then matches the element even if no change event ever fires.
+            gk.a(control, element.Size.Width, element.Size.Height);
+            gk.A(control, !element.IsDisabled);
+            // An empty or missing title is passed as null rather than as an empty string.
+            gk.A(control, string.IsNullOrEmpty(element.HtmlElement.Title) ? null : element.HtmlElement.Title);
+            {
+                void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Dom.Html.IHtmlElement htmlElement, string attributeName)
+                {
+                    if (attributeName == ja.Strings.gc())
+                    {
+                        gk.A(control, string.IsNullOrEmpty(htmlElement.Title) ? null : htmlElement.Title);
+                    }
+                }
+                element.AttributeChanged += OnAttributeChanged;
+            }
+        }
+
+        private void CreateTextBox(TextBoxControlHtmlElement element)
+        {
+            // This input type uses its own field class. The other text inputs and text areas use
+            // the second branch.
+            if (element.InputType == ja.Strings.ca())
+            {
+                Ih textBox = new Ih();
+                BindControl(textBox, element);
+                void OnTextChanged(TextBoxControlHtmlElement sender, string text)
+                {
+                    // The text is written only when it differs, so an echo of the value the field
+                    // just sent does not replace the field's current contents.
+                    if (textBox.StringValue != text)
+                    {
+                        textBox.StringValue = text ?? string.Empty;
+                    }
+                }
+                element.TextChanged += OnTextChanged;
+                textBox.A(sender =>
+                    {
+                        element.Text = textBox.StringValue;
+                    }
+                );
+            }
+            else
+            {
+                // The constructor argument is true for single-line inputs and false for text
+                // areas.
+                IH textBox = new IH(!element.IsTextArea);
+                BindControl(textBox, element);
+                {
+                    void OnTextChanged(TextBoxControlHtmlElement sender, string text)
+                    {
+                        textBox.StringValue = text ?? string.Empty;
+                    }
+                    element.TextChanged += OnTextChanged;
+                }
+                {
+                    void OnPlaceholderChanged(TextBoxControlHtmlElement sender, string placeholder)
+                    {
+                        textBox.PlaceholderString = placeholder ?? string.Empty;
+                    }
+                    element.PlaceHolderChanged += OnPlaceholderChanged;
+                }
+                textBox.A(sender =>
+                    {
+                        element.Text = textBox.StringValue;
+                    }
+                );
+
+
+                // The field draws the standard text background and colour at full opacity, so it
+                // stays readable over the rendered page.
+                textBox.DrawsBackground = true;
+                textBox.AlphaValue = 1;
+                textBox.BackgroundColor = NSColor.TextBackground;
+                textBox.TextColor = NSColor.Text;
+                textBox.StringValue = element.Text ?? string.Empty;
+                textBox.PlaceholderString = element.Placeholder ?? string.Empty;
+            }
+        }
+
+        private void CreateRadioButton(RadioControlHtmlElement element)
+        {
+            hW radio = new hW(element.GroupName);
+            BindControl(radio, element);
+            {
+                void OnCheckedChanged(CheckableControlHtmlElement sender)
+                {
+                    radio.A(sender.IsChecked);
+                }
+                element.IsCheckedStateChanged += OnCheckedChanged;
+            }
+            radio.A(sender =>
+                {
+                    element.IsChecked = radio.B();
+                }
+            );
+            // Added to the shared group object so that radios with the same group name can be
+            // managed together.
+            radioGroups.A(radio);
+            radio.A(element.IsChecked);
+            radio.Title = element.HtmlElement.GetAttribute(ja.Strings.cB());
+
+            {
+                void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Dom.Html.IHtmlElement htmlElement, string attributeName)
+                {
+                    if (attributeName == ja.Strings.gD())
+                    {
+                        radio.Title = htmlElement.GetAttribute(ja.Strings.cB());
+                    }
+                    else if (attributeName == ja.Strings.gd())
+                    {
+                        (sender as RadioControlHtmlElement).IsChecked = (htmlElement as AngleSharp.Dom.Html.IHtmlInputElement).IsChecked;
+                    }
+                }
+                element.AttributeChanged += OnAttributeChanged;
+            }
+
+
+            ApplyDefaultFont(element, radio);
+        }
+
+        private void CreateCheckBox(CheckableControlHtmlElement element)
+        {
+            hv checkBox = new hv();
+            BindControl(checkBox, element);
+            {
+                void OnCheckedChanged(CheckableControlHtmlElement sender)
+                {
+                    checkBox.A(sender.IsChecked);
+                }
+                element.IsCheckedStateChanged += OnCheckedChanged;
+            }
+            checkBox.A(sender =>
+                {
+                    element.IsChecked = checkBox.a();
+                }
+            );
+            checkBox.A(element.IsChecked);
+            checkBox.Title = element.HtmlElement.GetAttribute(ja.Strings.cB()) ?? string.Empty;
+            {
+                void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Dom.Html.IHtmlElement htmlElement, string attributeName)
+                {
+                    if (attributeName == ja.Strings.gD())
+                    {
+                        checkBox.Title = htmlElement.GetAttribute(ja.Strings.cB());
+                    }
+                }
+                element.AttributeChanged += OnAttributeChanged;
+            }
+            ApplyDefaultFont(element, checkBox);
+        }
+
+        private void CreateButton(ButtonControlHtmlElement element)
+        {
+            hV button = new hV();
+            BindControl(button, element);
+            {
+                void OnValueChanged(ControlHtmlElement sender, string value)
+                {
+                    button.Title = value;
+                }
+                element.ValueChanged += OnValueChanged;
+            }
+            button.A(sender =>
+                {
+                    element.Click();
+                }
+            );
+            button.Title = element.Value;
+        }
+
+        private void CreateSelect(SelectControlHtmlElement element)
+        {
+            hw comboBox = new hw();
+            BindControl(comboBox, element);
+            
+            // The options are added in document order, and then the selected index and editability
+            // are applied.
+            Action refreshOptions = () =>
+            {
+                List<SelectOption> options = element.GetOptions();
+
+                foreach (var option in options)
+                {
+                    comboBox.A(option.Text, option.Value, option.Selected);
+                }
+                comboBox.a(element.SelectedOptionIndex);
+                comboBox.Editable = element.IsEditable;
+            };
+            {
+                void OnOptionsChanged(SelectControlHtmlElement sender)
+                {
+                    refreshOptions();
+                }
+                element.OptionsChanged += OnOptionsChanged;
+            }
+            {
+                void OnSelectedIndexChanged(SelectControlHtmlElement sender)
+                {
+                    comboBox.A(element.SelectedOptionIndex);
+                }
+                element.SelectedIndexChanged += OnSelectedIndexChanged;
+            }
+            // The options are loaded only when there are any. Otherwise they wait for
+            // OptionsChanged.
+            if (element.OptionCount > 0)
+            {
+                refreshOptions();
+            }
+            comboBox.SelectionChanged += (sender, args) =>
+                {
+                    // SelectedIndex is a native integer and is narrowed to int. When nothing is
+                    // selected it is negative.
+                    element.SelectedOptionIndex = (int)comboBox.SelectedIndex;
+                    // For an editable combo box, the typed text is also copied into the element.
+                    if (element.IsEditable)
+                    {
+                        element.Text = comboBox.StringValue;
+                    }
+                };
+            comboBox.A(sender =>
+                {
+                    element.Text = comboBox.StringValue;
+                }
+            );
+            {
+                void OnTextChanged(SelectControlHtmlElement sender, string text)
+                {
+                    comboBox.StringValue = text ?? string.Empty;
+                }
+                element.TextChanged += OnTextChanged;
+            }
+            // These are applied after the handlers are attached, so the box starts with the
+            // element's current selection, editability and text.
+            comboBox.a(element.SelectedOptionIndex);
+            comboBox.Editable = element.IsEditable;
+            comboBox.StringValue = element.Text ?? string.Empty;
+        }
+
+        private void CreateSlider(RangeControlHtmlElement element)
+        {
+            hX slider = new hX();
+            BindControl(slider, element);
+            {
+                void OnValueChanged(RangeControlHtmlElement sender, float value)
+                {
+                    slider.DoubleValue = value;
+                }
+                element.ValueChanged += OnValueChanged;
+            }
+            {
+                void OnMinChanged(RangeControlHtmlElement sender, float value)
+                {
+                    slider.MinValue = value;
+                }
+                element.MinChanged += OnMinChanged;
+            }
+            {
+                void OnMaxChanged(RangeControlHtmlElement sender, float value)
+                {
+                    slider.MaxValue = value;
+                }
+                element.MaxChanged += OnMaxChanged;
+            }
+            {
+                void OnStepChanged(RangeControlHtmlElement sender, float value)
+                {
+                    slider.AltIncrementValue = value;
+                }
+                element.StepChanged += OnStepChanged;
+            }
+            // The range is set before the value, so the value is placed within the element's
+            // bounds rather than the slider's default range.
+            slider.MinValue = element.Min;
+            slider.MaxValue = element.Max;
+            // The element's step is used as the slider's alternate increment.
+            slider.AltIncrementValue = element.Step;
+            slider.DoubleValue = element.Value;
+            slider.TickMarkPosition = NSTickMarkPosition.Below;
+            slider.A(sender =>
+                {
+                    // The element is updated with the slider's value as a float.
+                    element.Value = slider.FloatValue;
+                }
+            );
+        }
+
+        /// <summary>
+        /// The font and colour come from the container defaults, not from the element's own style.
+        /// </summary>
+        private void ApplyDefaultFont(ControlHtmlElement element, gl target)
+        {
+            LiteHtmlSharp.CoreGraphics.CGContainer container = (LiteHtmlSharp.CoreGraphics.CGContainer)element.LiteHtmlContainer;
+            int fontSize = container.DefaultFontSize;
+            string fontName = container.DefaultFontName;
+            LiteHtmlSharp.web_color fontColor = container.DefaultFontColor;
+            AngleSharp.Dom.Css.ICssStyleDeclaration style = element.HtmlElement.Style;
+            target.Font = NSFont.FromFontName(fontName, fontSize);
+            target.A(fontColor);
+        }
+
+        /// <summary>
+        /// The observers are removed only once, because the flag makes repeated calls do nothing.
+        /// Until Dispose runs, the notification center keeps the handlers alive.
+        /// </summary>
+        public void Dispose()
+        {
+            if (!disposed)
+            {
+                disposed = true;
+                NSNotificationCenter.DefaultCenter.RemoveObserver(frameObserver);
+                NSNotificationCenter.DefaultCenter.RemoveObserver(boundsObserver);
+            }
+        }
+
+        private string ImportCss(string url, string baseUrl) => resources.a(url);
+        private string LoadResourceText(string path) => resources.a(path);
+    }
+}
