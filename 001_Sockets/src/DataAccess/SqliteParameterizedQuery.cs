@@ -1,3 +1,4 @@
+using aps;
 using System;
 using Microsoft.Data.Sqlite;
 

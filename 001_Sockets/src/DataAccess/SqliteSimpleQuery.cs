@@ -1,3 +1,4 @@
+using aps;
 using Microsoft.Data.Sqlite;
 
 namespace DataAccess

@@ -1,0 +1,6 @@
+namespace Alerting
+{
+    public class RequestMessage
+    {
+    }
+}

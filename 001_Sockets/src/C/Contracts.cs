@@ -1,0 +1,18 @@
+namespace C
+{
+    public class FeatureSetting
+    {
+    }
+
+    public enum ProductEdition
+    {
+    }
+
+    public interface IRequest
+    {
+    }
+
+    public interface IResponse
+    {
+    }
+}

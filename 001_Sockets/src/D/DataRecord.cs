@@ -1,0 +1,8 @@
+namespace D
+{
+    public class DataRecord
+    {
+    }
+
+    public delegate void DataPayload(DataRecord record);
+}

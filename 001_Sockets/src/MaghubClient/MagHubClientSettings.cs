@@ -1,0 +1,6 @@
+namespace MaghubClient
+{
+    public class MagHubClientSettings
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Seldevel.Common
+{
+    public enum ProductOS
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Seldevel.ExceptionManagement
+{
+    public class ExceptionBundle
+    {
+    }
+}

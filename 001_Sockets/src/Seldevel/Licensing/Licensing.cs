@@ -1,0 +1,10 @@
+namespace Seldevel.Licensing
+{
+    public interface ILicense
+    {
+    }
+
+    public enum LicenseStatusMode
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace Seldevel.PacketGenerator
+{
+    public class PacketInformation
+    {
+    }
+
+    public class PacketGenInfo
+    {
+    }
+
+    public interface IPacketGeneratorSettings
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sockets
+{
+    public class ProbeResult
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace Sockets
+{
+    public class StoredPayload
+    {
+    }
+
+    public class ItemData
+    {
+    }
+
+    public class ItemRecord
+    {
+    }
+}
