@@ -12,11 +12,11 @@ namespace Tests.Settings
     public class SettingsModelTests : IDisposable
     {
         readonly string _folder = Path.Combine(Path.GetTempPath(), "settings-test-" + Guid.NewGuid().ToString("N"));
-        readonly FileSettingStorage _storage;
+        readonly SettingStorage _storage;
 
         public SettingsModelTests()
         {
-            _storage = new FileSettingStorage(_folder);
+            _storage = new SettingStorage(_folder);
         }
 
         public void Dispose()
@@ -48,7 +48,7 @@ namespace Tests.Settings
             vm.Save();
 
             Assert.Equal("42", Load().Settings.Find($"Configurations/{id}/LatencyLevelWarn").Value);
-            var display = new FileSettingStorage(_folder).GetClientConfiguration(id).DisplaySettings;
+            var display = new SettingStorage(_folder).GetClientConfiguration(id).DisplaySettings;
             Assert.Equal(42, display.LatencyLevelWarn);
             Assert.Equal(300, display.ScaleSampleTimesMS);
         }

@@ -15,7 +15,7 @@ namespace Seldevel.Settings
     /// Screens are templates read through the resource reader (by default the ones shipped in
     /// this library).
     /// </summary>
-    public class FileSettingStorage : ISettingStorage
+    public class SettingStorage : ISettingStorage
     {
         static readonly JsonSerializerOptions Json = new JsonSerializerOptions(JsonSerializerDefaults.Web) { WriteIndented = true };
 
@@ -23,7 +23,7 @@ namespace Seldevel.Settings
         readonly ReadResourceFileDelegate _readResource;
         readonly object _sync = new object();
 
-        public FileSettingStorage(string dataFolder, ReadResourceFileDelegate readResource = null)
+        public SettingStorage(string dataFolder, ReadResourceFileDelegate readResource = null)
         {
             _folder = Path.Combine(dataFolder, "settings");
             Directory.CreateDirectory(_folder);
@@ -214,7 +214,7 @@ namespace Seldevel.Settings
         /// </summary>
         public static string ReadShippedResource(string path, bool throwIfNotFound = true)
         {
-            using var stream = typeof(FileSettingStorage).Assembly.GetManifestResourceStream(path);
+            using var stream = typeof(SettingStorage).Assembly.GetManifestResourceStream(path);
             if (stream == null)
                 return throwIfNotFound ? throw new FileNotFoundException(path) : null;
             using var reader = new StreamReader(stream);
