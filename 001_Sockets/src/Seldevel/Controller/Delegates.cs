@@ -1,3 +1,5 @@
+using System;
+using System.Net;
 using Requests;
 
 namespace Seldevel.Controller
@@ -27,16 +29,49 @@ namespace Seldevel.Controller
         Closed
     }
 
+    /// <summary>
+    /// AllHops traces every hop up to the target; FinalHopOnly probes the target alone.
+    /// </summary>
     public enum CollectorMode
     {
+        AllHops,
+        FinalHopOnly
     }
 
+    public enum CollectorStatus
+    {
+        Running,
+        Paused,
+        Closed
+    }
+
+    /// <summary>
+    /// One sample of one host, taken in the round that started at Time (UTC).
+    /// </summary>
     public interface ITraceEventArgs
     {
+        string CollectorID { get; }
+
+        int HostID { get; }
+
+        int HopNumber { get; }
+
+        DateTime Time { get; }
+
+        float Latency { get; }
+
+        bool Lost { get; }
     }
 
     public interface IHostNameResolutionArgs
     {
+        string CollectorID { get; }
+
+        int HostID { get; }
+
+        string Name { get; }
+
+        IPAddress Address { get; }
     }
 
     public interface ICollectorStatusEventArgs
@@ -44,18 +79,31 @@ namespace Seldevel.Controller
         CollectorAction Action { get; }
 
         string CollectorID { get; }
+
+        CollectorStatus Status { get; }
     }
 
     public interface ITargetHostChangedArgs
     {
+        string CollectorID { get; }
+
+        int HostID { get; }
+
+        IPAddress Address { get; }
     }
 
     public interface IConfigurationChangedArgs
     {
+        string CollectorID { get; }
+
+        string ConfigID { get; }
     }
 
     public interface ITraceIntervalChangedArgs
     {
+        string CollectorID { get; }
+
+        TimeSpan Interval { get; }
     }
 
     public interface ISidekickCommandCompletedArgs
