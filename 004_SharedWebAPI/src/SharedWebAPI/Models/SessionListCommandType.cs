@@ -9,6 +9,9 @@ namespace SharedWebAPI.Models
     {
         OPEN,
         DELETE,
-        EXPORT
+        EXPORT,
+        Load = OPEN,
+        Delete = DELETE,
+        Refresh = 3
     }
 }

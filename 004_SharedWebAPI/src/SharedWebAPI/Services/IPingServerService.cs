@@ -11,17 +11,9 @@ namespace SharedWebAPI.Services
     using Seldevel.Controller;
     using Seldevel.Licensing;
     using Seldevel.Model;
-    using Seldevel.Operational;
-    using Seldevel.PacketEngine;
     using Seldevel.PacketGenerator;
     using Seldevel.Persistence;
-    using Seldevel.PingEngine;
-    using Seldevel.PingEngine.NetStatus;
     using Seldevel.Settings;
-    using Seldevel.Settings.ServerOnly;
-    using Seldevel.Shared;
-    using Seldevel.Shared.Interface;
-    using Seldevel.Wisdom;
     using ScreenService;
 
     using M = MetaUI;

@@ -1,6 +1,5 @@
 namespace SharedWebAPI.Services
 {
-    using Magneto.Core;
     using MetaUI;
     using Microsoft.AspNetCore.Http;
     using Microsoft.AspNetCore.Mvc;
@@ -10,10 +9,7 @@ namespace SharedWebAPI.Services
     using Seldevel.Common;
     using Seldevel.Model;
     using Seldevel.Persistence;
-    using Seldevel.PingEngine;
     using Seldevel.Settings;
-    using Seldevel.Shared.Interface;
-    using Seldevel.Wisdom;
     using M = MetaUI;
 
     /// <summary>

@@ -73,6 +73,8 @@ namespace SharedWebAPI.Services
         /// </summary>
         Task<IScreenResponse> GetPage(string screenName, string requestParams, string workingState, string editableSettings);
         Task<SummaryDTO> NewSummary(string name);
+        Task<IScreenResponse> GetScreen(string screenName, string requestParams, string workingState, string editableSettings);
+        Task<SummaryDTO> GetSummaryByName(string name);
         Task AddHostToSummary(string hostQuery, string summaryId);
         Task RemoveHostFromSummary(string hostQuery, string summaryId);
         Task RenameSummary(string summaryId, string newName);

@@ -9,6 +9,7 @@ namespace SharedWebAPI.Services
         Summary = 0,
         Target,
         LiveShare,
-        Agent
+        Agent,
+        CrossServer = Agent
     }
 }
