@@ -31,7 +31,7 @@ namespace BandwidthTests
         public FeedbackKind FeedbackKind { get; }
 
         /// <summary>
-        /// Whether the test still means something when only the target was traced (final hop only).
+        /// Whether the test runs when only the client's side of the trace has data.
         /// </summary>
         public bool AllowClientSideOnlyTest { get; }
 

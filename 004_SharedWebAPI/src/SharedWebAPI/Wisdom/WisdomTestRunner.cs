@@ -74,27 +74,19 @@ namespace SharedWebAPI.Wisdom
 		}
 
 		/// <summary>
-		/// The test's result. A test that needs the hops is not relevant to a trace of the target
-		/// alone; a test that cannot judge the data (none in the range) is not relevant either.
+		/// The test's result; a test that cannot judge the data (none in the range) is not relevant.
 		/// </summary>
 		internal static WisdomResult Run(WisdomTestBase test, TestContext context, bool includeDetails, ILogger logger)
 		{
 			WisdomResult result;
-			if (!test.AllowClientSideOnlyTest && context.E() < 2)
+			try
 			{
-				result = new WisdomResult { ResultEnum = WisdomResultEnum.NotRelevant };
+				result = test.Evaluate(context, includeDetails);
 			}
-			else
+			catch (Exception ex) when (ex is InvalidOperationException || ex is ArgumentException || ex is IndexOutOfRangeException)
 			{
-				try
-				{
-					result = test.Evaluate(context, includeDetails);
-				}
-				catch (Exception ex) when (ex is InvalidOperationException || ex is ArgumentException || ex is IndexOutOfRangeException)
-				{
-					logger?.LogWarning(ex, "Insight test {TestId} could not judge the data", test.GetTestId());
-					result = new WisdomResult { ResultEnum = WisdomResultEnum.NotRelevant, Description = new[] { ex.Message } };
-				}
+				logger?.LogWarning(ex, "Insight test {TestId} could not judge the data", test.GetTestId());
+				result = new WisdomResult { ResultEnum = WisdomResultEnum.NotRelevant, Description = new[] { ex.Message } };
 			}
 			result.TestID = test.GetTestId();
 			result.TestTitle = result.TestTitle ?? test.GetTitle();
