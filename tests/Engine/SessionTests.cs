@@ -99,6 +99,7 @@ namespace Tests.Engine
             summary.AddHost(first.B(), 1);
             summary.AddHost(first.B(), 1);
             Assert.Single(summary.A());
+            Assert.Equal(new[] { summary.B() }, first.DBSummaryIDs);
             first.Pause();
             summary.RemoveHost(first.B(), 1);
             summary.AddHost(first.C(), first.E().HostID);

@@ -105,6 +105,10 @@ namespace Seldevel.Controller
 
         public double? TraceIntervalOverrideInSeconds => TraceIntervalInSeconds;
 
+        public string[] DBSummaryIDs => _Server.GetSummaries().Where(s => s.Items.Any(i => i.CollectorID == CollectorID)).Select(s => s.SessionId).ToArray();
+
+        public string SummaryUniqueID => DBSummaryIDs.FirstOrDefault();
+
         public string B() => CollectorID;
 
         public string C() => CollectorID;

@@ -121,6 +121,16 @@ namespace Seldevel.Controller
         double? TraceIntervalOverrideInSeconds { get; }
 
         /// <summary>
+        /// The unique IDs of the server's summaries that track a host of this collector.
+        /// </summary>
+        string[] DBSummaryIDs { get; }
+
+        /// <summary>
+        /// The first of DBSummaryIDs, null when no summary tracks this collector.
+        /// </summary>
+        string SummaryUniqueID { get; }
+
+        /// <summary>
         /// The collector's ID.
         /// </summary>
         string B();
