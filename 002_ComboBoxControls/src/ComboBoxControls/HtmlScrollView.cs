@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AngleSharp.Css.Dom;
 using Seldevel.ScriptedDOMPage;
 
 using f;
@@ -115,7 +116,7 @@ namespace ComboBoxControls
             try
             {
                 string link = await AppHost.B().GetAutoSentinelConfigLink();
-                gX answer = await gx.A(ja.Strings.gB(), ja.Strings.gb(), ja.Strings.K(), null, link);
+                gX answer = await gx.A(ja.Strings.gB(), ja.Strings.gb, ja.Strings.K, null, link);
                 if (answer.A())
                 {
                     fP.A(link);
@@ -358,7 +359,7 @@ namespace ComboBoxControls
             // An empty or missing title is passed as null rather than as an empty string.
             gk.A(control, string.IsNullOrEmpty(element.HtmlElement.Title) ? null : element.HtmlElement.Title);
             {
-                void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Dom.Html.IHtmlElement htmlElement, string attributeName)
+                void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
                     if (attributeName == ja.Strings.gc())
                     {
@@ -454,7 +455,7 @@ namespace ComboBoxControls
             radio.Title = element.HtmlElement.GetAttribute(ja.Strings.cB());
 
             {
-                void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Dom.Html.IHtmlElement htmlElement, string attributeName)
+                void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
                     if (attributeName == ja.Strings.gD())
                     {
@@ -462,7 +463,7 @@ namespace ComboBoxControls
                     }
                     else if (attributeName == ja.Strings.gd())
                     {
-                        (sender as RadioControlHtmlElement).IsChecked = (htmlElement as AngleSharp.Dom.Html.IHtmlInputElement).IsChecked;
+                        (sender as RadioControlHtmlElement).IsChecked = (htmlElement as AngleSharp.Html.Dom.IHtmlInputElement).IsChecked;
                     }
                 }
                 element.AttributeChanged += OnAttributeChanged;
@@ -491,7 +492,7 @@ namespace ComboBoxControls
             checkBox.A(element.IsChecked);
             checkBox.Title = element.HtmlElement.GetAttribute(ja.Strings.cB()) ?? string.Empty;
             {
-                void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Dom.Html.IHtmlElement htmlElement, string attributeName)
+                void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
                     if (attributeName == ja.Strings.gD())
                     {
@@ -647,7 +648,7 @@ namespace ComboBoxControls
             int fontSize = container.DefaultFontSize;
             string fontName = container.DefaultFontName;
             LiteHtmlSharp.web_color fontColor = container.DefaultFontColor;
-            AngleSharp.Dom.Css.ICssStyleDeclaration style = element.HtmlElement.Style;
+            AngleSharp.Css.Dom.ICssStyleDeclaration style = element.HtmlElement.GetStyle();
             target.Font = NSFont.FromFontName(fontName, fontSize);
             target.A(fontColor);
         }

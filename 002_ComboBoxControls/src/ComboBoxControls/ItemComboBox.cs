@@ -143,7 +143,7 @@ namespace ComboBoxControls {
         {
             var hubSpec = new { hub = hub };
 
-            if (string.IsNullOrEmpty(hubSpec.hub) || AppHost.B.GetConfiguration(hubSpec.hub) == null)
+            if (string.IsNullOrEmpty(hubSpec.hub) || AppHost.B().GetConfiguration(hubSpec.hub) == null)
             {
                 this.SelectItem(0);
                 this.ObjectValue = this.DataSource.ObjectValueForItem(this, 0);

@@ -1,0 +1,20 @@
+namespace G
+{
+    /// <summary>
+    /// An alert button: its title and the value the alert gives when it is chosen.
+    /// </summary>
+    public class AlertButton<T>
+    {
+        AlertButton(string title, T value)
+        {
+            Title = title;
+            Value = value;
+        }
+
+        public string Title { get; }
+
+        public T Value { get; }
+
+        public static AlertButton<T> A(string title, T value) => new AlertButton<T>(title, value);
+    }
+}
