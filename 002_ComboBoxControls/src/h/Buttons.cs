@@ -27,7 +27,7 @@ namespace h
             set
             {
                 base.Title = value;
-                SizeToFit();
+                gk.FitWidth(this);
             }
         }
 
@@ -75,7 +75,7 @@ namespace h
             set
             {
                 base.Title = value;
-                SizeToFit();
+                gk.FitWidth(this);
             }
         }
 
@@ -123,7 +123,7 @@ namespace h
             set
             {
                 base.Title = value;
-                SizeToFit();
+                gk.FitWidth(this);
             }
         }
 

@@ -43,18 +43,27 @@ namespace h
         }
 
         /// <summary>
-        /// Sets the height; the width is the control's own, fitted to its content.
+        /// Sets the height and leaves the control's own width.
         /// </summary>
         public static void a(gL control, float height)
         {
             var view = control.A();
-            view.SizeToFit();
             view.Frame = new CGRect(view.Frame.X, view.Frame.Y, view.Frame.Width, height);
         }
 
         public static void A(gL control, bool enabled) => control.A().Enabled = enabled;
 
         public static void A(gL control, string toolTip) => control.A().ToolTip = toolTip;
+
+        /// <summary>
+        /// Fits the width to the control's text and keeps the height.
+        /// </summary>
+        internal static void FitWidth(NSControl view)
+        {
+            var height = view.Frame.Height;
+            view.SizeToFit();
+            view.Frame = new CGRect(view.Frame.X, view.Frame.Y, view.Frame.Width, height);
+        }
 
         internal static NSColor Color(web_color color) => NSColor.FromRgba(color.red / 255.0, color.green / 255.0, color.blue / 255.0, color.alpha / 255.0);
     }

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AppKit;
+using ComboBoxControls;
+using CoreGraphics;
+using Dialogs;
+using d;
+using f;
+using G;
+using LiteHtmlSharp.CoreGraphics;
+
+// Runs the controls library on the stand-ins: a window with the item combo box, a dialog as a
+// sheet, the database move prompt and a scripted page, printing what each does.
+var window = new NSWindow(new CGRect(0, 0, 640, 480), NSWindowStyle.Titled);
+window.ContentView = new NSView();
+window.MakeKeyAndOrderFront(null);
+
+// U1: the item combo box.
+AppHost.B().SetConfiguration("http://127.0.0.1:8001", "http://127.0.0.1:8001");
+AppHost.B().SetConfiguration("http://127.0.0.1:8002", "http://127.0.0.1:8002");
+var combo = new ItemComboBox(new List<ComboItem> { new ComboItem("First hub", "http://127.0.0.1:8001"), new ComboItem("Second hub", "http://127.0.0.1:8002") });
+window.ContentView.AddSubview(combo);
+combo.AddOpeningHandler(() => Console.WriteLine("U1 the list opens"));
+combo.AddSelectionChangedHandler(item => Console.WriteLine("U1 selection changed to " + item.Name));
+Console.WriteLine("U1 rows: " + string.Join(", ", combo.PopUp()));
+combo.SelectByName("http://127.0.0.1:8002");
+Console.WriteLine("U1 SelectByName picks row " + combo.SelectedIndex + ", showing " + combo.StringValue);
+combo.SelectItem(0);
+
+// U2: a dialog as a sheet on the window, with two buttons.
+var body = new NSView(new CGRect(0, 0, 320, 120));
+var dialog = new ModalDialog(window, body, "example");
+dialog.AddClosedHandler((sender, e) => Console.WriteLine("U2 dialog closed"));
+dialog.SetButtons(new List<ButtonModel> { new ButtonModel("Cancel", dialog.Close), new ButtonModel("OK", () => Console.WriteLine("U2 OK pressed")) });
+dialog.ShowSheet();
+Console.WriteLine("U2 sheet on the window: " + (window.AttachedSheet != null));
+var buttons = body.Superview.Subviews.OfType<NSButton>().ToList();
+buttons.ForEach(b => Console.WriteLine("U2 button " + b.Title + " at " + b.Frame));
+buttons[1].PerformClick(null);
+buttons[0].PerformClick(null);
+dialog.Close();
+Console.WriteLine("U2 sheet on the window after closing: " + (window.AttachedSheet != null));
+
+// U3: the old database is moved after the user has looked at the help page.
+PathProvider.d = Directory.CreateTempSubdirectory("controls-example").FullName;
+File.WriteAllText(Path.Combine(PathProvider.d, ja.Strings.Dd), "old database");
+var answers = new Queue<string>(new[] { ja.Strings.Hg, ja.Strings.gb });
+AlertService.Shown += alert =>
+{
+    string answer = answers.Count > 0 ? answers.Dequeue() : alert.Buttons[0];
+    Console.WriteLine("U3 prompt \"" + alert.Message + "\" answered with " + answer);
+    alert.Answer(answer);
+};
+bool kept = await UpgradeHelper.PromptMigrationAsync();
+Console.WriteLine("U3 old database kept: " + kept + ", new one present: " + File.Exists(Path.Combine(PathProvider.d, ja.Strings.DE)));
+Console.WriteLine("U3 opened: " + string.Join(", ", NSWorkspace.SharedWorkspace.OpenedUrls));
+
+// U4: a scripted page with native controls, its style sheet and image read from a folder.
+string folder = Directory.CreateTempSubdirectory("controls-page").FullName;
+File.WriteAllText(Path.Combine(folder, "page.css"), "body { margin: 4px }");
+File.WriteAllBytes(Path.Combine(folder, "logo.png"), new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 48, 0, 0, 0, 32 });
+var scroll = new NSScrollView(new CGRect(0, 0, 400, 300));
+window.ContentView.AddSubview(scroll);
+var view = new HtmlScrollView(scroll, new gi(folder), "body { font-size: 13px }");
+view.SetPageState(new A.w("<html><head><link rel=\"stylesheet\" href=\"page.css\"></head><body><img src=\"logo.png\">"
+    + "<input id=\"name\" value=\"Ann\"><input id=\"ok\" type=\"checkbox\"><input type=\"radio\" name=\"g\" checked><input type=\"radio\" name=\"g\">"
+    + "<button onclick=\"document.getElementById('name').value = 'clicked'\">Go</button>"
+    + "<select><option>One</option><option selected>Two</option></select><input type=\"range\" max=\"10\" value=\"4\"></body></html>"));
+var controls = scroll.DocumentView.Subviews.OfType<NSControl>().ToList();
+controls.ForEach(c => Console.WriteLine("U4 control " + c.GetType().Name + " at " + c.Frame + ": " + (c is NSSlider ? c.DoubleValue.ToString() : c.StringValue)));
+view.ExecuteScript("document.getElementById('ok').isChecked = true;");
+Console.WriteLine("U4 after the script the check box is " + ((NSButton)controls[1]).State);
+controls[4].PerformClick(null);
+Console.WriteLine("U4 after the button the text field shows " + controls[0].StringValue);
+var container = (CGContainer)view.GetContainer();
+container.OnAnchorClick("https://127.0.0.1/help");
+container.OnAnchorClick("ftp://127.0.0.1/file");
+Console.WriteLine("U4 style sheets: " + string.Join(" ", container.ImportedCss) + "; image: " + container.Images["logo.png"].Size.Width + " x " + container.Images["logo.png"].Size.Height);
+Console.WriteLine("U4 opened: " + string.Join(", ", NSWorkspace.SharedWorkspace.OpenedUrls));
+view.Dispose();
+
+// U5: the exception gets a stack trace without being thrown to a caller.
+var type = typeof(UpgradeHelper).Assembly.GetTypes().Single(t => t.Name == "OldDatabaseSupportException");
+var exception = (Exception)type.GetMethod("WithStack").Invoke(Activator.CreateInstance(type), null);
+Console.WriteLine("U5 stack trace present: " + (exception.StackTrace != null) + ", top frame: " + new System.Diagnostics.StackTrace(exception).GetFrame(0).GetMethod().Name);

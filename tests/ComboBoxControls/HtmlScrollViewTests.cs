@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using AppKit;
+using ComboBoxControls;
+using CoreGraphics;
+using d;
+using h;
+using I;
+using LiteHtmlSharp.CoreGraphics;
+using Xunit;
+
+namespace Tests.ComboBoxControls
+{
+    [Collection("ComboBoxControls")]
+    public class HtmlScrollViewTests : IDisposable
+    {
+        const string Page = "<html><head><link rel='stylesheet' href='page.css'></head><body><img src='logo.png'>"
+            + "<input id='name' value='Ann'><input id='ok' type='checkbox'>"
+            + "<input id='r1' type='radio' name='g' checked><input id='r2' type='radio' name='g'>"
+            + "<button onclick=\"document.getElementById('name').value = 'clicked'\">Go</button>"
+            + "<select id='s'><option>One</option><option selected>Two</option></select>"
+            + "<input id='rg' type='range' max='10' value='4'></body></html>";
+
+        readonly string folder = Directory.CreateTempSubdirectory("page").FullName;
+        readonly NSScrollView scroll = new NSScrollView(new CGRect(0, 0, 400, 300));
+        readonly HtmlScrollView view;
+
+        public HtmlScrollViewTests()
+        {
+            File.WriteAllText(Path.Combine(folder, "page.css"), "p { color: red }");
+            File.WriteAllBytes(Path.Combine(folder, "logo.png"), new byte[] { 0x89, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 48, 0, 0, 0, 32 });
+            view = new HtmlScrollView(scroll, new gi(folder), "");
+            view.SetPageState(new A.w(Page));
+        }
+
+        public void Dispose()
+        {
+            view.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        NSControl[] Controls => scroll.DocumentView.Subviews.Cast<NSControl>().ToArray();
+
+        [Fact]
+        public void MakesOneControlEachAndKeepsBothInStep()
+        {
+            var c = Controls;
+            Assert.Equal(new[] { typeof(IH), typeof(hv), typeof(hW), typeof(hW), typeof(hV), typeof(hw), typeof(hX) }, c.Select(x => x.GetType()));
+            var (text, check, r1, r2, button, select, slider) = ((IH)c[0], (hv)c[1], (hW)c[2], (hW)c[3], (hV)c[4], (hw)c[5], (hX)c[6]);
+            Assert.Equal(("Ann", true, "Go", 1, 4.0), (text.StringValue, r1.B(), button.Title, (int)select.SelectedIndex, slider.DoubleValue));
+            Assert.True(c[1].Frame.Y > c[0].Frame.Y + c[0].Frame.Height);
+
+            text.StringValue = "Bob";
+            text.PerformClick(null);
+            r2.PerformClick(null);
+            select.SelectItem(0);
+            slider.DoubleValue = 8;
+            slider.PerformClick(null);
+            var values = view.GetPageState().Values;
+            Assert.Equal(new[] { "Bob", "false", "false", "true", "0", "8" }, new[] { "name", "ok", "r1", "r2", "s", "rg" }.Select(id => values[id]));
+            Assert.False(r1.B());
+
+            view.ExecuteScript("document.getElementById('ok').isChecked = true; document.getElementById('rg').setAttribute('max', '20');");
+            Assert.Equal(NSCellStateValue.On, check.State);
+            Assert.Equal(20, slider.MaxValue);
+
+            button.PerformClick(null);
+            Assert.Equal("clicked", text.StringValue);
+
+            view.ExecuteScript("document.getElementById('ok').remove();");
+            Assert.DoesNotContain(check, scroll.DocumentView.Subviews);
+
+            view.SetPageState(values.Aggregate(new A.w(Page), (state, v) => { state.Values[v.Key] = v.Value; return state; }));
+            Assert.Equal(("Bob", true), (Controls[0].StringValue, ((hW)Controls[3]).B()));
+        }
+
+        [Fact]
+        public void OpensOnlyAllowedLinksAndLoadsResourcesThroughProvider()
+        {
+            var container = (CGContainer)view.GetContainer();
+            container.OnAnchorClick("https://127.0.0.1/a");
+            container.OnAnchorClick("HTTPS://127.0.0.1/b");
+            container.OnAnchorClick("http://127.0.0.1/c");
+
+            var opened = NSWorkspace.SharedWorkspace.OpenedUrls;
+            Assert.Contains("https://127.0.0.1/a", opened);
+            Assert.Contains("HTTPS://127.0.0.1/b", opened);
+            Assert.DoesNotContain("http://127.0.0.1/c", opened);
+            Assert.Equal("p { color: red }", Assert.Single(container.ImportedCss));
+            Assert.Equal((48, 32), ((int)container.Images["logo.png"].Image.Width, (int)container.Images["logo.png"].Image.Height));
+            Assert.Equal(400, (double)scroll.DocumentView.Frame.Width);
+            Assert.True(scroll.DocumentView.Frame.Height > 32);
+        }
+    }
+}
