@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using Seldevel.Controller;
 
 namespace d
@@ -23,31 +21,12 @@ namespace d
     }
 
     /// <summary>
-    /// A summary as the web screens show it: G() its name, C() its items, f() whether it holds
-    /// every running target.
+    /// A summary as the web screens show it.
     /// </summary>
-    public class SummaryInfo
+    public class SummaryInfo : SharedWebAPI.Models.SummaryRecord
     {
-        readonly ISummary _Summary;
-
-        public SummaryInfo(ISummary summary)
+        public SummaryInfo(ISummary summary) : base(summary)
         {
-            _Summary = summary;
-        }
-
-        public string G()
-        {
-            return _Summary.Name;
-        }
-
-        public IEnumerable<ISummaryItem> C()
-        {
-            return _Summary.Items?.ToList() ?? new List<ISummaryItem>();
-        }
-
-        public bool f()
-        {
-            return _Summary.IncludeRunning;
         }
     }
 }
