@@ -133,9 +133,14 @@ namespace AccountServices
             return _currentUserService.ChangePassword(currentPassword, newPassword);
         }
 
+        /// <summary>
+        /// A hub call reaches the account through the connection's HTTP context, which the
+        /// account calls read from the accessor.
+        /// </summary>
         public void UseHubContext(HubCallerContext context)
         {
-
+            if (_httpContextAccessor.HttpContext == null)
+                _httpContextAccessor.HttpContext = context?.GetHttpContext();
         }
     }
 }

@@ -51,11 +51,25 @@ namespace SharedWebAPI.Services
                 {
                     var liveShareID = liveShareElements[0];
                     var liveSharePW = liveShareElements[1];
-                    return await _dbContext.LiveShareLinks.FirstOrDefaultAsync(x=>x.ShareId==liveShareID && x.SecurePW==liveSharePW && x.Active && (x.ExpirationDate == null || x.ExpirationDate.Value.ToUniversalTime() >= DateTime.UtcNow));
+                    // SQLite keeps no time zone: a stored date reads back as local time, as
+                    // ToUniversalTime (which the provider cannot translate) took it, so it is
+                    // compared with the local time.
+                    return await _dbContext.LiveShareLinks.FirstOrDefaultAsync(x=>x.ShareId==liveShareID && x.SecurePW==liveSharePW && x.Active && (x.ExpirationDate == null || x.ExpirationDate.Value >= DateTime.Now));
                 }
             }
             return null;
         }
+
+        /// <summary>
+        /// When the link in the request's cookie stops letting its browser in (its expiration
+        /// date); null when the request holds no usable link or the link never expires.
+        /// </summary>
+        public async Task<DateTime?> DisabledUntil()
+        {
+            var link = await GetCookieLiveShareLinkAsync();
+            return link?.ExpirationDate;
+        }
+
         protected override async Task<AuthenticateResult> HandleAuthenticateAsync()
         {
             var cookies = _contextAccessor.HttpContext.Request.Cookies;
