@@ -49,5 +49,14 @@ namespace d
         {
             return _Summary.IncludeRunning;
         }
+
+        /// <summary>
+        /// Adds a collector's host to the summary.
+        /// </summary>
+        public System.Threading.Tasks.Task A(string collectorID, int hostID)
+        {
+            _Summary.AddHost(collectorID, hostID);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
     }
 }

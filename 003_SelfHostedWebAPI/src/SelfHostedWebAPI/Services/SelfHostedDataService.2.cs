@@ -6,11 +6,11 @@ using System.Threading.Tasks;
 using System.Linq;
 using SharedWebAPI.Services;
 using SharedWebAPI.Models;
-using F;
 using Seldevel.Model;
 using Seldevel.Controller;
 using Seldevel.Common;
 using SharedWebAPI.Wisdom;
+using BandwidthTests;
 using SelfHostedWebMigrations.Models;
 using static SelfHostedWebAPI.Services.SelfHostedDataService;
 using Seldevel.Persistence;
@@ -23,33 +23,12 @@ namespace SelfHostedWebAPI.Services
 	{
 		public async Task<DateTimeRange> GetWisdomDefaultTimeRange(string sessionId, int periodMinutes)
 		{
-			// Both ends read the local clock separately, so the range is the last periodMinutes up
-			// to now; 60 gives the past hour.
-			return new DateTimeRange(DateTime.Now.AddMinutes(-periodMinutes), DateTime.Now);
+			return await getDefaultTimeRangeAsync(sessionId, periodMinutes);
 		}
 		
 		public async Task<WisdomInsight> RunTargetWisdomTests(string sessionId, DateTime startTime, DateTime endTime, bool includeDetails, WisdomTestId[] testIds = null)
 		{
-			var responses = new List<WisdomResponse>();
-			if (testIds == null)
-			{
-				// A null list means every known test runs. An empty array runs none and returns an
-				// insight with no responses.
-				testIds = Wisdom.GetAllTestIDs();
-			}
-			
-			// Runs each test
-			foreach (var testId in testIds) {
-				// The collector is looked up again for every test. If the lookup returns null,
-				// this line throws before any response is added.
-				var response = (await _selfHostedPingServerService.GetCollectorBySessionID(sessionId)).GetWisdomResult(testId, GetCurrentLogger(), startTime, endTime);
-				// This adds at least 10 ms per test, so ten tests take at least 100 ms.
-				await Task.Delay(10);
-				
-				responses.Add(response);
-			}
-			
-			return new WisdomInsight(startTime, endTime, responses.ToArray());
+			return await GetWisdomInsightAsync(sessionId, startTime, endTime, testIds, includeDetails);
 		}
 		
 		public async Task<CommentDTO> CreateComment(CommentDTO newComment)
@@ -160,6 +139,21 @@ namespace SelfHostedWebAPI.Services
 			
             // Returns the result
             return result;
+		}
+
+		/// <summary>
+		/// The stored user with the id; for an id that no stored user has (a caller let in without
+		/// signing in, whose user is not stored), the current user.
+		/// </summary>
+		private async Task<ApplicationUser> GetUser(string id)
+		{
+			var user = string.IsNullOrEmpty(id) ? null : await _userManager.FindByIdAsync(id);
+			return user ?? _currentUserService.CurrentUser;
+		}
+
+		private Task<ApplicationUser> GetUserByWebID(string webId)
+		{
+			return GetUser(webId);
 		}
     }
 }

@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using SharedWebAPI.Models;
 using StringStore;
 using Seldevel;
+using A;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Persistence;

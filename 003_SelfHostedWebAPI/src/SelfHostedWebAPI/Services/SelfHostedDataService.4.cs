@@ -3,8 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using A;
-using Collectors;
-using Domain;
 using SharedWebAPI.Services;
 using StringStore;
 using Seldevel.Controller;
@@ -134,11 +132,6 @@ namespace SelfHostedWebAPI.Services
 				// parsed instead, and int.Parse throws on non-numeric text.
 				summary.AddHost(oldCollector.C(), int.Parse(idParts.ElementAtOrDefault(1) ?? StringTable.GetString95()));
 			}
-		}
-
-		public async Task<string> CreateSummary(string description)
-		{
-			return new SentinelQuery(BuildSummary(description).B(), IdKind.Summary).A();
 		}
 
 		public async Task<ICollector> GetCollector(string sessionID)

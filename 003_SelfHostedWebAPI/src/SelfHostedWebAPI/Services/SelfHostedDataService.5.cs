@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Logging;
-using Utils;
 using SharedWebAPI.Services;
 using SharedWebAPI.Models;
 using StringStore;

@@ -1,8 +1,8 @@
 using SharedWebAPI.Models;
 using SharedWebAPI.Services;
+using A;
 using Seldevel.Model;
 using Seldevel.Controller;
-using AdviceDotNet;
 using System;
 using Newtonsoft.Json;
 using System.Collections.Generic;
@@ -13,19 +13,12 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Xml.Serialization;
 using System.Xml.XPath;
-using Utils;
-using Seldevel.ConsoleProtocol;
-using Seldevel.TerminalMetaTile.Protocol;
 using ScreenService;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Converters;
 using MetaUI;
-using SelfHostedWebMigrations.Migrations;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using System.Runtime.CompilerServices;
-using LoginService;
-using MagUIBuilder;
-using metareload;
 
 namespace SelfHostedWebAPI.Services
 {

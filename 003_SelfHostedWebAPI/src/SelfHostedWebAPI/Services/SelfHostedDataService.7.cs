@@ -8,10 +8,12 @@ namespace SelfHostedWebAPI.Services
     using System.Threading.Tasks;
     using Seldevel.Controller;
     using Seldevel.Model;
+    using A;
+    using SummaryRecord = d.SummaryInfo;
 
     public partial class SelfHostedDataService : IWebDataService
     {
-        private async Task AddHostToSummary(string hostQuery, string summaryId)
+        public async Task AddHostToSummary(string hostQuery, string summaryId)
         {
             SessionIdHolder iD = SessionIdHolder.A(hostQuery);
             ICollector collector = await this.GetCollector(iD.A());
@@ -19,7 +21,7 @@ namespace SelfHostedWebAPI.Services
             // A host query without its own number adds the host under number 1.
             summary.AddHost(collector.C(), iD.a() ?? 1);
         }
-        private async Task RemoveHostFromSummary(string hostQuery, string summaryId)
+        public async Task RemoveHostFromSummary(string hostQuery, string summaryId)
         {
             SessionIdHolder iD = SessionIdHolder.A(hostQuery);
             ICollector collector = await this.GetCollector(iD.A());

@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using c;
-using e;
-using F;
 using SharedWebAPI.Models;
 using SharedWebAPI.Services;
 using SharedWebAPI.Wisdom;
+using BandwidthTests;
 using DateTimeRange = Seldevel.Common.DateTimeRange;
 using Seldevel.Model;
 using Seldevel.Controller;
@@ -19,7 +18,8 @@ namespace SelfHostedWebAPI.Services
     {
         public enum UserPermissionType
         {
-            None, ViewOnly, Edit
+            None, ViewOnly, Edit, Add,
+            View = ViewOnly, Confirm = Edit
         };
 
         /// <summary>

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SharedLib;
 using SharedWebAPI;
 using SharedWebAPI.Models;
 using SharedWebAPI.Services;
@@ -17,7 +16,6 @@ using Seldevel.PacketGenerator;
 using Seldevel.Settings;
 using Microsoft.AspNetCore.Identity;
 using MagHubShared;
-using Utils;
 using ScreenService;
 using SelfHostedWebAPI.Identity;
 using Seldevel.Controller;
@@ -37,6 +35,7 @@ namespace SelfHostedWebAPI.Services
         readonly WebInterfaceContext _context;
         readonly CurrentUserService _currentUserService;
         readonly SelfHostedLiveShareAuthenticationHandler _liveShareAuthHandler;
+        readonly SelfHostedAuthService _selfHostedAuthService;
         bool localPingEngineEnabled = false;
 
         public SelfHostedDataService(SelfHostedPingServerService selfHostedPingServerService,
@@ -57,31 +56,12 @@ namespace SelfHostedWebAPI.Services
             _context = serviceProvider.GetService<WebInterfaceContext>();
             _currentUserService = serviceProvider.GetService<CurrentUserService>();
             _liveShareAuthHandler = serviceProvider.GetService<SelfHostedLiveShareAuthenticationHandler>();
+            _selfHostedAuthService = serviceProvider.GetService<SelfHostedAuthService>();
         }
 
         public async Task<DataPointBucketResult> DataPointBuckets(string targetId, DateTime startTime, DateTime endTime, double periodSeconds, bool includeJitter)
         {
-            var id = IDChecker.CheckForValidID(targetId, _selfHostedPingServerService.GetAllSummaries());
-            if (id.ID == null)
-                return null;
-            using (var dataAccessor = _selfHostedPingServerService.GetNewDataAccessor())
-            {
-                await dataAccessor.AttemptConnect();
-                if (dataAccessor.IsConnected == false)
-                    return null;
-                var periodTimeSpan = new TimeSpan((long)(periodSeconds * TimeSpan.TicksPerSecond));
-                if (periodTimeSpan.TotalMilliseconds == 0)
-                    periodTimeSpan = TimeSpan.FromMilliseconds(1);
-                var result = await dataAccessor.DataPointBuckets(id.ID, startTime, endTime, periodTimeSpan, includeJitter);
-                if (result.JitterSeries == null)
-                    result.JitterSeries = SharedLib.Lists.Empty<IDataPointBucket>();
-                var ret = new SharedWebAPI.Models.DataPointBucketResult()
-                {
-                    JitterSeries = result.JitterSeries.Select(ss => new DataPointBucketDTO(ss, result.StartOfSeriesTime, periodTimeSpan)).ToArray(),
-                    PacketLossSeries = result.PacketLossSeries.Select(ss => new DataPointBucketDTO(ss, result.StartOfSeriesTime, periodTimeSpan)).ToArray(),
-                };
-                return ret;
-            }
+            return await GetPing(targetId, startTime, endTime, periodSeconds, includeJitter);
         }
 
         public SharedWebAPI.Models.DisplaySettingsDTO GetDisplaySettings(string configId)
@@ -118,16 +98,7 @@ namespace SelfHostedWebAPI.Services
 
         public async Task<TraceGraphRowsDTO> BuildTraceGraphRowsDTO(IRowUpdateRequest[] requests, string[] columnNames, ListType listType, string uniqueID)
         {
-            if (uniqueID.StartsWith(StringTable.GetString27(), StringComparison.OrdinalIgnoreCase))
-            {
-                return new TraceGraphRowsDTO(new IRowValueResponse[] { }, listType == ListType.HopPreview, uniqueID);
-            }
-            if (listType == ListType.HopPreview)
-            {
-                return await _selfHostedPingServerService.BuildTraceGraphRowsDTOForHopPreview(requests, columnNames, uniqueID);
-            }
-
-            return await _selfHostedPingServerService.BuildTraceGraphRowsDTO(requests, columnNames, uniqueID);
+            return await GetTraceGraphRowsDTO(columnNames, listType, uniqueID, requests);
         }
 
         public ColumnDefDTO[] GetColumnDefs(string uniqueID)
@@ -140,109 +111,18 @@ namespace SelfHostedWebAPI.Services
 
         public async Task TraceFinalHopOnly(string[] ids)
         {
-            await _selfHostedPingServerService.TraceFinalHopOnly(ids);
+            await PauseTrace(ids);
         }
 
 		public async Task ReresolveHost(string ID)
 		{
-			await _selfHostedPingServerService.ReresolveHost(ID);
+			await ResolveHost(ID);
 		}
 
 		public async Task UpdateHostValue(string ID, string key, string value)
 		{
-			await _selfHostedPingServerService.UpdateHostValue(ID, key, value);
+			await EditColumnData(ID, key, value);
 		}
-
-        private async Task<ICollector> CreateCollector(string targetName, string configId, double? traceInterval, long? agentId, byte? persistenceMode = null)
-        {
-            var ipAddress = await ver_provider.ver_interface.VerifyAndStripTargetIfAddress(targetName, c.cS.ICMP);
-            var collector = await _selfHostedPingServerService.CreateCollector(targetName, ipAddress, configId, traceInterval, agentId, persistenceMode);
-            return collector;
-        }
-
-        private async Task<ICollector> CreateCollector(string targetName, IPAddress targetIP, c.TargetInfo targetInfo, string configId, TimeSpan traceIntervalTimeSpan, long? agentId =null)
-        {
-            var collector = await _selfHostedPingServerService.CreateCollector(targetName, targetInfo, configId, traceIntervalTimeSpan, agentId);
-            return collector;
-        }
-
-        public async Task<string> CreateNewTrace(string targetName, string configId, double? traceInterval, long? agentId, byte? persistenceMode = null)
-        {
-            var collector = await CreateCollector(targetName, configId, traceInterval, agentId, persistenceMode);
-
-            // Create summary if none exists
-            var summaries = _selfHostedPingServerService.GetSummaries();
-            using (var dataAccessor = _selfHostedPingServerService.GetNewDataAccessor())
-            {
-                await dataAccessor.AttemptConnect();
-                if (dataAccessor.IsConnected == false)
-                {
-                    throw new ApplicationException("Unable to establish connection with database");
-                }
-
-                if (summaries.Length == 0)
-                {
-                    _selfHostedPingServerService.CreateNewSummary("Default");
-                }
-                
-                var traceIntervalTimeSpan = TimeSpan.FromSeconds(collector.TraceIntervalInSeconds);
-                var tgt = await dataAccessor.TargetForCollector(collector);
-                _selfHostedPingServerService.AddTargetToSummary(tgt, collector.SummaryUniqueID, traceIntervalTimeSpan);
-
-                var remoteAgentInfo = await _selfHostedPingServerService.RemoteAgentInfoForBlacklistChecking(agentId);
-
-                if (remoteAgentInfo != null)
-                {
-                    await _selfHostedPingServerService.UpdateIsBlacklistedForTrace(targetName, remoteAgentInfo);
-                }
-
-                return ID.For(collector.WebSummaryUniqueID).For(collector.WebSessionUniqueID);
-            }
-        }
-
-        public async Task<string> ResetAndRestart(string sessionId)
-        {
-            bool isShareSession = sessionId != null && (sessionId.StartsWith(S.p.P().n(), StringComparison.OrdinalIgnoreCase) || sessionId.StartsWith(S.p.P().d(), StringComparison.OrdinalIgnoreCase));
-
-            if (sessionId != null && isShareSession == false)
-            {
-                var collector = await _selfHostedPingServerService.GetCollectorBySessionID(sessionId);
-                if (collector.IsLive)
-                {
-                    throw new InvalidOperationException("Can't reset a trace that is currently running");
-                }
-
-                if (collector.PacketGenConfig == null)
-                {
-                    throw new InvalidOperationException("Can't reset trace because PacketGenConfig is null");
-                }
-            }
-
-            var parts = ID.CheckForValidID(sessionId);
-
-            var newCollector = await ResetAndRestart(parts);
-
-            if (parts.ID != null)
-            {
-                if (sessionId.Contains(S.p.P().d()))
-                { 
-                    parts.ID = parts.ID.Replace(S.p.P().d(), S.p.P().n());
-                }
-                else if (sessionId.Contains(S.p.P().n()) == false)
-                {
-                    parts.ID = S.p.P().n() + parts.ID;
-                }
-            }
-
-            var restartID = ID.For(newCollector.WebSummaryUniqueID).For(newCollector.WebSessionUniqueID);
-
-           if (isShareSession == false)
-            {
-                _eventBroadcastingService.BroadcastReset(sessionId, restartID, newCollector.TargetName, null, null, await _liveShareAuthHandler.DisabledUntil());
-            }
-
-            return restartID;
-        }
 
         private async Task<UserPermissionType> UserPermission(ICollector collector)
         {
@@ -250,55 +130,6 @@ namespace SelfHostedWebAPI.Services
             var idsOfSummariesUserCanView = user.IDsOfSummaries.ToStringBatched();
 
             return await _userManager.SweBA(user, idsOfSummariesUserCanView, idsOfSummariesUserCanView);
-        }
-
-        private async Task<ICollector> ResetAndRestart(string[] idParts)
-        {
-            var summaryId = idParts.Length > 1 ? idParts[0] : null;
-            var sessionId = idParts.Length > 1 ? idParts[1] : idParts[0];
-
-            if (sessionId?.StartsWith(S.p.P().n(), StringComparison.OrdinalIgnoreCase) == true ||
-                sessionId?.StartsWith(S.p.P().d(), StringComparison.OrdinalIgnoreCase) == true)
-            {
-                var tuple = sessionId.Split(new char[] { '_' }, 2);
-
-                sessionId = tuple[1];
-
-				var newCollectorFromSharePage = await _selfHostedPingServerService.ResumeTrace(sessionId);
-
-                var summaryFromSharePage = newCollectorFromSharePage.DBSummaryIDs
-                    .Select(i => _selfHostedPingServerService.GetAllSummaries().Where(j => j.ID == i).FirstOrDefault()).ToArray();
-
-                var shouldRun = await _liveShareAuthHandler.ShouldRun(summaryFromSharePage, null);
-
-                if (shouldRun)
-                {
-                    await _selfHostedPingServerService.InternalResumeTrace(newCollectorFromSharePage);
-                }
-
-                ResetAndRestartForSummary(new string[] { sessionId }, newCollectorFromSharePage.WebSummaryUniqueID);
-
-                return newCollectorFromSharePage;
-            }
-
-            var collector = _selfHostedPingServerService.AllCollectors.FirstOrDefault(c => c.UniqueSessionIDMatchQuery(sessionId));
-
-            byte? persistenceMode = null;
-            if (collector.PacketGenConfig != null && collector.PacketGenConfig.ShouldPerformPersist == false)
-            {
-                persistenceMode = collector.PacketGenConfig.PersistenceBitwiseEncoding;
-            }
-
-            var newCollector = await CreateCollector(collector.OriginalTargetEntered, null, collector.TraceIntervalOverrideInSeconds, null, persistenceMode);
-
-            ResetAndRestartForSummary(new string[] { sessionId }, newCollector.WebSummaryUniqueID);
-
-            if (summaryId != null)
-            {
-                await AddToSummary(summaryId, newCollector.WebSessionUniqueID);
-            }
-
-            return newCollector;
         }
 
         public async Task ResetAndRestartForSummary(string[] sessionIds, string summaryId)
@@ -328,7 +159,7 @@ namespace SelfHostedWebAPI.Services
             }
             else if (permissions == UserPermissionType.Add)
             {
-                await _selfHostedPingServerService.AddTarget(ID.For(summaryCollector.WebSummaryUniqueID), string.Join(" ", sessionIds));
+                await _selfHostedPingServerService.AddTarget(ID.For(summaryId), string.Join(" ", sessionIds));
             }
         }
 
@@ -369,23 +200,6 @@ namespace SelfHostedWebAPI.Services
             return _selfHostedPingServerService.FindSummaryByUniqueID(pingServerUniqueId);
         }
 
-        private async Task<ICollector> GetCollector(string sessionID)
-        {
-            var uniqueID = ID.CheckForValidID(sessionID);
-
-            if (uniqueID.ID.StartsWith(S.p.W().d(), StringComparison.OrdinalIgnoreCase))
-            {
-                // If no summaryid prefix, find live session directly
-                return await GetCollectorBySessionId(uniqueID.ID);
-            }
-            else
-            {
-                // If summaryid prefix, find the first live session in that summary
-                var summary = GetPingServerSummary(uniqueID.ID);
-                return summary.CollectorsValid.First().Collector;
-            }
-        }
-
         public async Task<SentinelDTO[]> GetAgentsListWithDetails()
         {
             var webClients = await _selfHostedPingServerService.GetSentinels(false);
@@ -404,16 +218,9 @@ namespace SelfHostedWebAPI.Services
 			return _selfHostedPingServerService.DeleteSentinel(sentinelId, shouldUninstall);
 		}
 
-        public async Task ForceReconnect(string sentinelId)
-        {
-            var newSentinelConnection = await _selfHostedPingServerService.ForceSentinelReconnect(sentinelId);
-
-            _ = Task.Run(() => newSentinelConnection.ConnectAndPerformInitialAuthentication(true));
-        }
-
         public async Task<string> AgentDownloadLink(string agentId)
         {
-            return await _selfHostedPingServerService.GetClientDownloadLink();
+            return await GetAgentDownloadLink(agentId);
         }
 
         public bool GetDisplayCloudConnectPage()
@@ -423,7 +230,7 @@ namespace SelfHostedWebAPI.Services
 
         public async Task UpdateSentinelName(string sentinelUniqueID, string newName)
         {
-            await _selfHostedPingServerService.UpdateSentinelName(sentinelUniqueID, newName);
+            await RenameSentinel(sentinelUniqueID, newName);
         }
 
         public void SendSupportTicket(string name, string email, string problemStatement, string webClientLog)
@@ -433,9 +240,7 @@ namespace SelfHostedWebAPI.Services
 
         public async Task<CloudConnectEntitlementAndUsage> GetCloudConnectEntitlement()
         {
-            var entitlement = await _selfHostedPingServerService.GetCloudConnectEntitlement();
-            var result = new CloudConnectEntitlementAndUsage(entitlement);
-            return result;
+            return await GetEntitlementUsage();
         }
 
         public void RequestSentinelSupportTicket(long sentinelID, string name, string email, string problem, string log)
@@ -445,22 +250,9 @@ namespace SelfHostedWebAPI.Services
             _selfHostedPingServerService.SendSentinelSupportTicketMessage(sentinelID);
         }
 
-        public async Task<WebSessionSnapshot[]> GetSessionsList()
-        {
-            var snapshots = await _selfHostedPingServerService.GetSessionsList();
-            return snapshots.Select(sessionData => new WebSessionSnapshot(sessionData)).ToArray();
-        }
-
         public Task<long> GetSampleCountForSession(string sessionID, int pingServerId)
         {
             return _selfHostedPingServerService.GetSampleCountForSession(sessionID);
-        }
-
-        public async Task PerformSessionListCommand(SessionListCommand command)
-        {
-            _ = Log.P(_logger, 2, "PSSL", "Perform command Start");
-            var userAccessFilter = await _userManager.GetUserAccessFilter(_currentUserService.CurrentUser);
-            _ = await _selfHostedPingServerService.PerformSessionListCommand(command.ListCommand, (sessionID, idsOfSummaries) => userAccessFilter.HasAccess(idsOfSummaries));
         }
 
         public string GetDefaultConfigID()
@@ -475,21 +267,7 @@ namespace SelfHostedWebAPI.Services
 
         public async Task<SummaryDTO> GetSummary(string summaryId)
         {
-            var user = _currentUserService.CurrentUser;
-            var id = summaryId?.Replace(StringTable.GetString27(), string.Empty);
-            var pingServerSummary = GetSummariesForUser(user).FirstOrDefault(t => t.ID == id);
-            if (pingServerSummary == null)
-            {
-                return null;
-            }
-            
-            var userPermissionTask = _userManager.SweBA(user, pingServerSummary.ID, pingServerSummary.ID);
-            var summarySessions = pingServerSummary.CollectorsValid.Select(t => t.Collector);
-
-            await userPermissionTask;
-            bool isUserSharedOrSystemAdmin = userPermissionTask.Result != UserPermissionType.None;
-
-            return new SummaryDTO(pingServerSummary, summarySessions, isUserSharedOrSystemAdmin);
+            return await FindSummary(summaryId);
         }
 
         public ScreenDTO LoadSettingsPage(string screenName, string empty)
@@ -519,75 +297,33 @@ namespace SelfHostedWebAPI.Services
 
         public async Task<ScreenService.IScreenResponse> GetPage(string screenName, string requestParams, string workingState, string editableSettings)
         {
-            var response = _selfHostedPingServerService.ResolveScreens(screenName, requestParams, workingState, editableSettings);
-            var yitest = await response;
-
-            return yitest;
+            return await ((IWebDataService)this).GetScreen(screenName, requestParams, workingState, editableSettings);
         }
 
 
         public async Task<SummaryDTO> NewSummary(string name)
         {
-            ISummary summaryEntity = _selfHostedPingServerService.CreateNewSummary(name);
-            return new SummaryDTO(summaryEntity, new ICollector[] { });
-        }
-
-        public async Task AddHostToSummary(string hostQuery, string summaryId)
-        {
-            var ids = ID.CheckForValidID(summaryId);
-     
-            await _selfHostedPingServerService.AddTarget(ids.ID, hostQuery);
-        }
-
-        public async Task RemoveHostFromSummary(string hostQuery, string summaryId)
-        {
-            var ids = ID.CheckForValidID(summaryId);
-            await _selfHostedPingServerService.RemoveTarget(hostQuery, ids.ID);
-        }
-
-        public async Task RenameSummary(string webSummaryId, string newName)
-        {
-            var serverSummaryId = webSummaryId.Substring(4); // Remove WEB_
-            await _selfHostedPingServerService.RenameSummary(serverSummaryId, newName);
+            return await ((IWebDataService)this).GetSummaryByName(name);
         }
 
         public async Task CloseSummary(string webSummaryId)
         {
-            var serverSummaryId = webSummaryId.Substring(4); // Remove WEB_
-            await _selfHostedPingServerService.CloseSummary(serverSummaryId);
+            await DeleteSummary(webSummaryId);
         }
 
         public async Task CloseSession(string webId)
         {
-            var webSessionId = webId.Substring(4); // Remove WEB_
-            var webSessionCollector = await _selfHostedPingServerService.GetCollectorBySessionID(webSessionId);
-
-            await _selfHostedPingServerService.CloseSession(new[] { webSessionCollector.UniqueSessionID });
-
-            await _eventBroadcastingService.BroadcastClosure(webSessionId, webSessionCollector.TargetName, webSessionCollector.DBSummaryIDs);
+            await DeletePingServerCollector(webId);
         }
 
         public async Task UpdateConfigForCollector(string webId, string configId)
         {
-            var webSessionId = webId.Substring(4); // Remove WEB_
-            var webSessionCollector = await _selfHostedPingServerService.GetCollectorBySessionID(webSessionId);
-            await _selfHostedPingServerService.UpdateConfigForCollector(webSessionCollector, configId);
+            await SetCollectorConfiguration(webId, configId);
         }
 
         public async Task UpdateTraceIntervalForCollector(string webId, TimeSpan newTraceInterval)
         {
-            var webSessionId = webId.Substring(4); // Remove WEB_
-            var webSessionCollector = await _selfHostedPingServerService.GetCollectorBySessionID(webSessionId);
-            await _selfHostedPingServerService.UpdateTraceIntervalForCollector(webSessionCollector, newTraceInterval);
-        }
-
-        public async Task<List<SummaryDTO>> GetSummaries()
-        {
-            var user = _currentUserService.CurrentUser;
-            var userAccessFilter = await _userManager.GetUserAccessFilter(user);
-            var pingServerSummaries = await _selfHostedPingServerService.GetSummaries(userAccessFilter.HasAccess);
-            var summaryDTOs = pingServerSummaries.Select(t => new SummaryDTO(t, t.CollectorsValid.Select(ss => ss.Collector)));
-            return summaryDTOs.ToList();
+            await SetCollectorTraceInterval(webId, newTraceInterval);
         }
 
         public string[] GetTraceHistory()
@@ -621,20 +357,13 @@ namespace SelfHostedWebAPI.Services
             return _selfHostedPingServerService.GetNetworkInterfaces();
         }
 
-        public async Task PauseCollector(string webId)
-        {
-            var parts = ID.CheckForValidID(webId);
-            await _selfHostedPingServerService.Pause(parts.ID);
-        }
-
         public async Task ResumeCollector(string webId)
         {
-            var parts = ID.CheckForValidID(webId);
-            await _selfHostedPingServerService.ResumeCollector(parts.ID);
+            await StartCollector(webId);
         }
 
 
-        public Task<int> AddFeedback(F.Feedback newFeedback)
+        public Task<int> AddFeedback(FeedbackDTO newFeedback)
         {
             throw new NotImplementedException(StringTable.GetString28());
         }
@@ -642,16 +371,12 @@ namespace SelfHostedWebAPI.Services
 
         public async Task<byte[]> GetPP2Data(string sessionID, DateTime beginRange, DateTime endRange, int MaxSampleCount)
         {
-            return await _selfHostedPingServerService.GetPP2Data(sessionID, beginRange, endRange, MaxSampleCount);
+            return await GetTracePP2(sessionID, beginRange, endRange, MaxSampleCount);
         }
 
         public async Task<string> ImportPP2File(string summaryId, byte[] fileBytes)
         {
-            var plvSessionId = await _selfHostedPingServerService.ImportPP2File(summaryId, fileBytes);
-
-            var targetId = ID.For(B.Bigfoot_Assailed_Borrower.n()).For(plvSessionId);
-
-            return targetId;
+            return await CreatePingServerCollector(summaryId, fileBytes);
         }
     }
 }

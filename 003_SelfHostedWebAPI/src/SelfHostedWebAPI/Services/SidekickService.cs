@@ -1,11 +1,10 @@
+using System;
 using System.Net.Http;
+using System.Threading.Tasks;
 using NGraphics;
-using CoreLib;
 using Newtonsoft.Json;
 using Microsoft.AspNetCore.Hosting;
-using Utils;
 using ScreenResources;
-using static Utils.Utils;
 
 namespace SelfHostedWebAPI.Services
 {
@@ -24,5 +23,30 @@ namespace SelfHostedWebAPI.Services
     DiscoveringTargets,
     Running,
     Done
+  }
+
+  /// <summary>
+  /// Where the background helper is.
+  /// </summary>
+  public class SidekickState {
+    public SidekickStage Stage { get; set; }
+  }
+
+  /// <summary>
+  /// The background helper that finds targets to trace; it is not set up here, so it stays
+  /// disabled.
+  /// </summary>
+  public class SidekickService {
+    public Task<SidekickState> GetCurrentState() {
+      return Task.FromResult( new SidekickState { Stage = SidekickStage.Disabled } );
+    }
+
+    public void StartSidekick() {
+      throw new NotImplementedException();
+    }
+
+    public Task<SidekickTargetExport[]> GetExportUrls() {
+      return Task.FromResult( new SidekickTargetExport[0] );
+    }
   }
 }

@@ -12,8 +12,8 @@ namespace SharedWebAPI.Models {
         public string User { get; set; }
         public string SessionWebID { get; set; }
         public string DataPath { get; set; }
-        public DateTime? StartTime { get; set; }
-        public DateTime? EndTime { get; set; }
+        public DateTime StartTime { get; set; }
+        public DateTime EndTime { get; set; }
         public bool Locked { get; set; }
         public string Role { get; set; }
         public string Type { get; set; }

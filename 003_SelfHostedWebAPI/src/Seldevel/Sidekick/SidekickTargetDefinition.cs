@@ -1,0 +1,9 @@
+namespace Seldevel.Sidekick
+{
+    /// <summary>
+    /// A target the background helper found.
+    /// </summary>
+    public class SidekickTargetDefinition
+    {
+    }
+}

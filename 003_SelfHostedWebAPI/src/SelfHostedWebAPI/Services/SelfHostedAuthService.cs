@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using SelfHostedWebMigrations.Models;
+using SharedWebAPI.Models;
+using SharedWebAPI.Services;
+using Seldevel.Model;
+
+namespace SelfHostedWebAPI.Services
+{
+    /// <summary>
+    /// The sessions' comments, kept in the web program's database; every change is told to the
+    /// clients registered for the session's comments.
+    /// </summary>
+    public class SelfHostedAuthService
+    {
+        readonly WebInterfaceContext _context;
+        readonly SelfHostedEventBroadcastingService _broadcaster;
+
+        public SelfHostedAuthService(WebInterfaceContext context, SelfHostedEventBroadcastingService broadcaster)
+        {
+            _context = context;
+            _broadcaster = broadcaster;
+        }
+
+        /// <summary>
+        /// Stores the comment under the session; a given time replaces its creation time.
+        /// </summary>
+        public async Task AppendSessionComment(string sessionWebId, Comment comment, DateTime? at)
+        {
+            comment.SessionWebID = SessionIdHolder.A(sessionWebId).CollectorId;
+            if (at.HasValue)
+                comment.CreatedAt = at.Value;
+            _context.Comments.Add(comment);
+            await _context.SaveChangesAsync();
+            Changed(comment, CommentAction.Insert);
+        }
+
+        public async Task DeleteSessionComment(string sessionWebId, long commentId)
+        {
+            var comment = await Find(sessionWebId, commentId);
+            _context.Comments.Remove(comment);
+            await _context.SaveChangesAsync();
+            Changed(comment, CommentAction.Delete);
+        }
+
+        /// <summary>
+        /// Changes the comment's kind, span and text; it is marked edited at the time given, or now.
+        /// </summary>
+        public async Task EditSessionComment(string sessionWebId, long commentId, string type, string role, DateTime startTime, DateTime endTime, string text, DateTime? at)
+        {
+            var comment = await Find(sessionWebId, commentId);
+            comment.Type = type;
+            comment.Role = role;
+            comment.StartTime = startTime;
+            comment.EndTime = endTime;
+            comment.Text = text;
+            comment.EditedAt = at ?? DateTime.Now;
+            await _context.SaveChangesAsync();
+            Changed(comment, CommentAction.Update);
+        }
+
+        public async Task<IEnumerable<SessionComment>> GetSessionComments(string sessionWebId)
+        {
+            var sessionId = SessionIdHolder.A(sessionWebId).CollectorId;
+            var comments = await _context.Comments.Where(c => c.SessionWebID == sessionId).OrderBy(c => c.CommentID).ToListAsync();
+            return comments.Select(c => new SessionComment(c)).ToList();
+        }
+
+        async Task<Comment> Find(string sessionWebId, long commentId)
+        {
+            var sessionId = SessionIdHolder.A(sessionWebId).CollectorId;
+            var comment = await _context.Comments.FirstOrDefaultAsync(c => c.CommentID == commentId && c.SessionWebID == sessionId);
+            if (comment == null)
+                throw new NotFoundException("No comment " + commentId + " on session " + sessionWebId);
+            return comment;
+        }
+
+        void Changed(Comment comment, CommentAction action)
+        {
+            _broadcaster.CommentChanged(new SessionIdHolder(comment.SessionWebID), comment.StartTime, action.ToString());
+        }
+    }
+
+    /// <summary>
+    /// A stored comment as the data service reads it.
+    /// </summary>
+    public class SessionComment
+    {
+        readonly Comment _comment;
+
+        public SessionComment(Comment comment)
+        {
+            _comment = comment;
+        }
+
+        public long ID => _comment.CommentID;
+        public DateTime B() => _comment.CreatedAt;
+        public string F() => _comment.CreatedBy;
+        public string G() => _comment.DataPath;
+        public string I() => _comment.Type;
+        public DateTime J() => _comment.StartTime;
+        public DateTime K() => _comment.EndTime;
+        public string L() => _comment.Role;
+        public bool M() => _comment.Locked;
+        public string N() => _comment.Text;
+        public DateTime? O() => _comment.EditedAt;
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using Seldevel.Controller;
+using SharedWebAPI.Services;
+
+namespace SelfHostedWebAPI.Services
+{
+    /// <summary>
+    /// What the summary list shows of an engine summary; the summary of all running traces can't
+    /// be deleted.
+    /// </summary>
+    public class SummaryDetails : ISummaryDetails
+    {
+        readonly ISummary _summary;
+
+        public SummaryDetails(ISummary summary)
+        {
+            _summary = summary;
+        }
+
+        public string UniqueID => _summary.B();
+
+        public string Name => _summary.C();
+
+        public bool Deletable => !_summary.a();
+
+        public bool IsAllTargets => _summary.a();
+
+        public IEnumerable<ISummaryItem> Hosts => _summary.A();
+    }
+}

@@ -1,0 +1,24 @@
+using Seldevel.Controller;
+using SharedWebAPI.Models;
+
+namespace SelfHostedWebAPI.Services
+{
+    public static class WebIdExtensions
+    {
+        extension(ICollector collector)
+        {
+            /// <summary>
+            /// The session's web id, the one the web pages find the session by.
+            /// </summary>
+            public string WebSessionUniqueID => collector.B();
+        }
+
+        extension(ApplicationUser user)
+        {
+            /// <summary>
+            /// The id the web pages know the user by: the stored user's id.
+            /// </summary>
+            public string WebID => user.Id;
+        }
+    }
+}
