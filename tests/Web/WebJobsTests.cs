@@ -81,10 +81,11 @@ namespace Tests.Web
             await using var hub = await app.Hub();
             var hubId = await hub.InvokeAsync<string>("StartTrace", "127.0.0.1", null, 200, null);
             await hub.InvokeAsync("TraceFinalHopOnly", new[] { hubId });
-            Assert.True(app.Collector(hubId).A());
+            var hubCollector = app.Collector(hubId);
+            Assert.True(hubCollector.A());
             var restarted = await hub.InvokeAsync<string>("ResetAndRestart", hubId);
-            Assert.Equal(CollectorStatus.Closed, app.Collector(hubId).GetStatus());
-            Assert.True(app.Collector(restarted).A());
+            Assert.Equal(CollectorStatus.Closed, hubCollector.GetStatus());
+            Assert.Equal(CollectorStatus.Running, app.Collector(restarted).GetStatus());
         }
 
         [Fact]
@@ -113,8 +114,9 @@ namespace Tests.Web
             await hub.InvokeAsync("AddToSummary", hubSummary, id);
             var summaryOfEngine = app.Engine.FindSummaryByUniqueID(A.IdCodec.A(hubSummary.Substring(StringTable.GetString27().Length)));
             Assert.Single(summaryOfEngine.A());
+            var collector = app.Collector(id);
             await hub.InvokeAsync("ResetAndRestartForSummary", new[] { id }, hubSummary);
-            Assert.Equal(CollectorStatus.Closed, app.Collector(id).GetStatus());
+            Assert.Equal(CollectorStatus.Closed, collector.GetStatus());
         }
 
         [Fact]
