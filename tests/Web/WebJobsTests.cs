@@ -131,6 +131,10 @@ namespace Tests.Web
             Assert.Contains(P(buckets, "Points").EnumerateArray(), b => P(b, "LatencyCount").GetInt32() > 0);
             Assert.NotEmpty((await app.GetJson($"/api/data/ColumnDefs?uniqueID={id}")).EnumerateArray());
             Assert.Contains("127.0.0.1", await app.Get("/api/data/GetDefaultTraceHistory"));
+            var httpRows = await app.GetJson($"/api/data/TraceGraphRows?requests[0].ID={Uri.EscapeDataString(Host(id))}&requests[0].Start={WebApp.Q(start)}&requests[0].End={WebApp.Q(end)}&listType=1&uniqueID={id}");
+            var row = Assert.Single(P(httpRows, "Rows").EnumerateArray());
+            Assert.Equal("127.0.0.1", P(P(row, "Values"), "IPAddress").GetString());
+            Assert.True(P(P(row, "Values"), "Count").GetDouble() > 0);
 
             await using var hub = await app.Hub();
             var rows = await hub.InvokeAsync<JsonElement>("TraceGraphRows", new[] { new { ID = Host(id), Start = start, End = end } }, new string[0], 1, id);
@@ -272,6 +276,7 @@ namespace Tests.Web
             Assert.Equal((HttpStatusCode.InternalServerError, StringTable.GetString109() + "nope" + StringTable.GetString42()), await app.Send(HttpMethod.Get, "/cmd/stoptrace?ID=nope"));
             Assert.Equal((HttpStatusCode.InternalServerError, StringTable.GetString96() + "nope" + StringTable.GetString42()), await app.Send(HttpMethod.Get, "/cmd/resettrace?ID=nope"));
             Assert.Equal((HttpStatusCode.InternalServerError, StringTable.GetString79()), await app.Send(HttpMethod.Get, "/api/data/DataPointBuckets?targetId=nope&periodSeconds=1"));
+            Assert.Equal((HttpStatusCode.InternalServerError, StringTable.GetString91() + "0.0.0.0" + StringTable.GetString92()), await app.Send(HttpMethod.Get, "/cmd/newtarget?target=0.0.0.0"));
             Assert.Equal(HttpStatusCode.NotFound, (await app.Send(HttpMethod.Get, "/cmd/renamesummary?name=x&ID=" + StringTable.GetString27() + "bm9uZQ")).Status);
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using SharedWebAPI.Models;
 
@@ -15,7 +16,31 @@ namespace SelfHostedWebAPI
         {
             if (context.Metadata.ModelType != typeof(IRowUpdateRequest))
                 return null;
-            return context.CreateBinder(context.MetadataProvider.GetMetadataForType(typeof(TargetHostDTO)));
+            var metadata = context.MetadataProvider.GetMetadataForType(typeof(TargetHostDTO));
+            return new RowUpdateRequestBinder(context.CreateBinder(metadata), metadata);
+        }
+    }
+
+    class RowUpdateRequestBinder : IModelBinder
+    {
+        readonly IModelBinder _binder;
+        readonly ModelMetadata _metadata;
+
+        public RowUpdateRequestBinder(IModelBinder binder, ModelMetadata metadata)
+        {
+            _binder = binder;
+            _metadata = metadata;
+        }
+
+        public async Task BindModelAsync(ModelBindingContext bindingContext)
+        {
+            ModelBindingResult result;
+            using (bindingContext.EnterNestedScope(_metadata, bindingContext.FieldName, bindingContext.ModelName, null))
+            {
+                await _binder.BindModelAsync(bindingContext);
+                result = bindingContext.Result;
+            }
+            bindingContext.Result = result;
         }
     }
 
