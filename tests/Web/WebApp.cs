@@ -85,7 +85,7 @@ namespace Tests.Web
                     o.HttpMessageHandlerFactory = _ => Server.CreateHandler();
                     o.Transports = HttpTransportType.LongPolling;
                 })
-                .AddJsonProtocol(o => o.PayloadSerializerOptions.IncludeFields = true)
+                .AddJsonProtocol(o => { o.PayloadSerializerOptions.IncludeFields = true; o.PayloadSerializerOptions.NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals; })
                 .Build();
             await hub.StartAsync();
             return hub;

@@ -66,12 +66,13 @@ namespace SelfHostedWebAPI
         }
 
         /// <summary>
-        /// The DTOs keep their data in public fields, and the row requests arrive as their one
-        /// implementation.
+        /// The DTOs keep their data in public fields, the insights' statistics can be NaN or
+        /// infinite, and the row requests arrive as their one implementation.
         /// </summary>
         static void Configure(JsonSerializerOptions options)
         {
             options.IncludeFields = true;
+            options.NumberHandling |= JsonNumberHandling.AllowNamedFloatingPointLiterals;
             options.Converters.Add(new RowUpdateRequestConverter());
         }
 
