@@ -137,7 +137,7 @@ namespace Tests.Web
             Assert.True(P(P(row, "Values"), "Count").GetDouble() > 0);
 
             await using var hub = await app.Hub();
-            var rows = await hub.InvokeAsync<JsonElement>("TraceGraphRows", new[] { new { ID = Host(id), Start = start, End = end } }, new string[0], 1, id);
+            var rows = await hub.InvokeAsync<JsonElement>("TraceGraphRows", new[] { new { ID = "", Start = start, End = end } }, new string[0], 1, id);
             Assert.Single(P(rows, "Rows").EnumerateArray());
             Assert.NotEmpty((await hub.InvokeAsync<JsonElement[]>("ColumnDefs", id)));
             var display = await hub.InvokeAsync<JsonElement>("DisplaySettings", (string)null);

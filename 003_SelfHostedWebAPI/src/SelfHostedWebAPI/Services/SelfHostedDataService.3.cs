@@ -142,7 +142,7 @@ namespace SelfHostedWebAPI.Services
                     // result gives no rows rather than an error.
                     int[] hosts = target.GetTraceStats(end, end, new int[0])?.A() ?? new int[0];
 
-                    requests = hosts.Select(x => new TargetHostDTO(x, start, end) as IRowUpdateRequest).ToArray();
+                    requests = hosts.Select(x => new TargetHostDTO(target, x, start, end) as IRowUpdateRequest).ToArray();
                 }
 
             }

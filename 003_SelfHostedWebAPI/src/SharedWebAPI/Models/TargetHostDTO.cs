@@ -27,9 +27,9 @@ namespace SharedWebAPI.Models
             End = end;
         }
 
-        public TargetHostDTO(int hostId, DateTime start, DateTime end)
+        public TargetHostDTO(ICollector target, int hostId, DateTime start, DateTime end)
         {
-            ID = hostId.ToString();
+            ID = new SessionIdHolder(target.B(), hostId).ToSessionWebId();
             Start = start;
             End = end;
         }
