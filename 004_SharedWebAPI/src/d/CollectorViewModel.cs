@@ -28,5 +28,14 @@ namespace d
         public SummaryInfo(ISummary summary) : base(summary)
         {
         }
+
+        /// <summary>
+        /// Adds a collector's host to the summary.
+        /// </summary>
+        public System.Threading.Tasks.Task A(string collectorID, int hostID)
+        {
+            _Summary.AddHost(collectorID, hostID);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
     }
 }

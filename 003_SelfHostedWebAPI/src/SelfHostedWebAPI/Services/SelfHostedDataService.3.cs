@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using SharedWebAPI.Models;
 using StringStore;
 using Seldevel;
+using A;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Persistence;
@@ -141,7 +142,7 @@ namespace SelfHostedWebAPI.Services
                     // result gives no rows rather than an error.
                     int[] hosts = target.GetTraceStats(end, end, new int[0])?.A() ?? new int[0];
 
-                    requests = hosts.Select(x => new TargetHostDTO(x, start, end) as IRowUpdateRequest).ToArray();
+                    requests = hosts.Select(x => new TargetHostDTO(target, x, start, end) as IRowUpdateRequest).ToArray();
                 }
 
             }
