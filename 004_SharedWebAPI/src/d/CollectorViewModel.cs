@@ -29,13 +29,5 @@ namespace d
         {
         }
 
-        /// <summary>
-        /// Adds a collector's host to the summary.
-        /// </summary>
-        public System.Threading.Tasks.Task A(string collectorID, int hostID)
-        {
-            _Summary.AddHost(collectorID, hostID);
-            return System.Threading.Tasks.Task.CompletedTask;
-        }
     }
 }

@@ -15,14 +15,10 @@ namespace SharedWebAPI.Models {
     }
 
     /// <summary>
-    /// One host's row: the host, its column values by column name, and the trace it belongs to.
+    /// One host's row: its column values by column name, and the trace it belongs to.
     /// </summary>
     public class TraceGraphRowDTO {
         public string ID { get; set; }
-        public int HostID { get; set; }
-        public int HopNumber { get; set; }
-        public string Name { get; set; }
-        public string IPAddress { get; set; }
         public bool Editable { get; set; }
         public DateTime Start { get; set; }
         public DateTime End { get; set; }
@@ -31,7 +27,7 @@ namespace SharedWebAPI.Models {
         public double TraceInterval { get; set; }
         public bool IsRunning { get; set; }
         public string SentinelId { get; set; }
-        public Dictionary<string, double?> Values { get; set; } = new Dictionary<string, double?>();
+        public Dictionary<string, object> Values { get; set; } = new Dictionary<string, object>();
     }
 
     /// <summary>
