@@ -3,10 +3,10 @@ namespace SelfHostedWebAPI.Identity
     public static class Consts
     {
         /// <summary>
-        /// The authentication type of a browser signed in by a LiveShare link's cookie; it must
-        /// equal the AuthenticationType of the LiveShare handler's identity.
+        /// The authentication type of a browser signed in by a LiveShare link's cookie: the
+        /// AuthenticationType of the LiveShare handler's identity.
         /// </summary>
-        public const string SharedAccessAuthentication = "LiveShare";
+        public static readonly string SharedAccessAuthentication = StringStore.StringTable.GetString0();
 
         /// <summary>
         /// The authentication type of a caller let in without signing in (sign-in not required);

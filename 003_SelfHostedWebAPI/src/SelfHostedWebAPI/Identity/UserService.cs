@@ -62,9 +62,9 @@ namespace SelfHostedWebAPI.Identity
         /// </summary>
         public async Task<IEnumerable<UserDTO>> GetUsers(string filter)
         {
-            var users = await _userManager.Users.OrderBy(u => u.UserName).ToListAsync();
+            var users = await _userManager.Users.ToListAsync();
             var list = new List<UserDTO>();
-            foreach (var user in users.Where(u => Matches(u, filter)))
+            foreach (var user in users.Where(u => Matches(u, filter)).OrderBy(u => u.UserName, StringComparer.OrdinalIgnoreCase))
                 list.Add(await ToDTO(user));
             return list;
         }

@@ -23,7 +23,9 @@ namespace SharedWebAPI.Services
 
     class LiveShareIdentity : IIdentity
     {
-        public string AuthenticationType => "LiveShare";
+        // The data service tells a LiveShare browser by this type (StringTable.GetString0), so the
+        // two share one key.
+        public string AuthenticationType => StringTable.GetString0();
         public string Name => "LiveShare";
         public bool IsAuthenticated { get; set; } = false;
     }
