@@ -13,7 +13,7 @@ namespace Seldevel.ViewModel
     /// <summary>
     /// The server's settings as one MetaSettings tree: DefaultConfigID, and under Configurations
     /// one group per named configuration (by its ID). Load reads them from the storage, the tree
-    /// is edited in place, and Save writes it back.
+    /// is edited in place, and Save writes it back and gives the server its default configuration.
     /// </summary>
     public class SettingsViewModel
     {
@@ -88,6 +88,8 @@ namespace Seldevel.ViewModel
 
             _storage.SaveServerSettings(server);
             _storage.SaveClientSettings(client);
+            if (_server != null)
+                _server.DefaultConfigID = server.DefaultConfigID;
         }
 
         /// <summary>
