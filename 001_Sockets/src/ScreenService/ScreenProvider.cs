@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Text.Json;
-using System.Threading.Tasks;
 using MetaUI;
 using Seldevel.Settings;
 
@@ -51,29 +49,6 @@ namespace ScreenService
                     values[pair.Key] = pair.Value;
             }
             return Render(req.Page, meta, settings.Root, null, values);
-        }
-
-        /// <summary>
-        /// GetPage for a request whose parts arrive as JSON text.
-        /// </summary>
-        public Task<IScreenResponse> ResolveScreens(string screenName, string requestParams, string workingState, string editableSettings)
-        {
-            return Task.FromResult(GetPage(new ScreenRequest
-            {
-                Page = screenName,
-                RequestParams = ParseValues(requestParams),
-                WorkingStateData = ParseValues(workingState),
-                EditableSettings = string.IsNullOrEmpty(editableSettings) ? null : MetaSettings.Deserialize(editableSettings),
-                ClientPlatform = "web",
-            }));
-        }
-
-        static IDictionary<string, object> ParseValues(string json)
-        {
-            if (string.IsNullOrEmpty(json))
-                return null;
-            return JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(json)
-                .ToDictionary(p => p.Key, p => (object)(p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString() : p.Value.GetRawText()));
         }
 
         static IScreenResponse Render(string screenName, IMetaStuff meta, MetaSetting root, string rootPath, IDictionary<string, object> values)
