@@ -1,6 +1,3 @@
-using Seldevel.Licensing;
-using Seldevel.PacketGenerator;
-
 namespace SharedWebAPI.Models {
     /// <summary>
     /// A packet type that a configuration can send, as the settings page lists it.
@@ -8,8 +5,8 @@ namespace SharedWebAPI.Models {
     public class PacketGenInfoDTO {
         public string ID { get; set; }
         public string Name { get; set; }
-        public GenericPacketType GenericPacketType { get; set; }
-        public LicenseStatusMode RequiredLicenseMode { get; set; }
+        public Seldevel.PacketGenerator.GenericPacketType GenericPacketType { get; set; }
+        public Seldevel.Licensing.LicenseStatusMode RequiredLicenseMode { get; set; }
     }
 
     /// <summary>
