@@ -3,12 +3,12 @@ namespace App.Resources
     /// <summary>
     /// The hidden texts of the web API and its insight tests. Each accessor returns a neutral text made
     /// from its own name; a format keeps the places its callers fill, and the download's content type
-    /// is the plain binary one.
+    /// is the plain binary one. The settings screen's root (GetString16) is empty: the whole settings.
     /// </summary>
     internal static class StringTable
     {
         internal static string GetString12() => "GetString12";
-        internal static string GetString16() => "GetString16";
+        internal static string GetString16() => string.Empty;
         internal static string GetString92() => "GetString92";
         internal static string GetString93() => "GetString93";
         internal static string GetString94() => "GetString94";
