@@ -47,6 +47,7 @@ namespace SelfHostedWebAPI
             services.AddSingleton<ISettingStorage>(new SettingStorage(settings.DataFolder));
             services.AddScoped<ISettingsService, SelfHostedSettingsService>();
             services.AddSingleton<SidekickService>();
+            services.AddAgentParts();
 
             services.AddControllers(o => o.ModelBinderProviders.Insert(0, new RowUpdateRequestBinderProvider()))
                 .AddApplicationPart(typeof(MainHub).Assembly)

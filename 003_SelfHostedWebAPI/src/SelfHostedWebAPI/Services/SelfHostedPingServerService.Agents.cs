@@ -3,101 +3,186 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using AgentHub;
+using Seldevel.Controller;
 using SharedWebAPI.Models;
+using SupportDesk;
 
 namespace SelfHostedWebAPI.Services
 {
     /// <summary>
-    /// Stand-ins for the servers this program can't reach: the hub of the remote agents keeps the
-    /// agents it is told of (none of them traces), the support tickets are written to the data
-    /// folder, and the cloud entitlement answers unpaid.
+    /// The remote agents (sentinels), their account's entitlement and the support tickets, over the
+    /// stand-ins of the agents' hub and of the support service (stubs/), both kept in the data
+    /// folder. The hub's agents run on this machine: a trace started on one is run by the engine
+    /// here, marked with the agent's IDs.
     /// </summary>
     public partial class SelfHostedPingServerService
     {
-        readonly List<ClientSentinelInfo> _sentinels = new List<ClientSentinelInfo>();
-        long _lastSentinelId;
+        AgentHubServer _agentHub;
+        SupportTicketService _supportTickets;
 
-        public Task<IEnumerable<ClientSentinelInfo>> GetSentinels()
+        /// <summary>
+        /// The connection to the agents' hub, made on first use.
+        /// </summary>
+        public AgentHubServer AgentHub
         {
-            return GetSentinels(true);
-        }
-
-        public Task<IEnumerable<ClientSentinelInfo>> GetSentinels(bool includeOffline)
-        {
-            lock (_sentinels)
-                return Task.FromResult<IEnumerable<ClientSentinelInfo>>(_sentinels.Where(s => includeOffline || s.IsOnline).ToList());
-        }
-
-        public Task<ClientSentinelInfo> CreateSentinel(string name)
-        {
-            lock (_sentinels)
+            get
             {
-                var sentinel = new ClientSentinelInfo { ID = ++_lastSentinelId, Name = name, UniqueID = Guid.NewGuid().ToString("N") };
-                _sentinels.Add(sentinel);
-                return Task.FromResult(sentinel);
+                lock (_lock)
+                {
+                    if (_agentHub == null)
+                    {
+                        _agentHub = new AgentHubServer(Path.Combine(DataFolder, "agenthub"));
+                        _agentHub.TraceRunner = RunAgentTrace;
+                        _agentHub.AgentRemoved += (agent, uninstalled) => CloseAgentTraces(agent.ID);
+                    }
+                    return _agentHub;
+                }
             }
         }
 
-        ClientSentinelInfo FindSentinel(string sentinelId)
+        SupportTicketService SupportTickets
         {
-            lock (_sentinels)
-                return _sentinels.FirstOrDefault(s => s.UniqueID == sentinelId || s.ID.ToString() == sentinelId)
-                    ?? throw new NotFoundException("No agent " + sentinelId);
+            get
+            {
+                lock (_lock)
+                    return _supportTickets ??= new SupportTicketService(Path.Combine(DataFolder, "tickets"));
+            }
+        }
+
+        public Task<IEnumerable<ClientSentinelInfo>> GetSentinels()
+        {
+            return GetSentinels(false);
+        }
+
+        /// <summary>
+        /// The account's agents with their open sessions; onlineOnly leaves out the agents that are
+        /// not connected.
+        /// </summary>
+        public Task<IEnumerable<ClientSentinelInfo>> GetSentinels(bool onlineOnly)
+        {
+            var collectors = Server.GetCollectors();
+            return Task.FromResult<IEnumerable<ClientSentinelInfo>>(AgentHub.GetAgents()
+                .Where(a => !onlineOnly || a.IsOnline)
+                .Select(a => ToSentinelInfo(a, collectors))
+                .ToList());
+        }
+
+        static ClientSentinelInfo ToSentinelInfo(HubAgent agent, ICollector[] collectors)
+        {
+            return new ClientSentinelInfo
+            {
+                ID = agent.ID,
+                UniqueID = agent.UniqueID,
+                Name = agent.Name,
+                SecurityKey = agent.SecurityKey,
+                Configured = agent.Configured,
+                IsOnline = agent.IsOnline,
+                LastMessageDateTime = agent.LastMessageDateTime,
+                MachineName = agent.MachineName,
+                MachineID = agent.MachineID,
+                Platform = agent.Platform,
+                Version = agent.Version,
+                TargetVersion = agent.TargetVersion,
+                ServiceRunning = agent.ServiceRunning,
+                ClientDetails = agent.ClientDetails,
+                TotalSessions = agent.TotalSessions,
+                OpenSessions = collectors.Count(c => c.D() == agent.ID && c.IsLive),
+            };
+        }
+
+        public async Task<ClientSentinelInfo> CreateSentinel(string name)
+        {
+            var agent = await AgentHub.CreateAgent(name);
+            return ToSentinelInfo(agent, Server.GetCollectors());
         }
 
         public Task DeleteSentinel(string sentinelId, bool shouldUninstall)
         {
-            var sentinel = FindSentinel(sentinelId);
-            lock (_sentinels)
-                _sentinels.Remove(sentinel);
+            AgentHub.Delete(sentinelId, shouldUninstall);
             return Task.CompletedTask;
         }
 
-        public Task ForceReconnect(string sentinelId)
+        /// <summary>
+        /// Drops the agent's connection to the hub and returns a new one, not yet signed in.
+        /// </summary>
+        public Task<AgentConnection> ForceSentinelReconnect(string sentinelId)
         {
-            FindSentinel(sentinelId);
-            return Task.CompletedTask;
+            return Task.FromResult(AgentHub.ForceReconnect(sentinelId));
+        }
+
+        public async Task ForceReconnect(string sentinelId)
+        {
+            var connection = await ForceSentinelReconnect(sentinelId);
+            await connection.ConnectAndPerformInitialAuthentication(true);
         }
 
         public Task<string> GetSentinelConfigLinkID(string agentId)
         {
-            return Task.FromResult(FindSentinel(agentId).UniqueID);
+            return Task.FromResult(AgentHub.Find(agentId).ConfigLinkID);
         }
 
         public Task UpdateSentinelName(string sentinelUniqueId, string newName)
         {
-            FindSentinel(sentinelUniqueId).Name = newName;
+            AgentHub.Rename(sentinelUniqueId, newName);
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// The agents' page is shown once the account has agents or traces it paid for.
+        /// </summary>
         public bool GetDisplayCloudConnectPage()
         {
-            return false;
+            return AgentHub.EntitledTraces > 0 || AgentHub.GetAgents().Length > 0;
         }
 
         public void SendSupportTicket(string name, string email, string problemStatement, string webClientLog)
         {
-            WriteTicket("ticket", string.Join(Environment.NewLine, name, email, problemStatement, webClientLog));
-        }
-
-        public void SendSentinelSupportTicketMessage(long sentinelId)
-        {
-            WriteTicket("agent-ticket", sentinelId.ToString());
-        }
-
-        void WriteTicket(string kind, string text)
-        {
-            var folder = Path.Combine(DataFolder, "support");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, kind + "-" + DateTime.UtcNow.Ticks + ".txt"), text);
+            SupportTickets.Submit(name, email, problemStatement, webClientLog);
         }
 
         /// <summary>
-        /// No cloud account is paid for: no traces are entitled; the running ones are counted.
+        /// Asks the agent, through the hub, to send its own part of a support ticket.
+        /// </summary>
+        public void SendSentinelSupportTicketMessage(long sentinelId)
+        {
+            AgentHub.SendMessage(sentinelId, "SendSupportTicket");
+        }
+
+        /// <summary>
+        /// The traces the account paid for (the hub's answer) and the agent traces running now.
         /// </summary>
         public Task<(int Entitled, int Running)> GetEntitledAndRunningSessionCountForMagnetosAccount()
         {
-            return Task.FromResult((0, Server.GetRunningCollectorsIDs().Length));
+            var running = Server.GetCollectors().Count(c => c.D() > 0 && c.IsLive);
+            return Task.FromResult((AgentHub.EntitledTraces, running));
+        }
+
+        /// <summary>
+        /// The hub hands the trace to the agent, which starts it at once.
+        /// </summary>
+        public Task<string> CreateNewTraceOnSentinel(string targetName, string configId, TimeSpan traceIntervalTimeSpan, long agentId, bool autoStart)
+        {
+            return AgentHub.StartTrace(agentId, targetName, configId, traceIntervalTimeSpan);
+        }
+
+        /// <summary>
+        /// How an agent runs a trace: through the engine on this machine.
+        /// </summary>
+        async Task<string> RunAgentTrace(HubAgent agent, string target, string configId, TimeSpan interval)
+        {
+            var collector = (ICollector)await Task.Run(() => Server.CreateCollector(target, null, null,
+                string.IsNullOrEmpty(configId) ? Server.GetDefaultConfigID() : configId, interval, agent.Name, 0,
+                CollectorMode.AllHops, null, agent.UniqueID, agent.ID, true));
+            OnCollectionStatus(new CollectorStatusEventArgs { Action = CollectorAction.Started, CollectorID = collector.CollectorID, Status = collector.GetStatus() });
+            AddToHistory(target);
+            return collector.B();
+        }
+
+        void CloseAgentTraces(long agentId)
+        {
+            foreach (var collector in Server.GetCollectors().Where(c => c.D() == agentId))
+                collector.Close(false);
         }
     }
 }

@@ -144,14 +144,6 @@ namespace SelfHostedWebAPI.Services
             return collector.B();
         }
 
-        /// <summary>
-        /// The remote agents are a stand-in that traces nothing: a trace on an agent is refused.
-        /// </summary>
-        public Task<string> CreateNewTraceOnSentinel(string targetName, string configId, TimeSpan traceIntervalTimeSpan, long agentId, bool autoStart)
-        {
-            throw new NotFoundException("No agent " + agentId);
-        }
-
         void AddToHistory(string target)
         {
             lock (_traceHistory)
