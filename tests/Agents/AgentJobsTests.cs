@@ -29,7 +29,10 @@ namespace Tests.Agents
         public async Task W14_AgentsAreCreatedListedRenamedReconnectedDeletedAndTraceHere()
         {
             using var app = new WebApp();
+            await using var hub = await app.Hub();
+            Assert.False(await hub.InvokeAsync<bool>("GetDisplayCloudConnectPage"));
             await app.Get("/cmd/createAgent?name=" + Uri.EscapeDataString("Lab%20agent"));
+            Assert.True(await hub.InvokeAsync<bool>("GetDisplayCloudConnectPage"));
             var agent = await Agent(app);
             var uid = P(agent, "UniqueID").GetString();
             Assert.Equal("Lab agent", P(agent, "Name").GetString());
@@ -37,8 +40,7 @@ namespace Tests.Agents
             Assert.Equal(app.Engine.AgentHub.Find(uid).SecurityKey, P(agent, "SecurityKey").GetString());
             Assert.EndsWith(app.Engine.AgentHub.Find(uid).ConfigLinkID, await app.Get("/cmd/download-link/" + uid));
 
-            await using (var hub = await app.Hub())
-                await hub.InvokeAsync("UpdateSentinelName", uid, Uri.EscapeDataString("Büro 2/3"));
+            await hub.InvokeAsync("UpdateSentinelName", uid, Uri.EscapeDataString("Büro 2/3"));
             Assert.Equal("Büro 2/3", P(await Agent(app), "Name").GetString());
 
             var session = await app.Get("/cmd/newtarget?target=127.0.0.1&traceInterval=200&agentID=" + P(agent, "ID").GetInt64());
