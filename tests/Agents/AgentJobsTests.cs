@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
@@ -58,6 +59,18 @@ namespace Tests.Agents
             await app.Get("/cmd/deleteAgent?shouldUninstall=true&sentinelId=" + uid);
             Assert.Empty((await app.GetJson("/cmd/getagentlist")).EnumerateArray());
             Assert.Null(app.Collector(session));
+        }
+
+        [Theory]
+        [InlineData("/cmd/deleteAgent?shouldUninstall=false&sentinelId=9")]
+        [InlineData("/cmd/forceReconnect?sentinelId=9")]
+        [InlineData("/cmd/download-link/9")]
+        [InlineData("/cmd/updateSentinelName?agentId=9&newName=x")]
+        [InlineData("/cmd/newtarget?target=127.0.0.1&agentID=9")]
+        public async Task AnUnknownAgentIsNotFound(string url)
+        {
+            using var app = new WebApp();
+            Assert.Equal(HttpStatusCode.NotFound, (await app.Send(HttpMethod.Get, url)).Status);
         }
 
         [Fact]

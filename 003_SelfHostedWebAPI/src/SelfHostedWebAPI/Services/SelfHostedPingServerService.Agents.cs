@@ -97,9 +97,18 @@ namespace SelfHostedWebAPI.Services
             return ToSentinelInfo(agent, Server.GetCollectors());
         }
 
+        /// <summary>
+        /// The ID of a listed agent; an unknown one is not found.
+        /// </summary>
+        string Known(string sentinelId)
+        {
+            return AgentHub.GetAgents().Any(a => a.UniqueID == sentinelId || a.ID.ToString() == sentinelId) ? sentinelId
+                : throw new NotFoundException("No agent " + sentinelId);
+        }
+
         public Task DeleteSentinel(string sentinelId, bool shouldUninstall)
         {
-            AgentHub.Delete(sentinelId, shouldUninstall);
+            AgentHub.Delete(Known(sentinelId), shouldUninstall);
             return Task.CompletedTask;
         }
 
@@ -108,7 +117,7 @@ namespace SelfHostedWebAPI.Services
         /// </summary>
         public Task<AgentConnection> ForceSentinelReconnect(string sentinelId)
         {
-            return Task.FromResult(AgentHub.ForceReconnect(sentinelId));
+            return Task.FromResult(AgentHub.ForceReconnect(Known(sentinelId)));
         }
 
         public async Task ForceReconnect(string sentinelId)
@@ -119,12 +128,12 @@ namespace SelfHostedWebAPI.Services
 
         public Task<string> GetSentinelConfigLinkID(string agentId)
         {
-            return Task.FromResult(AgentHub.Find(agentId).ConfigLinkID);
+            return Task.FromResult(AgentHub.Find(Known(agentId)).ConfigLinkID);
         }
 
         public Task UpdateSentinelName(string sentinelUniqueId, string newName)
         {
-            AgentHub.Rename(sentinelUniqueId, newName);
+            AgentHub.Rename(Known(sentinelUniqueId), newName);
             return Task.CompletedTask;
         }
 
@@ -146,6 +155,7 @@ namespace SelfHostedWebAPI.Services
         /// </summary>
         public void SendSentinelSupportTicketMessage(long sentinelId)
         {
+            Known(sentinelId.ToString());
             AgentHub.SendMessage(sentinelId, "SendSupportTicket");
         }
 
@@ -163,6 +173,7 @@ namespace SelfHostedWebAPI.Services
         /// </summary>
         public Task<string> CreateNewTraceOnSentinel(string targetName, string configId, TimeSpan traceIntervalTimeSpan, long agentId, bool autoStart)
         {
+            Known(agentId.ToString());
             return AgentHub.StartTrace(agentId, targetName, configId, traceIntervalTimeSpan);
         }
 
