@@ -49,7 +49,6 @@ namespace AppKit
         public NSViewResizingMask AutoresizingMask { get; set; }
         public bool PostsFrameChangedNotifications { get; set; } = true;
         public bool PostsBoundsChangedNotifications { get; set; }
-        public bool Hidden { get; set; }
         public nfloat AlphaValue { get; set; } = 1;
         public string ToolTip { get; set; }
         public virtual bool IsFlipped => false;

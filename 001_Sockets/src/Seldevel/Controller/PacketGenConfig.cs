@@ -11,8 +11,6 @@ namespace Seldevel.Controller
     {
         public string ConfigID { get; set; }
 
-        public GenericPacketType PacketType { get; set; } = GenericPacketType.ICMP;
-
         public int TimeoutMs { get; set; } = 2000;
 
         public int PayloadSize { get; set; } = 32;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Seldevel.Controller
 {
@@ -23,11 +22,6 @@ namespace Seldevel.Controller
             public string UniqueID => summary.SessionId;
 
             public string ID => summary.UniqueID;
-
-            /// <summary>
-            /// The items whose collector is still open.
-            /// </summary>
-            public IEnumerable<ISummaryItem> CollectorsValid => summary.Items.Where(i => i.Collector != null && i.Collector.GetStatus() != CollectorStatus.Closed);
         }
     }
 }

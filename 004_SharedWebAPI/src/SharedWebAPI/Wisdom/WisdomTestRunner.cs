@@ -98,25 +98,4 @@ namespace SharedWebAPI.Wisdom
 			return _Server.GetCollectorByID(collectorId) ?? throw new ArgumentException("No collector " + collectorId, nameof(collectorId));
 		}
 	}
-
-	/// <summary>
-	/// The insight tests as a whole.
-	/// </summary>
-	public static class Wisdom
-	{
-		public static WisdomTestId[] GetAllTestIDs()
-		{
-			return WisdomTestRunner.CreateAllTests().Select(t => t.GetTestId()).ToArray();
-		}
-
-		/// <summary>
-		/// One test's result on the collector's samples between the two times.
-		/// </summary>
-		public static WisdomResult GetWisdomResult(this ICollector collector, WisdomTestId testId, ILogger logger, DateTime startTime, DateTime endTime)
-		{
-			WisdomTestBase test = WisdomTestRunner.CreateAllTests().FirstOrDefault(t => t.GetTestId() == testId) ?? throw new ArgumentException("No insight test " + testId, nameof(testId));
-			TestContext context = new TestContext(collector, new DateTimeRange(startTime.ToUniversalTime(), endTime.ToUniversalTime()));
-			return WisdomTestRunner.Run(test, context, false, logger);
-		}
-	}
 }
