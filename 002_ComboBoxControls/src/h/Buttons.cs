@@ -6,20 +6,13 @@ using LiteHtmlSharp;
 namespace h
 {
     /// <summary>
-    /// A radio button of a named group; A(handler) is told when the user clicks it.
+    /// A button of a page: its title fits its width, and it tells its handlers when it takes or
+    /// loses the focus.
     /// </summary>
-    public class hW : NSButton, gL, gl
+    public abstract class FocusButton : NSButton, gL
     {
         Action<gL> focused;
         Action<gL> blurred;
-
-        public hW(string groupName)
-        {
-            GroupName = groupName;
-            SetButtonType(NSButtonType.Radio);
-        }
-
-        public string GroupName { get; }
 
         public new string Title
         {
@@ -30,14 +23,6 @@ namespace h
                 gk.FitWidth(this);
             }
         }
-
-        public void A(bool on) => State = on ? NSCellStateValue.On : NSCellStateValue.Off;
-
-        public bool B() => State == NSCellStateValue.On;
-
-        public void A(Action<hW> changed) => Activated += (sender, e) => changed(this);
-
-        public void A(web_color color) => ContentTintColor = gk.Color(color);
 
         NSControl gL.A() => this;
         void gL.B(Action<gL> handler) => focused += handler;
@@ -57,26 +42,35 @@ namespace h
     }
 
     /// <summary>
+    /// A radio button of a named group; A(handler) is told when the user clicks it.
+    /// </summary>
+    public class hW : FocusButton, gl
+    {
+        public hW(string groupName)
+        {
+            GroupName = groupName;
+            SetButtonType(NSButtonType.Radio);
+        }
+
+        public string GroupName { get; }
+
+        public void A(bool on) => State = on ? NSCellStateValue.On : NSCellStateValue.Off;
+
+        public bool B() => State == NSCellStateValue.On;
+
+        public void A(Action<hW> changed) => Activated += (sender, e) => changed(this);
+
+        public void A(web_color color) => ContentTintColor = gk.Color(color);
+    }
+
+    /// <summary>
     /// A check box; A(handler) is told when the user clicks it.
     /// </summary>
-    public class hv : NSButton, gL, gl
+    public class hv : FocusButton, gl
     {
-        Action<gL> focused;
-        Action<gL> blurred;
-
         public hv()
         {
             SetButtonType(NSButtonType.Switch);
-        }
-
-        public new string Title
-        {
-            get => base.Title;
-            set
-            {
-                base.Title = value;
-                gk.FitWidth(this);
-            }
         }
 
         public void A(bool on) => State = on ? NSCellStateValue.On : NSCellStateValue.Off;
@@ -86,64 +80,19 @@ namespace h
         public void A(Action<hv> changed) => Activated += (sender, e) => changed(this);
 
         public void A(web_color color) => ContentTintColor = gk.Color(color);
-
-        NSControl gL.A() => this;
-        void gL.B(Action<gL> handler) => focused += handler;
-        void gL.A(Action<gL> handler) => blurred += handler;
-
-        public override bool BecomeFirstResponder()
-        {
-            focused?.Invoke(this);
-            return true;
-        }
-
-        public override bool ResignFirstResponder()
-        {
-            blurred?.Invoke(this);
-            return true;
-        }
     }
 
     /// <summary>
     /// A push button; A(handler) is told when it is pressed.
     /// </summary>
-    public class hV : NSButton, gL
+    public class hV : FocusButton
     {
-        Action<gL> focused;
-        Action<gL> blurred;
-
         public hV()
         {
             BezelStyle = NSBezelStyle.Rounded;
         }
 
-        public new string Title
-        {
-            get => base.Title;
-            set
-            {
-                base.Title = value;
-                gk.FitWidth(this);
-            }
-        }
-
         public void A(Action<hV> pressed) => Activated += (sender, e) => pressed(this);
-
-        NSControl gL.A() => this;
-        void gL.B(Action<gL> handler) => focused += handler;
-        void gL.A(Action<gL> handler) => blurred += handler;
-
-        public override bool BecomeFirstResponder()
-        {
-            focused?.Invoke(this);
-            return true;
-        }
-
-        public override bool ResignFirstResponder()
-        {
-            blurred?.Invoke(this);
-            return true;
-        }
     }
 
     /// <summary>
