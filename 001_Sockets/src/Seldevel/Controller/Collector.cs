@@ -75,8 +75,6 @@ namespace Seldevel.Controller
 
         public string TargetName { get; }
 
-        public string OriginalTargetEntered => TargetName;
-
         public string Description { get; private set; }
 
         public DateTime StartTime { get; }
@@ -103,11 +101,7 @@ namespace Seldevel.Controller
 
         public double TraceIntervalInSeconds => GetTraceInterval().TotalSeconds;
 
-        public double? TraceIntervalOverrideInSeconds => TraceIntervalInSeconds;
-
         public string[] DBSummaryIDs => _Server.GetSummaries().Where(s => s.Items.Any(i => i.CollectorID == CollectorID)).Select(s => s.SessionId).ToArray();
-
-        public string SummaryUniqueID => DBSummaryIDs.FirstOrDefault();
 
         public string B() => CollectorID;
 
@@ -126,17 +120,7 @@ namespace Seldevel.Controller
         /// </summary>
         public override bool H() => _Config.ShouldPerformPersist;
 
-        /// <summary>
-        /// True for the session's ID, alone or followed by a separator and more (a host part).
-        /// </summary>
-        public bool UniqueSessionIDMatchQuery(string query)
-        {
-            if (string.IsNullOrEmpty(query) || !query.StartsWith(SessionID, StringComparison.OrdinalIgnoreCase))
-                return false;
-            return query.Length == SessionID.Length || !char.IsLetterOrDigit(query[SessionID.Length]);
-        }
-
-        public string GetOriginalTargetWithAlias() => OriginalTargetEntered;
+        public string GetOriginalTargetWithAlias() => TargetName;
 
         public CollectorStatus GetStatus()
         {

@@ -34,8 +34,6 @@ namespace Seldevel.Controller
 
         string[] GetRunningCollectorsIDs();
 
-        string[] GetCollectorsIDs();
-
         ICollector[] GetCollectors();
 
         ICollector GetCollectorByID(string collectorID);
@@ -100,8 +98,6 @@ namespace Seldevel.Controller
 
         string TargetName { get; }
 
-        string OriginalTargetEntered { get; }
-
         string Description { get; }
 
         DateTime StartTime { get; }
@@ -118,17 +114,10 @@ namespace Seldevel.Controller
 
         double TraceIntervalInSeconds { get; }
 
-        double? TraceIntervalOverrideInSeconds { get; }
-
         /// <summary>
         /// The unique IDs of the server's summaries that track a host of this collector.
         /// </summary>
         string[] DBSummaryIDs { get; }
-
-        /// <summary>
-        /// The first of DBSummaryIDs, null when no summary tracks this collector.
-        /// </summary>
-        string SummaryUniqueID { get; }
 
         /// <summary>
         /// The collector's ID.
@@ -153,8 +142,6 @@ namespace Seldevel.Controller
         /// True when only the final hop is traced.
         /// </summary>
         bool A();
-
-        bool UniqueSessionIDMatchQuery(string query);
 
         string GetOriginalTargetWithAlias();
 

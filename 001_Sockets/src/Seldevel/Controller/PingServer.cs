@@ -140,11 +140,6 @@ namespace Seldevel.Controller
             return GetCollectors().Where(c => c.GetStatus() == CollectorStatus.Running).Select(c => c.CollectorID).ToArray();
         }
 
-        public string[] GetCollectorsIDs()
-        {
-            return GetCollectors().Select(c => c.CollectorID).ToArray();
-        }
-
         public ICollector[] GetCollectors()
         {
             lock (_Collectors)
