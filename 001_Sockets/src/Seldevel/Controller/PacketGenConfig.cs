@@ -1,4 +1,3 @@
-using Seldevel.PacketGenerator;
 using Seldevel.Persistence;
 
 namespace Seldevel.Controller
