@@ -65,13 +65,17 @@ var scroll = new NSScrollView(new CGRect(0, 0, 400, 300));
 window.ContentView.AddSubview(scroll);
 var view = new HtmlScrollView(scroll, new gi(folder), "body { font-size: 13px }");
 view.SetPageState(new A.w("<html><head><link rel=\"stylesheet\" href=\"page.css\"></head><body><img src=\"logo.png\">"
-    + "<input id=\"name\" value=\"Ann\"><input id=\"ok\" type=\"checkbox\"><input type=\"radio\" name=\"g\" checked><input type=\"radio\" name=\"g\">"
+    + "<input id=\"name\" value=\"Ann\"><input id=\"ok\" type=\"checkbox\" onchange=\"document.getElementById('name').value = 'checked: ' + this.checked\"><input type=\"radio\" name=\"g\" checked><input type=\"radio\" name=\"g\">"
     + "<button onclick=\"document.getElementById('name').value = 'clicked'\">Go</button>"
-    + "<select><option>One</option><option selected>Two</option></select><input type=\"range\" max=\"10\" value=\"4\"></body></html>"));
+    + "<select><option>One</option><option selected>Two</option></select><input type=\"range\" max=\"10\" value=\"4\"><div id=\"more\"></div></body></html>"));
 var controls = scroll.DocumentView.Subviews.OfType<NSControl>().ToList();
 controls.ForEach(c => Console.WriteLine("U4 control " + c.GetType().Name + " at " + c.Frame + ": " + (c is NSSlider ? c.DoubleValue.ToString() : c.StringValue)));
-view.ExecuteScript("document.getElementById('ok').isChecked = true;");
-Console.WriteLine("U4 after the script the check box is " + ((NSButton)controls[1]).State);
+view.ExecuteScript("document.getElementById('ok').checked = true; document.getElementById('name').disabled = true;"
+    + " document.getElementById('more').innerHTML = '<input id=\"extra\" value=\"added\">';");
+Console.WriteLine("U4 after the script the check box is " + ((NSButton)controls[1]).State + ", the text field enabled: " + controls[0].Enabled
+    + ", new control: " + scroll.DocumentView.Subviews.OfType<NSControl>().Last().StringValue);
+controls[1].PerformClick(null);
+Console.WriteLine("U4 after a click the check box's onchange wrote " + controls[0].StringValue);
 controls[4].PerformClick(null);
 Console.WriteLine("U4 after the button the text field shows " + controls[0].StringValue);
 var container = (CGContainer)view.GetContainer();

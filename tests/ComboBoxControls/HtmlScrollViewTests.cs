@@ -16,7 +16,7 @@ namespace Tests.ComboBoxControls
     public class HtmlScrollViewTests : IDisposable
     {
         const string Page = "<html><head><link rel='stylesheet' href='page.css'></head><body><img src='logo.png'>"
-            + "<input id='name' value='Ann'><input id='ok' type='checkbox'>"
+            + "<input id='name' value='Ann'><input id='ok' type='checkbox' onchange=\"document.getElementById('name').value = this.checked\">"
             + "<input id='r1' type='radio' name='g' checked><input id='r2' type='radio' name='g'>"
             + "<button onclick=\"document.getElementById('name').value = 'clicked'\">Go</button>"
             + "<select id='s'><option>One</option><option selected>Two</option></select>"
@@ -61,9 +61,11 @@ namespace Tests.ComboBoxControls
             Assert.Equal(new[] { "Bob", "false", "false", "true", "0", "8" }, new[] { "name", "ok", "r1", "r2", "s", "rg" }.Select(id => values[id]));
             Assert.False(r1.B());
 
-            view.ExecuteScript("document.getElementById('ok').isChecked = true; document.getElementById('rg').setAttribute('max', '20');");
-            Assert.Equal(NSCellStateValue.On, check.State);
+            view.ExecuteScript("document.getElementById('ok').checked = true; document.getElementById('name').disabled = true; document.getElementById('rg').setAttribute('max', '20');");
+            Assert.Equal((NSCellStateValue.On, false), (check.State, text.Enabled));
             Assert.Equal(20, slider.MaxValue);
+            check.PerformClick(null);
+            Assert.Equal("false", text.StringValue);
 
             button.PerformClick(null);
             Assert.Equal("clicked", text.StringValue);

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AngleSharp;
+using AngleSharp.Attributes;
 using AngleSharp.Html.Dom;
 using AngleSharp.Html.Parser;
 using Jint;
+using Jint.Runtime.Interop;
 using LiteHtmlSharp;
 using Seldevel.ScriptedDOMPage;
 
@@ -19,6 +22,19 @@ namespace d
     public class dm
     {
         const float Margin = 8;
+
+        /// <summary>
+        /// Scripts reach each DOM member by its DOM name too (checked, innerHTML), which AngleSharp
+        /// gives on the interface that declares the member.
+        /// </summary>
+        static readonly TypeResolver DomNames = new TypeResolver
+        {
+            MemberNameCreator = member => member.ReflectedType.GetInterfaces()
+                .SelectMany(face => face.GetMember(member.Name))
+                .SelectMany(declared => declared.GetCustomAttributes<DomNameAttribute>())
+                .Select(name => name.OfficialName)
+                .Prepend(member.Name)
+        };
 
         readonly Container container;
         readonly B.Bg invoke;
@@ -89,7 +105,7 @@ namespace d
             elements.Clear();
             source = state.Html ?? string.Empty;
             document = new HtmlParser(new HtmlParserOptions(), context).ParseDocument(source);
-            engine = new Engine();
+            engine = new Engine(options => options.SetTypeResolver(DomNames));
             engine.SetValue("document", document);
             engine.SetValue("host", new Host(this));
             foreach (var type in scriptTypes)
