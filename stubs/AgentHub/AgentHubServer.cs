@@ -42,6 +42,11 @@ namespace AgentHub
         /// </summary>
         public event Action<HubAgent, bool> AgentRemoved;
 
+        /// <summary>
+        /// Raised when the account changes: an agent created, renamed or deleted, or the entitlement set.
+        /// </summary>
+        public event Action AccountUpdated;
+
         public int EntitledTraces
         {
             get { lock (_lock) return _entitledTraces; }
@@ -50,6 +55,7 @@ namespace AgentHub
         public void SetEntitlement(int traces)
         {
             lock (_lock) _entitledTraces = traces;
+            AccountUpdated?.Invoke();
         }
 
         public HubAgent[] GetAgents()
@@ -90,6 +96,7 @@ namespace AgentHub
                 Save();
             }
             await new AgentConnection(this, agent.UniqueID, agent.SecurityKey).ConnectAndPerformInitialAuthentication(false);
+            AccountUpdated?.Invoke();
             return agent;
         }
 
@@ -100,6 +107,7 @@ namespace AgentHub
                 Find(id).Name = name;
                 Save();
             }
+            AccountUpdated?.Invoke();
         }
 
         public void Delete(string id, bool uninstall)
@@ -118,6 +126,7 @@ namespace AgentHub
                 Save();
             }
             AgentRemoved?.Invoke(agent, uninstall);
+            AccountUpdated?.Invoke();
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Seldevel.Controller;
@@ -77,13 +78,20 @@ namespace Tests.Web
             return id;
         }
 
-        public async Task<HubConnection> Hub()
+        public Task<HubConnection> Hub() => Hub(Server);
+
+        /// <summary>
+        /// A hub client of the program on that server, signed in by the cookie when one is given.
+        /// </summary>
+        public static async Task<HubConnection> Hub(TestServer server, string cookie = null)
         {
             var hub = new HubConnectionBuilder()
-                .WithUrl(new Uri(Server.BaseAddress, Program.HubPath), o =>
+                .WithUrl(new Uri(server.BaseAddress, Program.HubPath), o =>
                 {
-                    o.HttpMessageHandlerFactory = _ => Server.CreateHandler();
+                    o.HttpMessageHandlerFactory = _ => server.CreateHandler();
                     o.Transports = HttpTransportType.LongPolling;
+                    if (cookie != null)
+                        o.Headers["Cookie"] = cookie;
                 })
                 .AddJsonProtocol(o => { o.PayloadSerializerOptions.IncludeFields = true; o.PayloadSerializerOptions.NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals; })
                 .Build();

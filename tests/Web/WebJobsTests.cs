@@ -4,12 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Json;
 using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Seldevel.Controller;
@@ -18,6 +20,7 @@ using SelfHostedWebAPI.Identity;
 using SelfHostedWebAPI.Services;
 using SharedWebAPI.Hubs;
 using StringStore;
+using Tests.Identity;
 using Xunit;
 
 namespace Tests.Web
@@ -258,6 +261,31 @@ namespace Tests.Web
 
             await hub.InvokeAsync("UnregisterForNewSamples", id);
             await hub.InvokeAsync("UnregisterForChangesToSummary", allTargets);
+        }
+
+        [Fact]
+        public async Task W9_SavedSettingsUserEditsAndAgentChangesAreAnnounced()
+        {
+            using var app = new IdentityApp(true);
+            await app.AddUser("admin", "Secret1!");
+            var bob = await app.AddUser("bob", "Secret1!");
+            var admin = app.CreateClient();
+            Assert.Equal(HttpStatusCode.OK, (await IdentityApp.Login(admin, "admin", "Secret1!")).Status);
+            var bobsLogin = await app.CreateClient(new WebApplicationFactoryClientOptions { HandleCookies = false })
+                .PostAsJsonAsync("/api/account/login", new { Username = "bob", Password = "Secret1!" });
+            await using var hub = await WebApp.Hub(app.Server, string.Join("; ", bobsLogin.Headers.GetValues("Set-Cookie").Select(c => c.Split(';')[0])));
+            var heard = new List<string>();
+            foreach (var message in new[] { SignalRRegistrationConstants.SETTINGS_CHANGED_MESSAGE, SignalRRegistrationConstants.USER_UPDATED_MESSAGE, SignalRRegistrationConstants.CLOUD_ACCOUNT_CHANGED_MESSAGE })
+                hub.On(message, () => { lock (heard) heard.Add(message); });
+            int Heard(string message) { lock (heard) return heard.Count(m => m == message); }
+
+            await IdentityApp.Json(admin, HttpMethod.Post, "/api/Settings/savesettings", new { Changes = new object[0] });
+            await WebApp.Until(() => Heard(SignalRRegistrationConstants.SETTINGS_CHANGED_MESSAGE) == 1);
+            await IdentityApp.Json(admin, HttpMethod.Patch, "/api/user/" + bob.Id, new { UserName = "bob", Email = "bob@example.net" });
+            await WebApp.Until(() => Heard(SignalRRegistrationConstants.USER_UPDATED_MESSAGE) == 1);
+            await IdentityApp.Json(admin, HttpMethod.Get, "/cmd/createAgent?name=office");
+            await IdentityApp.Json(admin, HttpMethod.Get, "/cmd/deleteAgent?sentinelId=1&shouldUninstall=false");
+            await WebApp.Until(() => Heard(SignalRRegistrationConstants.CLOUD_ACCOUNT_CHANGED_MESSAGE) == 2);
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Repositories;
@@ -65,6 +66,7 @@ namespace SelfHostedWebAPI.Identity
             });
 
             services.AddSingleton<IEmailSender<ApplicationUser>>(new FolderEmailSender<ApplicationUser>(Path.Combine(folder, "mail")));
+            services.AddSingleton<IUserIdProvider, UserNameIdProvider>();
             services.AddScoped<UserService>();
             services.AddScoped<CurrentUserService>();
             services.AddScoped<IAccountService, AccountService>();

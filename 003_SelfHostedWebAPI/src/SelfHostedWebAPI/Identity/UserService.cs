@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
+using SelfHostedWebAPI.Services;
 using SharedWebAPI.Models;
 
 namespace SelfHostedWebAPI.Identity
@@ -36,12 +37,14 @@ namespace SelfHostedWebAPI.Identity
         private readonly UserManager<ApplicationUser> _userManager;
         private readonly IEmailSender<ApplicationUser> _emailSender;
         private readonly IHttpContextAccessor _httpContextAccessor;
+        private readonly SelfHostedEventBroadcastingService _broadcaster;
 
-        public UserService(UserManager<ApplicationUser> userManager, IEmailSender<ApplicationUser> emailSender, IHttpContextAccessor httpContextAccessor)
+        public UserService(UserManager<ApplicationUser> userManager, IEmailSender<ApplicationUser> emailSender, IHttpContextAccessor httpContextAccessor, SelfHostedEventBroadcastingService broadcaster)
         {
             _userManager = userManager;
             _emailSender = emailSender;
             _httpContextAccessor = httpContextAccessor;
+            _broadcaster = broadcaster;
         }
 
         public WebClaimDefinition[] GetClaims()
@@ -82,17 +85,20 @@ namespace SelfHostedWebAPI.Identity
         }
 
         /// <summary>
-        /// Takes the name, e-mail and claims of editedUser; the root user keeps every claim.
+        /// Takes the name, e-mail and claims of editedUser; the root user keeps every claim. The
+        /// user's connections, which know it by its name before the edit, are told.
         /// </summary>
         public async Task<UserDTO> EditUser(string id, UserDTO editedUser)
         {
             var user = await FindUser(id);
+            var userName = user.UserName;
             if (editedUser.UserName != null && editedUser.UserName != user.UserName)
                 IdentityErrors.ThrowIfFailed(await _userManager.SetUserNameAsync(user, editedUser.UserName));
             if (editedUser.Email != user.Email)
                 IdentityErrors.ThrowIfFailed(await _userManager.SetEmailAsync(user, editedUser.Email));
             if (!user.IsRoot && editedUser.Claims != null)
                 await SetClaims(user, editedUser.Claims);
+            _broadcaster.UserUpdated(userName);
             return await ToDTO(user);
         }
 
@@ -104,6 +110,8 @@ namespace SelfHostedWebAPI.Identity
             var user = await FindUser(id);
             var token = await _userManager.GeneratePasswordResetTokenAsync(user);
             var result = await _userManager.ResetPasswordAsync(user, token, newPassword ?? string.Empty);
+            if (result.Succeeded)
+                _broadcaster.UserUpdated(user.UserName);
             return result.Succeeded;
         }
 
@@ -124,6 +132,7 @@ namespace SelfHostedWebAPI.Identity
             if (user.IsRoot)
                 throw new UnauthorizedException(Messages.RootNotDeleted);
             IdentityErrors.ThrowIfFailed(await _userManager.DeleteAsync(user));
+            _broadcaster.UserUpdated(user.UserName);
         }
 
         /// <summary>

@@ -35,6 +35,7 @@ namespace SelfHostedWebAPI.Services
                         _agentHub = new AgentHubServer(Path.Combine(DataFolder, "agenthub"));
                         _agentHub.TraceRunner = RunAgentTrace;
                         _agentHub.AgentRemoved += (agent, uninstalled) => CloseAgentTraces(agent.ID);
+                        _agentHub.AccountUpdated += _broadcaster.CloudConnectAccountUpdated;
                     }
                     return _agentHub;
                 }

@@ -25,12 +25,14 @@ namespace SelfHostedWebAPI.Services
         private readonly IPingServerService _pingServerService;
         private readonly ISettingStorage _settings;
         private readonly IWebDataService _webDataService;
+        private readonly SelfHostedEventBroadcastingService _broadcaster;
 
-        public SelfHostedSettingsService(IPingServerService pingServerService, ISettingStorage settings, IWebDataService webDataService)
+        public SelfHostedSettingsService(IPingServerService pingServerService, ISettingStorage settings, IWebDataService webDataService, SelfHostedEventBroadcastingService broadcaster)
         {
             _pingServerService = pingServerService;
             _settings = settings;
             _webDataService = webDataService;
+            _broadcaster = broadcaster;
         }
 
         /// <summary>
@@ -64,6 +66,7 @@ namespace SelfHostedWebAPI.Services
             var vm = loadVM();
             HtmlUiFunc.ApplyChangesForWeb(vm, changes);
             vm.Save();
+            _broadcaster.SettingsChanged();
 
             // Reloads after saving so the caller gets the settings as stored, not the in-memory
             // copy that was edited.
