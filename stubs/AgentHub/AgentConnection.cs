@@ -17,12 +17,9 @@ namespace AgentHub
             _securityKey = securityKey;
         }
 
-        public bool Connected { get; private set; }
-
         public Task ConnectAndPerformInitialAuthentication(bool reconnect)
         {
             _hub.Authenticate(_uniqueID, _securityKey, reconnect);
-            Connected = true;
             return Task.CompletedTask;
         }
     }

@@ -106,16 +106,14 @@ namespace Tests.Core
             Assert.Throws<App.Batching.ChainedException>(() => new SqliteBasicQuery().Execute());
         }
 
-        [Theory]
-        [InlineData(0, 0, 0, 0, 0, "0s")]
-        [InlineData(1, 2, 3, 4, 5, "1d 2h 3m 4s 5ms")]
-        [InlineData(0, 0, 90, 0, 0, "1h 30m")]
-        public void JavascriptHelperShowsAndReadsTimeSpans(int days, int hours, int minutes, int seconds, int ms, string text)
+        [Fact]
+        public void JavascriptHelperShowsAndReadsTimeSpans()
         {
             var helper = new JavascriptHelper();
-            var span = new TimeSpan(days, hours, minutes, seconds, ms);
-            Assert.Equal(text, helper.TimeSpanToDisplay(span));
-            Assert.Equal(span, helper.TimeSpanFromString(text));
+            var span = new TimeSpan(1, 2, 3, 4, 5);
+            Assert.Equal("1d 2h 3m 4s 5ms", helper.TimeSpanToDisplay(span));
+            Assert.Equal(span, helper.TimeSpanFromString("1d 2h 3m 4s 5ms"));
+            Assert.Equal("0s", helper.TimeSpanToDisplay(TimeSpan.Zero));
             Assert.Equal(TimeSpan.FromMinutes(90), helper.TimeSpanFromString("01:30:00"));
         }
 

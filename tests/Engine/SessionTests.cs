@@ -80,7 +80,7 @@ namespace Tests.Engine
             Assert.Equal("imported", id);
             Assert.Equal(collector.GetHosts().Select(h => (h.HostID, h.IPAddress)), loaded.GetHosts().Select(h => (h.HostID, h.IPAddress)));
             Assert.Equal(collector.GetSamples(1, DateTime.MinValue, DateTime.MaxValue), loaded.GetSamples(1, DateTime.MinValue, DateTime.MaxValue));
-            Assert.Equal("lab", loaded.E().GetCustomValue("site"));
+            Assert.Equal("lab", loaded.E().CustomValues["site"]);
             Assert.DoesNotContain(Server.GetStoredSessions(), s => s.SessionID == id);
 
             byte[] latest = await Server.SavePP2(collector.CollectorID, DateTime.MinValue, default(DateTime), 2, default(Seldevel.Licensing.LicenseStatusMode));

@@ -68,7 +68,7 @@ namespace Tests.Engine
             ICollector again = await Server.CreateCollectorAsync(collector.GetOriginalTargetWithAlias(), null, configID, traceInterval, null, true, mode == Seldevel.Persistence.SessionPersistenceMode.PersistLocally);
             Assert.NotEqual(collector.CollectorID, again.CollectorID);
             Assert.Equal("config-b", again.ConfigID);
-            Assert.Equal(0.06, again.TraceIntervalInSeconds, 3);
+            Assert.Equal(0.06, (await again.GetTraceIntervalAsync()).TotalSeconds, 3);
             WaitFor(() => again.GetSampleCount() >= 1);
         }
 
@@ -86,9 +86,11 @@ namespace Tests.Engine
             WaitFor(() => sender.Ttls.Count >= before + 3);
             Assert.Equal(128, sender.Ttls.Last());
 
+            int adjusted = sender.Ttls.Count;
             collector.AdjustRoute(false, 4);
             Assert.False(collector.A());
-            Assert.Equal(4, collector.PacketGenConfig.MaxHops);
+            WaitFor(() => sender.Ttls.Skip(adjusted).Contains((byte)4));
+            Assert.Equal(4, sender.Ttls.Skip(adjusted).Where(ttl => ttl != 128).Max());
         }
 
         [Fact]
@@ -105,7 +107,7 @@ namespace Tests.Engine
             collector.SetCustomValue(1, "site", "lab");
             Assert.Equal("home", collector.E().PreferredName);
             Assert.Contains("home", names);
-            Assert.Equal("lab", collector.E().GetCustomValue("site"));
+            Assert.Equal("lab", collector.E().CustomValues["site"]);
             Assert.Throws<KeyNotFoundException>(() => collector.RenameHost(99, "x"));
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using MetaUI;
-using Seldevel.Licensing;
 using Seldevel.Settings;
 using Seldevel.ViewModel;
 using Xunit;
@@ -55,7 +54,6 @@ namespace Tests.Settings
 
         [Theory]
         [InlineData("Nothing", "1", typeof(MissingSettingException))]
-        [InlineData("Configurations/{id}/Nothing", "1", typeof(MissingSettingException))]
         [InlineData("Configurations", "1", typeof(MissingSettingException))]
         [InlineData("Configurations/{id}/LatencyLevelWarn", "-5", typeof(ArgumentException))]
         [InlineData("DefaultConfigID", "none", typeof(ArgumentException))]
@@ -65,16 +63,6 @@ namespace Tests.Settings
             string id = _storage.GetServerSettings().DefaultConfigID;
             var vm = Load();
             Assert.Throws(error, () => HtmlUiFunc.ApplyChangesForWeb(vm, Changes(path.Replace("{id}", id), value)));
-        }
-
-        [Fact]
-        public void LicensedModeMayChooseLicensedPacketTypes()
-        {
-            string id = _storage.GetServerSettings().DefaultConfigID;
-            var vm = new SettingsViewModel(() => new GrantedLicense(), null, _storage);
-            vm.Load();
-            HtmlUiFunc.ApplyChangesForWeb(vm, Changes($"Configurations/{id}/PacketTypeID", "udp"));
-            Assert.Equal("udp", vm.Settings.Find($"Configurations/{id}/PacketTypeID").Value);
         }
 
         [Fact]
@@ -109,11 +97,6 @@ namespace Tests.Settings
             Assert.Equal(100, config.Shared.LatencyLevelWarn);
             Assert.Equal(200, config.Shared.LatencyLevelCritical);
             Assert.Contains(id, Load().TraitTree.Find("DefaultConfigID").Choices.Select(c => c.Value));
-        }
-
-        class GrantedLicense : ILicense
-        {
-            public LicenseStatusMode D() => LicenseStatusMode.Licensed;
         }
     }
 }

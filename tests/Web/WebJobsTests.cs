@@ -148,7 +148,7 @@ namespace Tests.Web
             Assert.False(await hub.InvokeAsync<bool>("GetIsMagneto"));
             await hub.InvokeAsync("ReresolveHost", Host(id));
             await hub.InvokeAsync("UpdateHostValue", Host(id), "site", "lab");
-            Assert.Equal("lab", app.Collector(id).E().GetCustomValue("site"));
+            Assert.Equal("lab", app.Collector(id).E().CustomValues["site"]);
         }
 
         [Fact]
@@ -163,7 +163,6 @@ namespace Tests.Web
             var form = new MultipartFormDataContent { { new ByteArrayContent(file), "file", "trace.pp2" } };
             var answer = await app.Post("/api/data/ImportPP2File", form);
             Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
-            var imported = app.Engine.GetPingServer().GetRunningCollectorsIDs();
             var copy = ((PingServer)app.Engine.GetPingServer()).GetCollectors().Single(c => c.B() != id);
             Assert.Equal(app.Collector(id).GetSampleCount(), copy.GetSampleCount());
             Assert.Equal("127.0.0.1", copy.E().IPAddress.ToString());

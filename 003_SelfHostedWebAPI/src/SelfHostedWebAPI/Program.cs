@@ -4,11 +4,13 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using AccountServices;
+using FluffySpoon.AspNet.LetsEncrypt;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Seldevel.Settings;
 using SelfHostedWebAPI.Identity;
 using SelfHostedWebAPI.Services;
@@ -47,7 +49,13 @@ namespace SelfHostedWebAPI
             services.AddSingleton<ISettingStorage>(new SettingStorage(settings.DataFolder));
             services.AddScoped<ISettingsService, SelfHostedSettingsService>();
             services.AddSingleton<SidekickService>();
-            services.AddAgentParts();
+            services.AddSingleton<ICertificateRenewalLifecycleHook>(sp =>
+            {
+                var logger = sp.GetRequiredService<ILogger<CertificateRenewalHook>>();
+                return new CertificateRenewalHook(
+                    ex => logger.LogError(ex, "Certificate renewal failed: {Message}", ex.Message),
+                    () => logger.LogInformation("Certificate renewed"));
+            });
 
             services.AddControllers(o => o.ModelBinderProviders.Insert(0, new RowUpdateRequestBinderProvider()))
                 .AddApplicationPart(typeof(MainHub).Assembly)

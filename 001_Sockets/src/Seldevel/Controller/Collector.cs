@@ -97,10 +97,6 @@ namespace Seldevel.Controller
             get { lock (_Lock) return _Config.ConfigID; }
         }
 
-        public PacketGenConfig PacketGenConfig => _Config;
-
-        public double TraceIntervalInSeconds => GetTraceInterval().TotalSeconds;
-
         public string[] DBSummaryIDs => _Server.GetSummaries().Where(s => s.Items.Any(i => i.CollectorID == CollectorID)).Select(s => s.SessionId).ToArray();
 
         public string B() => CollectorID;

@@ -110,10 +110,6 @@ namespace Seldevel.Controller
 
         string ConfigID { get; }
 
-        PacketGenConfig PacketGenConfig { get; }
-
-        double TraceIntervalInSeconds { get; }
-
         /// <summary>
         /// The unique IDs of the server's summaries that track a host of this collector.
         /// </summary>
@@ -230,8 +226,6 @@ namespace Seldevel.Controller
 
         string SessionId { get; set; }
 
-        int Capacity { get; set; }
-
         string Name { get; set; }
 
         string ConfigId { get; set; }
@@ -240,17 +234,12 @@ namespace Seldevel.Controller
 
         void SetConfigID(string value);
 
-        Task SetConfigIDAsync(string value);
-
         void AddHost(string collectorID, int hostID);
 
         void TrackHost(ICollector collector, IHost host, int totalTargetAdded = 0);
 
         void RemoveHost(string collectorID, int hostID);
 
-        void RemoveAllHostsFromSession(string sessionID);
-
-        bool AnyRequireEntireDataAggregation();
     }
 
     public interface ISummaryItem

@@ -22,10 +22,5 @@ namespace Seldevel.Controller
         {
             get { return PersistenceMode == SessionPersistenceMode.PersistLocally; }
         }
-
-        public byte PersistenceBitwiseEncoding
-        {
-            get { return (byte)PersistenceMode; }
-        }
     }
 }

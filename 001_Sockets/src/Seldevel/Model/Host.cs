@@ -69,12 +69,6 @@ namespace Seldevel.Model
             get { lock (_CustomValues) return new Dictionary<string, string>(_CustomValues); }
         }
 
-        public string GetCustomValue(string key)
-        {
-            lock (_CustomValues)
-                return _CustomValues.TryGetValue(key, out string value) ? value : null;
-        }
-
         internal void SetCustomValue(string key, string value)
         {
             lock (_CustomValues)

@@ -32,8 +32,6 @@ namespace Seldevel.Model
 
         IReadOnlyDictionary<string, string> CustomValues { get; }
 
-        string GetCustomValue(string key);
-
         bool IsEmpty();
     }
 

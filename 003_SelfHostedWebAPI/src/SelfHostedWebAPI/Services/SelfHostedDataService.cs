@@ -159,7 +159,7 @@ namespace SelfHostedWebAPI.Services
             }
             else if (permissions == UserPermissionType.Add)
             {
-                await _selfHostedPingServerService.AddTarget(ID.For(summaryId), string.Join(" ", sessionIds));
+                await _selfHostedPingServerService.AddTarget(ID.For(summaryCollector.WebSummaryUniqueID), string.Join(" ", sessionIds));
             }
         }
 

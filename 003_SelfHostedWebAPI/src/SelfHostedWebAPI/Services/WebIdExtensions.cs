@@ -1,3 +1,4 @@
+using System.Linq;
 using Seldevel.Controller;
 using SharedWebAPI.Models;
 
@@ -11,6 +12,11 @@ namespace SelfHostedWebAPI.Services
             /// The session's web id, the one the web pages find the session by.
             /// </summary>
             public string WebSessionUniqueID => collector.B();
+
+            /// <summary>
+            /// The web id of the newest summary that tracks a host of the session.
+            /// </summary>
+            public string WebSummaryUniqueID => SelfHostedPingServerService.WebSummaryId(collector.DBSummaryIDs.Last());
         }
 
         extension(ApplicationUser user)

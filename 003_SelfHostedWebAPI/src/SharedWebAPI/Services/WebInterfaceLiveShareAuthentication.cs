@@ -62,16 +62,6 @@ namespace SharedWebAPI.Services
             return null;
         }
 
-        /// <summary>
-        /// When the link in the request's cookie stops letting its browser in (its expiration
-        /// date); null when the request holds no usable link or the link never expires.
-        /// </summary>
-        public async Task<DateTime?> DisabledUntil()
-        {
-            var link = await GetCookieLiveShareLinkAsync();
-            return link?.ExpirationDate;
-        }
-
         protected override async Task<AuthenticateResult> HandleAuthenticateAsync()
         {
             var cookies = _contextAccessor.HttpContext.Request.Cookies;
