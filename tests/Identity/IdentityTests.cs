@@ -38,7 +38,7 @@ namespace Tests.Identity
             Assert.Equal(new[] { "SummaryManagement" }, Claims(edited));
             Assert.Equal("rob@example.org", (await Json(client, Get, "/api/user/" + id)).GetProperty("email").GetString());
 
-            Assert.True((await Json(client, Patch, "/api/user?id=" + id + "&newPassword=Secret2!")).GetBoolean());
+            Assert.True((await Json(client, Patch, "/api/user?id=" + id, "Secret2!")).GetBoolean());
             Assert.Equal(S.OK, (await Login(client, "robert", "Secret2!")).Status);
 
             Assert.Equal((S.OK, Messages.EMailSent), await Send(client, Post, "/api/user/SendActivationLink?email=rob@example.org"));

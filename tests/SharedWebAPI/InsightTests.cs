@@ -88,11 +88,15 @@ namespace Tests.SharedWebAPI
             Assert.Equal(2, r[WisdomTestId.LatencyTestH].WisdomHosts.Last().HopNumber);
 
             var sustained = r[WisdomTestId.WanTestD];
-            Assert.Equal(WisdomResultEnum.Fail_Target_SustainedPoorQualityOfService, sustained.ResultEnum);
+            Assert.Equal(WisdomResultEnum.Fail_WAN_SustainedPacketLossFound, sustained.ResultEnum);
             Assert.Contains(sustained.WisdomSegments, s => s.Title == "GetString126");
 
             var loss = r[WisdomTestId.WanTestC].Stats.Single(s => s.Key == "GetString12").Value;
             Assert.Equal(23.3, loss, 1);
+
+            // Hop 3 loses as the target does, hop 2 less alike: the closer match stays first.
+            var weaker = Run(Far.Take(3).ToArray(), (round, hop) => hop >= 2 && Lost(round, hop == 2 ? new[] { 1, 3, 2, 2, 1, 3 } : new[] { 1, 3, 2, 4, 1, 3 }, 20) ? (double?)null : 5);
+            Assert.Equal(new[] { 3, 2 }, weaker[WisdomTestId.LatencyTestG].WisdomHosts.Select(h => h.HopNumber));
         }
 
         [Fact]

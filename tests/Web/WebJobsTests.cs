@@ -108,6 +108,8 @@ namespace Tests.Web
             Assert.Equal(0, P(Find(), "TargetCount").GetInt32());
             await app.Get($"/cmd/closesummary?ID={summaryId}");
             Assert.Equal(JsonValueKind.Undefined, Find().ValueKind);
+            var withHost = P(await app.GetJson($"/cmd/newsummary?name=third&addhost={id}"), "UniqueID").GetString();
+            Assert.Equal(1, P(Summaries(await app.GetJson("/cmd/getsummaries")).Single(s => P(s, "UniqueID").GetString() == withHost), "TargetCount").GetInt32());
             await app.Get("/cmd/createsummary");
             Assert.Contains(Summaries(await app.GetJson("/cmd/getsummaries")), s => P(s, "Name").GetString() == "Default");
 
@@ -288,6 +290,34 @@ namespace Tests.Web
         }
 
         [Fact]
+        public async Task AUserWithoutRightsDeletesNoAgentOrSessionAndAddsNoTraceOfOthers()
+        {
+            using var app = new IdentityApp(true);
+            await app.AddUser("admin", "Secret1!");
+            await app.AddUser("bob", "Secret1!");
+            var admin = app.CreateClient();
+            await IdentityApp.Login(admin, "admin", "Secret1!");
+            var bob = app.CreateClient(new WebApplicationFactoryClientOptions { HandleCookies = false });
+            var cookie = string.Join("; ", (await bob.PostAsJsonAsync("/api/account/login", new { Username = "bob", Password = "Secret1!" })).Headers.GetValues("Set-Cookie").Select(c => c.Split(';')[0]));
+            bob.DefaultRequestHeaders.Add("Cookie", cookie);
+            await using var hub = await WebApp.Hub(app.Server, cookie);
+
+            await IdentityApp.Json(admin, HttpMethod.Get, "/cmd/createAgent?name=office");
+            Assert.Equal(HttpStatusCode.Forbidden, (await IdentityApp.Send(bob, HttpMethod.Get, "/cmd/deleteAgent?sentinelId=1&shouldUninstall=false")).Status);
+            await Assert.ThrowsAsync<Microsoft.AspNetCore.SignalR.HubException>(() => hub.InvokeAsync("DeleteAgent", "1", false));
+            Assert.Single((await IdentityApp.Json(admin, HttpMethod.Get, "/cmd/getagentlist")).EnumerateArray());
+
+            var trace = (await IdentityApp.Send(admin, HttpMethod.Get, "/cmd/newtarget?target=127.0.0.1")).Body;
+            await hub.InvokeAsync("SetSessionStartValues", new Dictionary<string, string> { ["SessionManagement"] = "yes" });
+            await Assert.ThrowsAsync<Microsoft.AspNetCore.SignalR.HubException>(() => hub.InvokeAsync("PerformSessionListCommand", new { Type = 1, IDs = new[] { trace } }));
+            Assert.Contains(trace, (await IdentityApp.Send(admin, HttpMethod.Get, "/api/Sessions")).Body);
+
+            var bobs = await hub.InvokeAsync<string>("CreateSummary", "bob's");
+            await hub.InvokeAsync("AddToSummary", bobs, trace);
+            Assert.Equal(0, P(Summaries(await IdentityApp.Json(admin, HttpMethod.Get, "/cmd/getsummaries")).Single(s => P(s, "UniqueID").GetString() == bobs), "TargetCount").GetInt32());
+        }
+
+        [Fact]
         public async Task W17_FeedbackAnswersWithTheServersOwnError()
         {
             using var app = new WebApp();
@@ -305,6 +335,7 @@ namespace Tests.Web
             Assert.Equal((HttpStatusCode.InternalServerError, StringTable.GetString79()), await app.Send(HttpMethod.Get, "/api/data/DataPointBuckets?targetId=nope&periodSeconds=1"));
             Assert.Equal((HttpStatusCode.InternalServerError, StringTable.GetString91() + "0.0.0.0" + StringTable.GetString92()), await app.Send(HttpMethod.Get, "/cmd/newtarget?target=0.0.0.0"));
             Assert.Equal(HttpStatusCode.NotFound, (await app.Send(HttpMethod.Get, "/cmd/renamesummary?name=x&ID=" + StringTable.GetString27() + "bm9uZQ")).Status);
+            Assert.Equal(HttpStatusCode.Forbidden, (await app.Send(HttpMethod.Get, "/api/data/TraceGraphRows?listType=2&uniqueID=" + Uri.EscapeDataString("no/link"))).Status);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace AccountServices
             var analyzeLogin = await _signInManager.CheckPasswordSignInAsync(user, model.Password, true);
             if (analyzeLogin.Succeeded)
             {
-                _logger.LogInformation(1, Resources.login_success + user?.UserName + Resources._from + user?.UserName + ".");
+                _logger.LogInformation(1, Resources.login_success + user?.UserName + Resources._from + _httpContextAccessor.HttpContext?.Connection.RemoteIpAddress + ".");
                 // Checking the password does not issue a cookie; SignInAsync does, and RememberMe
                 // decides whether it outlives the browser session.
                 await _signInManager.SignInAsync(user, model.RememberMe);

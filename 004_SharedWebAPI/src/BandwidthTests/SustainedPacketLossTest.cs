@@ -45,9 +45,9 @@ namespace BandwidthTests
         // Segments with no loss stat get -1 and sort first. Ties are broken by newest date.
         List<WisdomSegment> wisdomSegmentList = BuildSegments(context, moderateLoss, HopScope.Target).OrderBy(segment => segment.Stats.FirstOrDefault(stat => stat.Key == StringTable.GetString12())?.Value ?? -1f).ThenByDescending(segment => segment.TimeRange.Start.Date).ToList();
         wisdomSegmentsList.Add(new WisdomSegments { Title = StringTable.GetString127(), Segments = wisdomSegmentList });
-        // This overwrites a severe-loss result, so when both bands match, the later block decides
-        // the outcome.
-        wisdomResultEnum = WisdomResultEnum.Fail_Target_SustainedPoorQualityOfService;
+        // A severe-loss result found above is kept.
+        if (wisdomResultEnum == WisdomResultEnum.Pass)
+          wisdomResultEnum = WisdomResultEnum.Fail_Target_SustainedPoorQualityOfService;
       }
 
       // The slice search uses loss above num - 1 (1%). Only segments whose loss stat is at least
@@ -61,7 +61,8 @@ namespace BandwidthTests
         if (wisdomSegmentList.Any<WisdomSegment>())
         {
           wisdomSegmentsList.Add(new WisdomSegments { Title = string.Format(StringTable.GetString128(), (object)num), Segments = wisdomSegmentList });
-          wisdomResultEnum = WisdomResultEnum.Fail_Target_SustainedPoorQualityOfService;
+          if (wisdomResultEnum == WisdomResultEnum.Pass)
+            wisdomResultEnum = WisdomResultEnum.Fail_Target_SustainedPoorQualityOfService;
         }
       }
 

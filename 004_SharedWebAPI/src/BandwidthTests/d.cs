@@ -147,11 +147,11 @@ namespace BandwidthTests {
                 }
                 else {
                     (IHost highestCorrelationHost, double highestCorrelation) = j.First();
-                    // Example: best 0.95 and this host 0.78 differ by 0.17, so this host is put at
-                    // the front and the others are kept. Best 0.9 and this host 0.8 differ by only
-                    // 0.1, so the list is reset to this host alone.
+                    // Example: best 0.95 and this host 0.78 differ by 0.17, so this host is added
+                    // after the others. Best 0.9 and this host 0.8 differ by only 0.1, so the list
+                    // is reset to this host alone.
                     if ( highestCorrelation - s > 0.15f/*15 percent buffer between packet loss hosts*/ ) {
-                        j.Insert(0, (host, s));
+                        j.Add((host, s));
                     }
                     else {
                         j.Clear();
@@ -161,7 +161,7 @@ namespace BandwidthTests {
             }
 
             // The segment stats below only run when the result has hosts. They take the first
-            // segment and the first listed host, which is index 0 of j after any inserts.
+            // segment and the first listed host, index 0 of j.
             WisdomResult result = A( d, j );
             if ( result.WisdomHosts != null ) {
                 result.WisdomSegments = new List< WisdomSegments >{
@@ -196,7 +196,7 @@ namespace BandwidthTests {
 
         /// <summary>
         /// Combines the packet-loss hop list with the latency hop list. The packet-loss list goes
-        /// first, and duplicates are matched by hop number.
+        /// first, and duplicates are matched by host id, as the two lists number hops differently.
         /// </summary>
         internal override WisdomResult Evaluate( TestContext c, bool d ) {
 
@@ -217,10 +217,10 @@ namespace BandwidthTests {
                 if(timeSeriesHosts != null) {
                     foreach(WisdomHost tsHost in timeSeriesHosts) {
 
-                        // A latency host at the same hop as a packet-loss host is not added again.
+                        // A latency host that is also a packet-loss host is not added again.
                         // Instead it marks the existing entry, which also changes the object
                         // inside highRatingHosts.
-                        WisdomHost match = highRatingHosts.FirstOrDefault(x => x.HopNumber == tsHost.HopNumber);
+                        WisdomHost match = highRatingHosts.FirstOrDefault(x => x.HostID == tsHost.HostID);
                         if(match == null) {
                             hosts.Add(tsHost);
                         } else {

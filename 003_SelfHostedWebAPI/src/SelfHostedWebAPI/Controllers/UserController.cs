@@ -47,7 +47,7 @@ namespace SelfHostedWebAPI.Controllers
         }
 
         [HttpPatch()]
-        public async Task<bool> EditPassword([FromQuery]string id, [FromQuery]string newPassword)
+        public async Task<bool> EditPassword([FromQuery]string id, [FromBody]string newPassword)
         {
             return await _userService.ChangePassword(id, newPassword);
         }

@@ -46,6 +46,8 @@ namespace SelfHostedWebAPI.Services
 
                     // query for share link
                     var liveShareLink = await _context.LiveShareLinks.FirstOrDefaultAsync(x => x.ShareId == liveShareID && x.SecurePW == liveSharePW);
+                    if (liveShareLink == null)
+                        throw new UnauthorizedAccessException();
 
                     // parse resulting identifier
                     var parsedId = SentinelQuery.A(liveShareLink.SummaryID);

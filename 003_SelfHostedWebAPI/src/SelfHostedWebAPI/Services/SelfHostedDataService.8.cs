@@ -96,7 +96,7 @@ namespace SelfHostedWebAPI.Services
         {
             var webId = SessionIdHolder.FromSessionWebId(sessionWebId);
             return (await GetCollectorBySessionId(webId.CollectorId)).GetComments()
-                  .Where(cmt => cmt.Date() >= startDate && cmt.Date() < endDate)
+                  .Where(cmt => cmt.Date() >= startDate.ToUniversalTime() && cmt.Date() < endDate.ToUniversalTime())
               .OrderBy(cmt => cmt.Date())
               .Select(cmt => new CommentDTO()
               {

@@ -127,9 +127,9 @@ namespace SelfHostedWebAPI.Services
         private async Task<UserPermissionType> UserPermission(ICollector collector)
         {
             var user = _currentUserService.CurrentUser;
-            var idsOfSummariesUserCanView = user.IDsOfSummaries.ToStringBatched();
+            var idsOfSummariesOfTheTrace = collector.DBSummaryIDs.ToStringBatched();
 
-            return await _userManager.SweBA(user, idsOfSummariesUserCanView, idsOfSummariesUserCanView);
+            return await _userManager.SweBA(user, idsOfSummariesOfTheTrace, idsOfSummariesOfTheTrace);
         }
 
         public async Task ResetAndRestartForSummary(string[] sessionIds, string summaryId)

@@ -58,7 +58,10 @@ namespace SharedWebAPI.Controllers
         [HttpGet]
         public async Task<SummaryDTO> NewSummary([FromQuery(Name = "name")] string name, [FromQuery(Name="addhost")] string addHost)
         {
-            return await _webDataService.NewSummary(name);
+            var summary = await _webDataService.NewSummary(name);
+            if (!string.IsNullOrEmpty(addHost))
+                await _webDataService.AddHostToSummary(addHost, SummaryIdNormalizer.A(summary.UniqueID).A());
+            return summary;
         }
 
         [Route("getsummaries")]
@@ -200,6 +203,7 @@ namespace SharedWebAPI.Controllers
             return true;
         }
 
+        [Authorize("TargetManagement")]
         [Route("deleteAgent")]
         [HttpGet]
         public async Task<bool> DeleteAgent(string sentinelId, bool shouldUninstall)

@@ -228,6 +228,7 @@ namespace SharedWebAPI.Hubs
             await _webDataService.CreateAgent(name);
         }
 
+        [Authorize("TargetManagement")]
         public async Task DeleteAgent(string sentinelId, bool shouldUninstall)
         {
             PopulateDepedendenciesWithContext();
@@ -308,6 +309,7 @@ namespace SharedWebAPI.Hubs
             return await _webDataService.GetSampleCountForSession(sessionID, pingServerId);
         }
 
+        [Authorize(Policy = "SessionManagement")]
         public async Task PerformSessionListCommand(SessionListCommand command)
         {
             PopulateDepedendenciesWithContext();
@@ -325,12 +327,12 @@ namespace SharedWebAPI.Hubs
 
         public async Task SetSessionStartValues(Dictionary<string, string> startValues)
         {
-            var id = Context.User.Identities.FirstOrDefault(identity => identity.Label == StringTable.GetString163());
+            var id = Context.Items.TryGetValue(StringTable.GetString163(), out var values) ? values as ClaimsIdentity : null;
 
 
             if(id != null)
             {
-                (Context.User.Identities as List<ClaimsIdentity>)?.Remove(id);
+                Context.Items.Remove(StringTable.GetString163());
             }
 
             if(startValues.Count > 0)
@@ -343,7 +345,7 @@ namespace SharedWebAPI.Hubs
                     id.AddClaim(new Claim(kvp.Key, kvp.Value));
                 }
 
-                Context.User.AddIdentity(id);
+                Context.Items[StringTable.GetString163()] = id;
             }			
 
             PopulateDepedendenciesWithContext();
