@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
+using App.Storage;
 using App.Watching;
 using DataAccess;
 using Microsoft.Data.Sqlite;
@@ -24,7 +25,9 @@ namespace SocketsExample
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sockets-example-" + Guid.NewGuid().ToString("N"))).FullName;
             File.WriteAllText(Path.Combine(folder, "hello.txt"), "hello ");
             File.WriteAllText(Path.Combine(folder, "world.txt"), "world");
-            var snapshot = new FileWatcher("example", folder).Load();
+            FileSnapshot snapshot;
+            using (var watcher = new FileWatcher("example", folder))
+                snapshot = watcher.Load();
             Console.WriteLine($"FileWatcher: snapshot '{snapshot.Name}' holds \"{Encoding.ASCII.GetString(snapshot.Content)}\"");
             Directory.Delete(folder, true);
 

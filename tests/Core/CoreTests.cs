@@ -49,7 +49,7 @@ namespace Tests.Core
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
             File.WriteAllText(Path.Combine(folder, "sub", "b.txt"), "two");
 
-            var watcher = new FileWatcher("settings", folder);
+            using var watcher = new FileWatcher("settings", folder);
             FileSnapshot first = watcher.Load();
             Assert.Equal("settings", first.Name);
             Assert.Equal("onetwo", System.Text.Encoding.ASCII.GetString(first.Content));
@@ -70,6 +70,7 @@ namespace Tests.Core
             Assert.Equal(IPAddress.IPv6Loopback, address.Address());
             Assert.Equal((ushort)8080, address.Port());
             Assert.Equal(new byte[] { 0x1F, 0x90 }, address.PortBytes);
+            Assert.Equal((short)AddressFamily.InterNetworkV6, address.Family);
             Assert.ThrowsAny<Exception>(() => new SockAddrIn6(IPAddress.Loopback));
         }
 

@@ -95,6 +95,8 @@ namespace Tests.Engine
             ISummary summary = Server.CreateSummary("mine");
             List<(SummaryChangeType, string)> changes = new List<(SummaryChangeType, string)>();
             summary.ItemsChanged += c => changes.Add((c.Change, c.CollectorID));
+            int configurations = 0;
+            summary.ConfigurationChanged += e => configurations++;
 
             summary.AddHost(first.B(), 1);
             summary.AddHost(first.B(), 1);
@@ -102,7 +104,10 @@ namespace Tests.Engine
             Assert.Equal(new[] { summary.B() }, first.DBSummaryIDs);
             first.Pause();
             summary.RemoveHost(first.B(), 1);
+            first.SetConfiguration("config-b");
             summary.AddHost(first.C(), first.E().HostID);
+            first.SetConfiguration("config-c");
+            Assert.Equal(1, configurations);
             first.Close(false);
 
             Assert.Equal(new[] { SummaryChangeType.HostAdded, SummaryChangeType.CollectorPaused, SummaryChangeType.HostRemoved, SummaryChangeType.HostAdded, SummaryChangeType.HostRemoved },
@@ -114,6 +119,10 @@ namespace Tests.Engine
             ICollector later = Trace();
             Assert.Equal(new[] { running.CollectorID, later.CollectorID }, all.A().Select(i => i.CollectorID));
             Assert.True(all.a());
+            int statuses = 0;
+            all.CollectorStatusChanged += e => statuses++;
+            later.Pause();
+            Assert.Equal(1, statuses);
             Assert.Equal(all.B(), Server.GetSummaries().Single(s => s.C() == "all").UniqueID);
             Assert.True(Server.CloseSummary(all.B()));
             Assert.Null(Server.GetSummary(all.B()));

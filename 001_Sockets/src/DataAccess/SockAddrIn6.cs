@@ -26,7 +26,7 @@ namespace DataAccess
 
         public SockAddrIn6(IPAddress address)
         {
-	        Family = 2;
+	        Family = (short)AddressFamily.InterNetworkV6;
 	        PortBytes = new byte[2];
 	        FlowInfo = 0u;
 	        AddressBytes = address.GetAddressBytes();

@@ -142,10 +142,10 @@ namespace Requests
         }
 
         /// <summary>
-        /// Being async void, an exception rethrown here cannot be awaited by the caller and reaches
-        /// the synchronization context instead.
+        /// The caller awaits the returned task, so an exception rethrown here reaches it with its
+        /// original type and stack trace.
         /// </summary>
-        public async void AddHost(string collectorID, int hostID)
+        public async Task AddHost(string collectorID, int hostID)
         {
             try
             {
@@ -157,10 +157,9 @@ namespace Requests
                         TrackHost(collector, host);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // Rewrapping keeps only the message and drops the original type and stack trace.
-                throw new Exception(ex.Message ?? "Failed");
+                throw;
             }
         }
 
@@ -170,6 +169,7 @@ namespace Requests
                 return;
 
             SummaryItem summaryItem;
+            bool firstOfCollector;
 
             lock (_Items)
             {
@@ -178,24 +178,29 @@ namespace Requests
                 if (_Items.FirstOrDefault(s => s.CollectorID == collector.CollectorID && s.HostID == host.HostID) != null)
                     return;
 
-                // The item is added empty and filled in after the lock is released, so a reader
-                // holding the lock can briefly see an item whose CollectorID is still unset.
+                // The item gets its IDs before it is added, so the check above sees them; the rest
+                // is filled in after the lock is released.
+                firstOfCollector = !_Items.Any(s => s.CollectorID == collector.CollectorID);
                 summaryItem = new SummaryItem();
+                summaryItem.CollectorID = collector.CollectorID;
+                summaryItem.HostID = host.HostID;
                 _Items.Add(summaryItem);
             }
 
             summaryItem.HostEvents = collector.GetHostEvents(host.HostID);
             summaryItem.Collector = collector;
-            summaryItem.CollectorID = collector.CollectorID;
-            summaryItem.HostID = host.HostID;
             summaryItem.SetTotalTargetAdded(totalTargetAdded);
 
-            // These handlers are attached once per tracked host, so a collector with several
-            // tracked hosts raises each forwarded event once per host.
-            collector.StatusChanged += _PingObject_CollectionStatusEvent;
-            collector.TargetHostChanged += Item_TargetHostChanged;
-            collector.ConfigurationChanged += Item_ConfigurationChanged;
-            collector.TraceIntervalChanged += Item_TraceIntervalChanged;
+            // The collector's handlers are attached with its first item only; in include-running
+            // mode its status comes through the ping server's CollectionStatusEvent instead.
+            if (firstOfCollector)
+            {
+                if (!_RequireEntireDataAggregation)
+                    collector.StatusChanged += _PingObject_CollectionStatusEvent;
+                collector.TargetHostChanged += Item_TargetHostChanged;
+                collector.ConfigurationChanged += Item_ConfigurationChanged;
+                collector.TraceIntervalChanged += Item_TraceIntervalChanged;
+            }
 
             summaryItem.HostEvents.HostNameChanged += Item_HostNameChanged;
             summaryItem.HostEvents.TraceHop += Item_TraceHop;
@@ -386,23 +391,35 @@ namespace Requests
         }
 
         /// <summary>
-        /// Removal unhooks only the host-level handlers; the collector-level handlers stay attached
-        /// until Dispose.
+        /// Removal unhooks the item's host-level handlers, and the collector-level handlers with the
+        /// last item of that collector.
         /// </summary>
-        void RemoveHost(ISummaryItem item)
+        void RemoveHost(SummaryItem item)
         {
+            bool lastOfCollector;
             lock (_Items)
+            {
                 _Items.RemoveAll(s => s.CollectorID == item.CollectorID && s.HostID == item.HostID);
+                lastOfCollector = !_Items.Any(s => s.CollectorID == item.CollectorID);
+            }
 
-            // The host events are looked up again through the ping object, so if the collector is
-            // already gone they are not unhooked here.
-            ICollector collector = _PingObject.GetCollectorByID(item.CollectorID);
-            IHostEvents hostEvents = (collector != null) ? collector.GetHostEvents(item.HostID) : null;
+            // The item's own collector and host events are unhooked, so this works after the
+            // collector is gone too.
+            ICollector collector = item.Collector;
+            IHostEvents hostEvents = item.HostEvents;
 
             if (hostEvents != null)
             {
                 hostEvents.HostNameChanged -= Item_HostNameChanged;
                 hostEvents.TraceHop -= Item_TraceHop;
+            }
+
+            if (collector != null && lastOfCollector)
+            {
+                collector.StatusChanged -= _PingObject_CollectionStatusEvent;
+                collector.TargetHostChanged -= Item_TargetHostChanged;
+                collector.ConfigurationChanged -= Item_ConfigurationChanged;
+                collector.TraceIntervalChanged -= Item_TraceIntervalChanged;
             }
 
             if (ItemsChanged != null)
@@ -417,13 +434,13 @@ namespace Requests
         }
 
         /// <summary>
-        /// Every tracked collector is cast to SessionHandle, so the check relies on each of them
-        /// being of that type.
+        /// A tracked collector that is not a SessionHandle, or an item not yet filled in, counts as
+        /// not requiring the entire data aggregated.
         /// </summary>
         public bool AnyRequireEntireDataAggregation()
         {
             lock (_Items)
-                return _Items.Any(s => (s.Collector as SessionHandle).H());
+                return _Items.Any(s => (s.Collector as SessionHandle)?.H() == true);
         }
 	}
 }

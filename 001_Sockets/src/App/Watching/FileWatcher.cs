@@ -4,9 +4,10 @@ namespace App.Watching {
     using App.Storage;
 
     /// <summary>
-    /// Reads the folder into a named snapshot on each change and passes it to every subscriber.
+    /// Reads the folder into a named snapshot on each change and passes it to every subscriber,
+    /// until it is disposed.
     /// </summary>
-    public class FileWatcher
+    public class FileWatcher : IDisposable
     {
         private string path;
         private string name;
@@ -29,6 +30,11 @@ namespace App.Watching {
             this.watcher.EnableRaisingEvents = true;
             this.watcher.IncludeSubdirectories = true;
             this.watcher.Changed += new FileSystemEventHandler(this.OnChanged);
+        }
+
+        public void Dispose() {
+            this.watcher.Changed -= new FileSystemEventHandler(this.OnChanged);
+            this.watcher.Dispose();
         }
         
         public FileSnapshot Load() {

@@ -234,7 +234,7 @@ namespace Seldevel.Controller
 
         void SetConfigID(string value);
 
-        void AddHost(string collectorID, int hostID);
+        Task AddHost(string collectorID, int hostID);
 
         void TrackHost(ICollector collector, IHost host, int totalTargetAdded = 0);
 

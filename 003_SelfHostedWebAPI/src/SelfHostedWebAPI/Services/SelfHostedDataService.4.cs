@@ -116,7 +116,7 @@ namespace SelfHostedWebAPI.Services
 				// Each session is restarted even when summary.a() holds; only adding the host is
 				// skipped.
 				if(!summary.a())
-					summary.AddHost(newCollector.B(), newCollector.E().HostID);
+					await summary.AddHost(newCollector.B(), newCollector.E().HostID);
 			}
 		}
 
@@ -130,7 +130,7 @@ namespace SelfHostedWebAPI.Services
 				ICollector oldCollector = await GetCollector(idParts.First());
 				// The second id part is the host id. When it is absent, the fallback string is
 				// parsed instead, and int.Parse throws on non-numeric text.
-				summary.AddHost(oldCollector.C(), int.Parse(idParts.ElementAtOrDefault(1) ?? StringTable.GetString95()));
+				await summary.AddHost(oldCollector.C(), int.Parse(idParts.ElementAtOrDefault(1) ?? StringTable.GetString95()));
 			}
 		}
 

@@ -19,7 +19,7 @@ namespace SelfHostedWebAPI.Services
             ICollector collector = await this.GetCollector(iD.A());
             ISummary summary = this.GetPingServerSummary(summaryId);
             // A host query without its own number adds the host under number 1.
-            summary.AddHost(collector.C(), iD.a() ?? 1);
+            await summary.AddHost(collector.C(), iD.a() ?? 1);
         }
         public async Task RemoveHostFromSummary(string hostQuery, string summaryId)
         {

@@ -28,8 +28,7 @@ namespace SharedWebAPI.Models {
         }
 
         public Task A(string collectorId, int hostId) {
-            _Summary.AddHost(collectorId, hostId);
-            return Task.CompletedTask;
+            return _Summary.AddHost(collectorId, hostId);
         }
     }
 }

@@ -20,6 +20,7 @@ namespace Seldevel.PacketGenerator.Remote
 		private Action<Exception> contextException;
 		private Action closing;
 		private PipeStream _stream;
+		private int _closed;
 
 		public NamedPipeWrapper(PipeStream stream) { _stream = stream; }
 		public bool IsConnected => _stream?.IsConnected ?? false;
@@ -34,10 +35,12 @@ namespace Seldevel.PacketGenerator.Remote
 		{
 			_stream?.Dispose();
 			_resetEvent?.Dispose();
+			_manualResetEventSlim?.Dispose();
 		}
 
 		public void StartReaderAndWriter()
 		{
+			_closed = 0;
 			Task.Run(ReadFromNamedPipe).ContinueWith(ReadOrWriteFinished);
 			Task.Run(WriteToNamedPipe).ContinueWith(ReadOrWriteFinished);
 			Task.Run(MessageDeserializer);
@@ -45,7 +48,8 @@ namespace Seldevel.PacketGenerator.Remote
 
 		void ReadOrWriteFinished(Task task)
 		{
-			closing?.Invoke();
+			if (Interlocked.Exchange(ref _closed, 1) == 0)
+				closing?.Invoke();
 		}
 
 		public event Action<Exception> ContextException
@@ -73,14 +77,13 @@ namespace Seldevel.PacketGenerator.Remote
 			while (_stream.IsConnected)
 			{
 				_resetEvent.Wait(WaiterTimeout);
+				_resetEvent.Reset();
 
 				while (_messages.TryDequeue(out var message))
 				{
 					MessagePackSerializer.Typeless.Serialize(_stream, message);
 					_stream.Flush();
 				}
-
-				_resetEvent.Reset();
 			}
 		}
 
@@ -88,9 +91,10 @@ namespace Seldevel.PacketGenerator.Remote
 		{
 			Thread.CurrentThread.Priority = ThreadPriority.Highest;
 
-			while (true)
+			while (_stream.IsConnected)
 			{
 				_manualResetEventSlim.Wait(WaiterTimeout);
+				_manualResetEventSlim.Reset();
 				object result = null;
 				while (_messagesToDeserialize.TryDequeue(out var message))
 				{
@@ -99,11 +103,11 @@ namespace Seldevel.PacketGenerator.Remote
 						result = MessagePackSerializer.Typeless.Deserialize(message) ?? throw new Exception(StringResources.er());
 						receivedMessage?.Invoke(result);
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
+						contextException?.Invoke(ex);
 					}
 				}
-				_manualResetEventSlim.Reset();
 			}
 		}
 
@@ -143,7 +147,7 @@ namespace Seldevel.PacketGenerator.Remote
 					}
 					catch (System.IO.IOException)
 					{
-						closing?.Invoke();
+						ReadOrWriteFinished(null);
 					}
 					catch (Exception ex)
 					{
