@@ -5,6 +5,7 @@ using AppKit;
 using ComboBoxControls;
 using CoreGraphics;
 using d;
+using G;
 using h;
 using I;
 using LiteHtmlSharp.CoreGraphics;
@@ -70,6 +71,9 @@ namespace Tests.ComboBoxControls
             button.PerformClick(null);
             Assert.Equal("clicked", text.StringValue);
 
+            view.ExecuteScript("document.getElementById('s').innerHTML = '<option>Three</option><option>Two</option>';");
+            Assert.Equal(new[] { "Three", "Two" }, select.PopUp());
+
             view.ExecuteScript("document.getElementById('ok').remove();");
             Assert.DoesNotContain(check, scroll.DocumentView.Subviews);
 
@@ -93,6 +97,11 @@ namespace Tests.ComboBoxControls
             Assert.Equal((48, 32), ((int)container.Images["logo.png"].Image.Width, (int)container.Images["logo.png"].Image.Height));
             Assert.Equal(400, (double)scroll.DocumentView.Frame.Width);
             Assert.True(scroll.DocumentView.Frame.Height > 32);
+
+            // A hub configuration that is no address goes to the error report; an exception that
+            // escaped the async void handler would fail this test.
+            PathProvider.d = folder;
+            view.ExecuteScript("host.testHub('localhost:9001')");
         }
     }
 }

@@ -57,6 +57,10 @@ namespace Tests.ComboBoxControls
 
             Assert.Equal(row, (int)box.SelectedIndex);
             Assert.Equal(text, box.StringValue);
+
+            var empty = new ItemComboBox(new List<ComboItem>());
+            empty.SelectByName(hub);
+            Assert.Equal((-1, "M"), ((int)empty.SelectedIndex, empty.StringValue));
         }
     }
 }

@@ -84,8 +84,15 @@ namespace ComboBoxControls
 
         async void TestMagnetoConfiguration(string configuration)
         {
-            var result = await AppHost.B().TestMagnetoConfiguration(configuration);
-            AlertService.A(result);
+            try
+            {
+                var result = await AppHost.B().TestMagnetoConfiguration(configuration);
+                AlertService.A(result);
+            }
+            catch (Exception ex)
+            {
+                ExceptionWrapper.b().b(ex);
+            }
         }
 
         /// <summary>
@@ -205,7 +212,8 @@ namespace ComboBoxControls
         /// </summary>
         private LiteHtmlSharp.CoreGraphics.ImageHolder LoadImage(string path)
         {
-            NSImage image = new NSImage(NSData.FromStream(resources.B(path)));
+            using var stream = resources.B(path);
+            NSImage image = new NSImage(NSData.FromStream(stream));
             CGRect rect = new CGRect(new CGPoint(0, 0), image.Size);
             CGImage cgImage = image.AsCGImage(ref rect, null, null);
             return new LiteHtmlSharp.CoreGraphics.ImageHolder()
@@ -528,12 +536,13 @@ namespace ComboBoxControls
             hw comboBox = new hw();
             BindControl(comboBox, element);
             
-            // The options are added in document order, and then the selected index and editability
-            // are applied.
+            // The old options are removed, the options are added in document order, and then the
+            // selected index and editability are applied.
             Action refreshOptions = () =>
             {
                 List<SelectOption> options = element.GetOptions();
 
+                comboBox.RemoveAll();
                 foreach (var option in options)
                 {
                     comboBox.A(option.Text, option.Value, option.Selected);

@@ -137,7 +137,7 @@ namespace ComboBoxControls {
 
         /// <summary>
         /// An empty name or one with no configuration falls back to the first row rather than
-        /// clearing the selection.
+        /// clearing the selection; with no rows the data source shows its fallback text.
         /// </summary>
         public void SelectByName(string hub)
         {
@@ -145,8 +145,9 @@ namespace ComboBoxControls {
 
             if (string.IsNullOrEmpty(hubSpec.hub) || AppHost.B().GetConfiguration(hubSpec.hub) == null)
             {
-                this.SelectItem(0);
-                this.ObjectValue = this.DataSource.ObjectValueForItem(this, 0);
+                var first = routes.Count > 0 ? 0 : -1;
+                this.SelectItem(first);
+                this.ObjectValue = this.DataSource.ObjectValueForItem(this, first);
                 return;
             }
 

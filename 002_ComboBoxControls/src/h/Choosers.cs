@@ -32,6 +32,15 @@ namespace h
         }
 
         /// <summary>
+        /// Removes every option with its value.
+        /// </summary>
+        public override void RemoveAll()
+        {
+            base.RemoveAll();
+            values.Clear();
+        }
+
+        /// <summary>
         /// Selects the option at the index; a negative index clears the selection.
         /// </summary>
         public void A(int index) => SelectItem(index);

@@ -147,6 +147,12 @@ namespace AppKit
 
         public void Add(NSObject value) => items.Add(value);
 
+        public virtual void RemoveAll()
+        {
+            items.Clear();
+            selectedIndex = -1;
+        }
+
         public void ReloadData()
         {
             count = DataSource?.ItemCount(this) ?? 0;
