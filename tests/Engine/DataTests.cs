@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using C;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Model;

@@ -4,7 +4,7 @@ using Seldevel.Model;
 
 namespace Alerting
 {
-    public delegate void ItemUpdated(D.DataRecord record);
+    public delegate void ItemUpdated(App.Storage.DataRecord record);
 
     public delegate void CloudAccountUpdated(ICloudConnectAccountUpdatedDelegateArgs args);
 

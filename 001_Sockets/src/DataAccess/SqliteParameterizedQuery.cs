@@ -1,4 +1,4 @@
-using aps;
+using Sockets;
 using System;
 using Microsoft.Data.Sqlite;
 

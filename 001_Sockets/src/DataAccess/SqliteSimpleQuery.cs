@@ -1,4 +1,4 @@
-using aps;
+using Sockets;
 using Microsoft.Data.Sqlite;
 
 namespace DataAccess

@@ -33,7 +33,7 @@ namespace Platform
     /// <summary>
     /// The bool gives the new state of the named feature setting.
     /// </summary>
-    public delegate void FeatureChanged(C.FeatureSetting setting, bool enabled);
+    public delegate void FeatureChanged(FeatureSetting setting, bool enabled);
 
     public interface IProductInfo
     {
@@ -44,7 +44,7 @@ namespace Platform
 
         ProductChannel Channel { get; }
 
-        C.ProductEdition Edition { get; }
+        ProductEdition Edition { get; }
 
         string Version { get; }
 

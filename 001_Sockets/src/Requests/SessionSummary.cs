@@ -5,7 +5,7 @@ using System.Linq;
 using Remoting;
 using Seldevel.Model;
 using Seldevel.Controller;
-using aps;
+using Sockets;
 
 namespace Requests
 {

@@ -19,9 +19,9 @@ namespace App.Storage
 
         string Label { get; }
 
-        void AddDataListener(D.DataPayload listener);
+        void AddDataListener(DataPayload listener);
 
-        void RemoveDataListener(D.DataPayload listener);
+        void RemoveDataListener(DataPayload listener);
 
         void AddMessageListener(MessageCallback listener);
 

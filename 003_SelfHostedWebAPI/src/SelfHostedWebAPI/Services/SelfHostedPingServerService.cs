@@ -368,11 +368,11 @@ namespace SelfHostedWebAPI.Services
         /// <summary>
         /// The per-hop statistics the engine computes, in the order of the grid's columns.
         /// </summary>
-        public C.StatDefinitions GetStatDefs()
+        public StatDefinitions GetStatDefs()
         {
-            var defs = new C.StatDefinitions();
+            var defs = new StatDefinitions();
             foreach (var name in new[] { "Hop", "Count", "Lost", "PL%", "Min", "Avg", "Max", "Cur", "Jitter", "StDev" })
-                defs.Add(new C.StatDefinition { Name = name, Title = name });
+                defs.Add(new StatDefinition { Name = name, Title = name });
             return defs;
         }
 

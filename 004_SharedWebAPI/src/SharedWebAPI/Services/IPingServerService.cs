@@ -43,7 +43,7 @@ namespace SharedWebAPI.Services
         IBaseConfiguration[] GetConfigurations();
         ClientSettings GetClientSettings();
         bool IsMagnetoEnabled();
-        C.StatDefinitions GetStatDefs();
+        StatDefinitions GetStatDefs();
         /// <summary>
         /// target defaults to null when the caller omits it.
         /// </summary>

@@ -4,7 +4,7 @@ using System.IO.Pipes;
 using System.Threading;
 using System.Threading.Tasks;
 using MessagePack;
-using aps;
+using Sockets;
 using Timeout = System.Threading.Timeout;
 
 namespace Seldevel.PacketGenerator.Remote

@@ -1,4 +1,4 @@
-namespace aps
+namespace Sockets
 {
     /// <summary>
     /// Accessors of the core library's hidden strings. Each returns a neutral text made from its own

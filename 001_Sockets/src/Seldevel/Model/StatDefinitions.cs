@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace C
+namespace Seldevel.Model
 {
     /// <summary>
     /// A statistic that a trace grid shows: the engine's stat name and its column title.

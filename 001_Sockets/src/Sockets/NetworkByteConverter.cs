@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace aps
+namespace Sockets
 {
     /// <summary>
     /// Converts host values to network byte order.

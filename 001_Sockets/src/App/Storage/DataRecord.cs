@@ -1,4 +1,4 @@
-namespace D
+namespace App.Storage
 {
     public class DataRecord
     {

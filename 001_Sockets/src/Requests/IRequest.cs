@@ -1,0 +1,10 @@
+namespace Requests
+{
+    public interface IRequest
+    {
+    }
+
+    public interface IResponse
+    {
+    }
+}
