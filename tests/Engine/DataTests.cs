@@ -26,15 +26,14 @@ namespace Tests.Engine
             Assert.Equal(samples.Last().Time, range.End);
 
             IDataPointBuckets buckets = collector.GetDataPointBuckets(1, range.Start, range.End, TimeSpan.FromHours(1).Ticks, true, false);
-            IDataPointBucket bucket = Assert.Single(buckets.A());
+            IDataPointBucket bucket = Assert.Single(buckets.GetBuckets());
             Assert.Equal(samples.Count, bucket.LatencyCount + bucket.LostPacketCount);
             Assert.InRange(bucket.AverageLatency, bucket.LatencyMinimum, bucket.LatencyMaximum);
-            Assert.Equal(buckets.A().Count, buckets.GetBuckets().Count);
 
             ITraceStats stats = collector.GetTraceStats(range.Start, range.End, new int[0]);
-            Assert.Equal(new[] { 1 }, stats.A());
+            Assert.Equal(new[] { 1 }, stats.GetHostIDs());
             stats.SetStatDefs(new StatDefinitions { new StatDefinition { Name = "Count" } });
-            IHostTraceStats host = collector.GetTraceStatsByHostIDs(new[] { 1 }, range.Start, range.End, stats.StatDefs.j()).a()[0];
+            IHostTraceStats host = collector.GetTraceStatsByHostIDs(new[] { 1 }, range.Start, range.End, stats.StatDefs.GetNames()).GetHostStats()[0];
             Assert.Equal((double?)bucket.LatencyCount, host.GetValue("Count"));
             Assert.Null(host.GetValue("Avg"));
         }
@@ -58,16 +57,16 @@ namespace Tests.Engine
             Assert.Equal(Routers, route.Take(2).Select(h => h.IPAddress));
             Assert.Equal(1, route[2].HostID);
 
-            IDataPointBucket target = collector.GetDataPointBuckets(1, DateTime.MinValue, DateTime.MaxValue, TimeSpan.FromHours(1).Ticks, true, false).A().Single();
+            IDataPointBucket target = collector.GetDataPointBuckets(1, DateTime.MinValue, DateTime.MaxValue, TimeSpan.FromHours(1).Ticks, true, false).GetBuckets().Single();
             Assert.Equal((10f, 23.333f, 40f), (target.LatencyMinimum, (float)Math.Round(target.AverageLatency, 3), target.LatencyMaximum));
             Assert.Equal(15f, target.Jitter);
             Assert.Equal((3, 1, 25.0), (target.LatencyCount, target.LostPacketCount, target.LostPacketPc));
 
-            IHostTraceStats router = collector.GetTraceStats(DateTime.MinValue, DateTime.MaxValue, null).a()[1];
+            IHostTraceStats router = collector.GetTraceStats(DateTime.MinValue, DateTime.MaxValue, null).GetHostStats()[1];
             Assert.Equal((2, 2, 50.0, 5f, 7f, 9f, 9f, 4f), (router.SampleCount, router.LostCount, router.LostPc, router.Min, router.Avg, router.Max, router.Cur, router.Jitter));
             Assert.Equal(2f, router.StdDev);
 
-            IDataPointBucket noJitter = collector.GetDataPointBuckets(1, DateTime.MinValue, DateTime.MaxValue, TimeSpan.FromHours(1).Ticks, false, false).A().Single();
+            IDataPointBucket noJitter = collector.GetDataPointBuckets(1, DateTime.MinValue, DateTime.MaxValue, TimeSpan.FromHours(1).Ticks, false, false).GetBuckets().Single();
             Assert.Equal(0f, noJitter.Jitter);
         }
 
@@ -83,7 +82,7 @@ namespace Tests.Engine
                 new Sample(start.AddSeconds(20), 0, true), new Sample(start.AddSeconds(30), 50, false)
             };
 
-            List<IDataPointBucket> buckets = DataPointBuckets.Build(1, samples, start, start.AddSeconds(30), TimeSpan.FromSeconds(10), true, includeEmpty).A();
+            List<IDataPointBucket> buckets = DataPointBuckets.Build(1, samples, start, start.AddSeconds(30), TimeSpan.FromSeconds(10), true, includeEmpty).GetBuckets();
 
             Assert.Equal(indexes, buckets.Select(b => b.Index));
             Assert.Equal((2, 20f, 20f), (buckets[0].LatencyCount, buckets[0].AverageLatency, buckets[0].Jitter));
@@ -97,27 +96,27 @@ namespace Tests.Engine
         {
             ICollector collector = Trace();
             CommentRecord first = new CommentRecord();
-            first.SessionId("slow at noon");
+            first.Text("slow at noon");
             first.Date(new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc));
             CommentRecord second = new CommentRecord();
-            second.SessionId("earlier");
+            second.Text("earlier");
             second.Date(first.Date().AddHours(-1));
 
             long id = collector.UpdateComment(first, CommentAction.Insert).Id();
             long other = collector.UpdateComment(second, CommentAction.Insert).Id();
             Assert.NotEqual(id, other);
-            Assert.Equal(new[] { "earlier", "slow at noon" }, collector.GetComments().Select(c => c.SessionId()));
+            Assert.Equal(new[] { "earlier", "slow at noon" }, collector.GetComments().Select(c => c.Text()));
 
             CommentRecord edit = new CommentRecord();
             edit.Id(id);
-            edit.SessionId("fine again");
+            edit.Text("fine again");
             edit.Date(first.Date());
             edit.IsPublic(true);
             collector.UpdateComment(edit, CommentAction.Update);
             collector.UpdateComment(second.Copy().WithId(other), CommentAction.Delete);
 
             CommentRecord left = Assert.Single(collector.GetComments());
-            Assert.Equal(("fine again", true, id), (left.SessionId(), left.IsPublic(), left.Id()));
+            Assert.Equal(("fine again", true, id), (left.Text(), left.IsPublic(), left.Id()));
             Assert.Throws<KeyNotFoundException>(() => collector.UpdateComment(second.Copy().WithId(other), CommentAction.Update));
         }
     }

@@ -61,7 +61,7 @@ namespace Tests.Engine
         {
             public IPAddress[] ResolveAddresses(string hostName, AddressFamily addressFamily) => IPAddress.TryParse(hostName, out IPAddress a) ? new[] { a } : new IPAddress[0];
 
-            public string[] ResolveHosts(IPAddress address, bool flag) => new string[0];
+            public string[] ResolveHosts(IPAddress address, bool includeAliases) => new string[0];
         }
     }
 

@@ -19,7 +19,7 @@ namespace Tests.Engine
             ICollector collector = Trace();
             collector.RenameHost(1, "home");
             CommentRecord comment = new CommentRecord();
-            comment.SessionId("note");
+            comment.Text("note");
             collector.UpdateComment(comment, CommentAction.Insert);
             WaitFor(() => collector.GetSampleCount() >= 3);
             collector.Close(false);
@@ -37,7 +37,7 @@ namespace Tests.Engine
                 Assert.Equal(CollectorStatus.Paused, loaded.GetStatus());
                 Assert.Equal(count, loaded.GetSampleCount());
                 Assert.Equal("home", loaded.E().PreferredName);
-                Assert.Equal("note", loaded.GetComments().Single().SessionId());
+                Assert.Equal("note", loaded.GetComments().Single().Text());
                 Assert.Equal(collector.GetDataTemporals().End, loaded.GetDataTemporals().End);
 
                 Assert.True(again.DeleteSession(collector.SessionID));

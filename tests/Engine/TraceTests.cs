@@ -81,14 +81,14 @@ namespace Tests.Engine
             WaitFor(() => collector.GetSampleCount() >= 2);
 
             collector.AdjustRoute(true, null);
-            Assert.True(collector.A());
+            Assert.True(collector.IsFinalHopOnly());
             int before = sender.Ttls.Count;
             WaitFor(() => sender.Ttls.Count >= before + 3);
             Assert.Equal(128, sender.Ttls.Last());
 
             int adjusted = sender.Ttls.Count;
             collector.AdjustRoute(false, 4);
-            Assert.False(collector.A());
+            Assert.False(collector.IsFinalHopOnly());
             WaitFor(() => sender.Ttls.Skip(adjusted).Contains((byte)4));
             Assert.Equal(4, sender.Ttls.Skip(adjusted).Where(ttl => ttl != 128).Max());
         }

@@ -115,7 +115,7 @@ namespace Tests.SharedWebAPI
         {
             public IPAddress[] ResolveAddresses(string hostName, System.Net.Sockets.AddressFamily addressFamily) => IPAddress.TryParse(hostName, out IPAddress a) ? new[] { a } : new IPAddress[0];
 
-            public string[] ResolveHosts(IPAddress address, bool flag) => new string[0];
+            public string[] ResolveHosts(IPAddress address, bool includeAliases) => new string[0];
         }
     }
 }

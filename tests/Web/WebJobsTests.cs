@@ -69,7 +69,7 @@ namespace Tests.Web
             await app.Get($"/cmd/resumetrace?ID={id}");
             Assert.Equal(CollectorStatus.Running, collector.GetStatus());
             await app.Get($"/cmd/finalHop?Ids={id}");
-            await WebApp.Until(() => collector.A());
+            await WebApp.Until(() => collector.IsFinalHopOnly());
             await app.Get($"/cmd/updateTraceInterval?webId={id}&traceIntervalInMS=300");
             Assert.Equal(TimeSpan.FromMilliseconds(300), collector.GetTraceInterval());
             await app.Get($"/cmd/updateConfigurationId?webId={id}&configId={app.Engine.GetDefaultConfigID()}");
@@ -85,7 +85,7 @@ namespace Tests.Web
             var hubId = await hub.InvokeAsync<string>("StartTrace", "127.0.0.1", null, 200, null);
             await hub.InvokeAsync("TraceFinalHopOnly", new[] { hubId });
             var hubCollector = app.Collector(hubId);
-            Assert.True(hubCollector.A());
+            Assert.True(hubCollector.IsFinalHopOnly());
             var restarted = await hub.InvokeAsync<string>("ResetAndRestart", hubId);
             Assert.Equal(CollectorStatus.Closed, hubCollector.GetStatus());
             Assert.Equal(CollectorStatus.Running, app.Collector(restarted).GetStatus());

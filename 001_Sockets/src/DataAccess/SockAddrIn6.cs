@@ -33,12 +33,12 @@ namespace DataAccess
 	        {
 		        throw new Exception(string.Format(StringResources.Nw(), (object)AddressBytes.Length, (object)StringResources.Nx()));
 	        }
-	        ScopeId = NetworkByteConverter.A((uint)address.ScopeId);
+	        ScopeId = NetworkByteConverter.HostToNetworkOrder((uint)address.ScopeId);
         }
 
         public SockAddrIn6(IPEndPoint endPoint): this(endPoint.Address)
         {
-	        PortBytes = NetworkByteConverter.A(endPoint.Port);
+	        PortBytes = NetworkByteConverter.ToNetworkOrderBytes(endPoint.Port);
         }
 
         public IPAddress Address()

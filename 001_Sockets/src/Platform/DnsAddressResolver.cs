@@ -7,7 +7,7 @@ namespace Platform
 {
     /// <summary>
     /// Resolves through System.Net.Dns. ResolveHosts gives the host name, followed by its aliases
-    /// when flag is set; an address without a name gives none.
+    /// when includeAliases is set; an address without a name gives none.
     /// </summary>
     public class DnsAddressResolver : IAddressResolver
     {
@@ -17,7 +17,7 @@ namespace Platform
             return addresses.Where(a => addressFamily == AddressFamily.Unspecified || a.AddressFamily == addressFamily).ToArray();
         }
 
-        public string[] ResolveHosts(IPAddress address, bool flag)
+        public string[] ResolveHosts(IPAddress address, bool includeAliases)
         {
             IPHostEntry entry;
             try
@@ -32,7 +32,7 @@ namespace Platform
             List<string> names = new List<string>();
             if (!string.IsNullOrEmpty(entry.HostName) && entry.HostName != address.ToString())
                 names.Add(entry.HostName);
-            if (flag)
+            if (includeAliases)
                 names.AddRange(entry.Aliases.Where(a => !names.Contains(a)));
             return names.ToArray();
         }

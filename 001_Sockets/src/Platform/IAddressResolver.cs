@@ -10,6 +10,6 @@ namespace Platform
     {
         System.Net.IPAddress[] ResolveAddresses(string hostName, System.Net.Sockets.AddressFamily addressFamily);
 
-        string[] ResolveHosts(System.Net.IPAddress address, bool flag);
+        string[] ResolveHosts(System.Net.IPAddress address, bool includeAliases);
     }
 }

@@ -3,10 +3,10 @@ using System.Threading.Tasks;
 namespace Requests
 {
     /// <summary>
-    /// Ties each request handler to its response type through T0.
+    /// Ties each request handler to its response type through TResponse.
     /// </summary>
-    public interface IRequestHandler<T0> : IRequest where T0 : IResponse
+    public interface IRequestHandler<TResponse> : IRequest where TResponse : IResponse
     {
-        Task<T0> ExecuteRequest(Alerting.RequestMessage request);
+        Task<TResponse> ExecuteRequest(Alerting.RequestMessage request);
     }
 }

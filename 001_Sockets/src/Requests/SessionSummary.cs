@@ -440,7 +440,7 @@ namespace Requests
         public bool AnyRequireEntireDataAggregation()
         {
             lock (_Items)
-                return _Items.Any(s => (s.Collector as SessionHandle)?.H() == true);
+                return _Items.Any(s => (s.Collector as SessionHandle)?.ShouldPerformPersist() == true);
         }
 	}
 }

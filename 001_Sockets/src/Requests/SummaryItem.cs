@@ -52,10 +52,10 @@ namespace Requests
     }
 
     /// <summary>
-    /// The engine's collector: H() tells whether it needs the entire data aggregated.
+    /// The engine's collector: ShouldPerformPersist() tells whether it needs the entire data aggregated.
     /// </summary>
     public abstract class SessionHandle
     {
-        public abstract bool H();
+        public abstract bool ShouldPerformPersist();
     }
 }

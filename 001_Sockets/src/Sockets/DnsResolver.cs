@@ -15,9 +15,9 @@ namespace Sockets
             _Resolver = resolver ?? new DnsAddressResolver();
         }
 
-        public string[] Resolve(IPAddress address, bool flag)
+        public string[] Resolve(IPAddress address, bool includeAliases)
         {
-            return _Resolver.ResolveHosts(address, flag);
+            return _Resolver.ResolveHosts(address, includeAliases);
         }
 
         public void Dispose()

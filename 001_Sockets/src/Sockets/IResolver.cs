@@ -10,6 +10,6 @@ namespace Sockets
     /// </summary>
     public interface IResolver : System.IDisposable
     {
-        string[] Resolve(System.Net.IPAddress address, bool flag);
+        string[] Resolve(System.Net.IPAddress address, bool includeAliases);
     }
 }

@@ -7,7 +7,7 @@ namespace Sockets
     /// </summary>
     public static class NetworkByteConverter
     {
-        public static uint A(uint value)
+        public static uint HostToNetworkOrder(uint value)
         {
             return (uint)IPAddress.HostToNetworkOrder((int)value);
         }
@@ -15,7 +15,7 @@ namespace Sockets
         /// <summary>
         /// The low 16 bits of the value as two bytes, most significant first.
         /// </summary>
-        public static byte[] A(int value)
+        public static byte[] ToNetworkOrderBytes(int value)
         {
             return new byte[] { (byte)(value >> 8), (byte)value };
         }

@@ -16,7 +16,7 @@ namespace BandwidthTests
 
         internal InsightStatistics(ITraceStats stats)
         {
-            _Stats = stats.a().GroupBy(s => s.HostID).ToDictionary(g => g.Key, g => g.First());
+            _Stats = stats.GetHostStats().GroupBy(s => s.HostID).ToDictionary(g => g.Key, g => g.First());
         }
 
         internal IHostTraceStats Get(IHost host)

@@ -33,7 +33,7 @@ namespace BandwidthTests
             float defaultPercent = 150;
             // Average throws InvalidOperationException when there are no buckets, so this test
             // needs at least one bucket even when details are not requested.
-            var averageMinimum = buckets.A().Average(b => b.LatencyMinimum);
+            var averageMinimum = buckets.GetBuckets().Average(b => b.LatencyMinimum);
             // Thresholds are tried in array order, so they must stay sorted by ascending first
             // value; the first pair whose first value exceeds the average minimum latency wins. An
             // average of 45 picks the (60, 300) pair, and one of 150 or more matches none.
@@ -50,7 +50,7 @@ namespace BandwidthTests
             {
                 // Times are built once and shared by every chart, so each SeriesData array must
                 // come from the same bucket sequence in the same order to line up with them.
-                List<DateTime> times = buckets.A().Select(b => context.A(bucketSize, b)).ToList();
+                List<DateTime> times = buckets.GetBuckets().Select(b => context.A(bucketSize, b)).ToList();
                 hopDetails = new List<WisdomTestHopDetail>
                 {
                     new WisdomTestHopDetail
@@ -67,7 +67,7 @@ namespace BandwidthTests
                                 Series = new List<string> {StringTable.GetString100()},
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.A().Select(b => A(b)).ToArray()
+                                    buckets.GetBuckets().Select(b => A(b)).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,
@@ -79,7 +79,7 @@ namespace BandwidthTests
                                 Series = new List<string> {StringTable.GetString100()},
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.A().Select(b => a(b)).ToArray()
+                                    buckets.GetBuckets().Select(b => a(b)).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,
@@ -91,12 +91,12 @@ namespace BandwidthTests
                                 Series = new List<string>
                                 {
                                     string.Format(StringTable.GetString136(), minimumThreshold),
-                                    string.Format(StringTable.GetString137(), buckets.A().Average(b => b.LatencyMinimum))
+                                    string.Format(StringTable.GetString137(), buckets.GetBuckets().Average(b => b.LatencyMinimum))
                                 },
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.A().Select(b => (double)b.AverageLatency).ToArray(),
-                                    buckets.A().Select(b => (double)b.LatencyMinimum).ToArray()
+                                    buckets.GetBuckets().Select(b => (double)b.AverageLatency).ToArray(),
+                                    buckets.GetBuckets().Select(b => (double)b.LatencyMinimum).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,
@@ -108,7 +108,7 @@ namespace BandwidthTests
                                 Series = new List<string> {StringTable.GetString159()},
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.A().Select(b => (double)(b.AverageLatency - b.LatencyMinimum) / (b.LatencyMaximum - b.LatencyMinimum)).ToArray()
+                                    buckets.GetBuckets().Select(b => (double)(b.AverageLatency - b.LatencyMinimum) / (b.LatencyMaximum - b.LatencyMinimum)).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,
@@ -120,7 +120,7 @@ namespace BandwidthTests
                                 Series = new List<string> {StringTable.GetString100()},
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.A().Select(b => (double)b.Jitter).ToArray()
+                                    buckets.GetBuckets().Select(b => (double)b.Jitter).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,
@@ -132,7 +132,7 @@ namespace BandwidthTests
                                 Series = new List<string> {StringTable.GetString159()},
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.A().Select(b => (double)(b.Jitter / b.AverageLatency * 100d)).ToArray()
+                                    buckets.GetBuckets().Select(b => (double)(b.Jitter / b.AverageLatency * 100d)).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,
@@ -144,7 +144,7 @@ namespace BandwidthTests
                                 Series = new List<string> {StringTable.GetString100()},
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.A().Select(b => (double)(b.LatencyCount + b.LostPacketCount)).ToArray()
+                                    buckets.GetBuckets().Select(b => (double)(b.LatencyCount + b.LostPacketCount)).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,

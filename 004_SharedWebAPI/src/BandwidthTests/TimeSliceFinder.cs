@@ -38,7 +38,7 @@ namespace BandwidthTests
             List<TimeSlice> slices = new List<TimeSlice>();
             List<IDataPointBucket> run = new List<IDataPointBucket>();
 
-            foreach (IDataPointBucket bucket in buckets.A().OrderBy(b => b.Time))
+            foreach (IDataPointBucket bucket in buckets.GetBuckets().OrderBy(b => b.Time))
             {
                 bool counts = bucket.LatencyCount + bucket.LostPacketCount > 0 && predicate(bucket);
                 if (counts && run.Any() && bucket.Time != run.Last().Time + window)

@@ -194,7 +194,7 @@ namespace BandwidthTests
 
         protected static List<IDataPointBucket> FilterBuckets(IDataPointBuckets buckets, Func<IDataPointBucket, bool> predicate)
         {
-            return buckets.A().Where(predicate).ToList();
+            return buckets.GetBuckets().Where(predicate).ToList();
         }
 
         protected static List<IDataPointBucket> A(IDataPointBuckets buckets, Func<IDataPointBucket, bool> predicate)
@@ -225,7 +225,7 @@ namespace BandwidthTests
         /// </summary>
         protected static List<IDataPointBucket> MatchBuckets(List<IDataPointBucket> buckets, IDataPointBuckets other)
         {
-            Dictionary<DateTime, IDataPointBucket> byTime = other.A().GroupBy(b => b.Time).ToDictionary(g => g.Key, g => g.First());
+            Dictionary<DateTime, IDataPointBucket> byTime = other.GetBuckets().GroupBy(b => b.Time).ToDictionary(g => g.Key, g => g.First());
             return buckets.Where(b => byTime.ContainsKey(b.Time)).Select(b => byTime[b.Time]).ToList();
         }
 

@@ -436,7 +436,7 @@ namespace BandwidthTests {
             List< WisdomTestHopDetail > hopDetails = null;
 
             if ( e ) {
-                List< DateTime > timeSeries = conversationDataPoints.A()
+                List< DateTime > timeSeries = conversationDataPoints.GetBuckets()
                     .Select( a => d.A( TIME_SEGMENTS, a ) )
                     .ToList();
 
@@ -452,7 +452,7 @@ namespace BandwidthTests {
                                 StringTable.GetString100(),
                             },
                             SeriesData       = new List< double[] > {
-                                conversationDataPoints.A()
+                                conversationDataPoints.GetBuckets()
                                     .Select( a => ( double ) a.Jitter / ( double ) a.AverageLatency * 100 )
                                     .ToArray()
                             },
@@ -466,7 +466,7 @@ namespace BandwidthTests {
                                 StringTable.GetString100(),
                             },
                             SeriesData = new List< double[] > {
-                                conversationDataPoints.A()
+                                conversationDataPoints.GetBuckets()
                                     .Select( a => ( double ) a.AverageLatency )
                                     .ToArray()
                             },
@@ -480,7 +480,7 @@ namespace BandwidthTests {
                                 StringTable.GetString100(),
                             },
                             SeriesData = new List< double[] > {
-                                conversationDataPoints.A()
+                                conversationDataPoints.GetBuckets()
                                     .Select( a => ( double ) a.Jitter )
                                     .ToArray()
                             },

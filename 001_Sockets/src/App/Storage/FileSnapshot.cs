@@ -29,7 +29,7 @@ namespace App.Storage
         /// Reads every file of the folder, in the ordinal order of their paths, into one array;
         /// recursive also reads the sub-folders.
         /// </summary>
-        public static byte[] A(string path, bool recursive)
+        public static byte[] ReadFolder(string path, bool recursive)
         {
             SearchOption option = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
             using (MemoryStream stream = new MemoryStream())

@@ -38,7 +38,7 @@ namespace App.Watching {
         }
         
         public FileSnapshot Load() {
-            byte[] content = FileReader.A(path, true);
+            byte[] content = FileReader.ReadFolder(path, true);
             return new FileSnapshot(name, content, false);
         }
         

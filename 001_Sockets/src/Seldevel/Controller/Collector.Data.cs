@@ -139,14 +139,14 @@ namespace Seldevel.Controller
                         }
                         else
                         {
-                            stored.SessionId(comment.SessionId());
+                            stored.Text(comment.Text());
                             stored.Date(comment.Date());
                             stored.IsPublic(comment.IsPublic());
                         }
                     }
                 }
 
-                if (H())
+                if (ShouldPerformPersist())
                 {
                     if (action == CommentAction.Delete)
                         _Server.Store.DeleteComment(SessionID, stored.Id());
@@ -224,7 +224,7 @@ namespace Seldevel.Controller
 
         static CommentData ToCommentData(CommentRecord comment)
         {
-            return new CommentData { Id = comment.Id(), DateTicks = comment.Date().Ticks, Text = comment.SessionId(), IsPublic = comment.IsPublic() };
+            return new CommentData { Id = comment.Id(), DateTicks = comment.Date().Ticks, Text = comment.Text(), IsPublic = comment.IsPublic() };
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace Seldevel.Controller
                 CommentRecord record = new CommentRecord();
                 record.Id(comment.Id);
                 record.Date(new DateTime(comment.DateTicks, DateTimeKind.Utc));
-                record.SessionId(comment.Text);
+                record.Text(comment.Text);
                 record.IsPublic(comment.IsPublic);
                 collector._Comments.Add(record);
                 collector._NextCommentID = Math.Max(collector._NextCommentID, comment.Id + 1);

@@ -58,7 +58,7 @@ namespace Seldevel.Controller
                         Record(sample.Key, sample.Value);
                 }
 
-                if (H())
+                if (ShouldPerformPersist())
                 {
                     foreach (Host host in changed)
                         _Server.Store.SaveHost(SessionID, ToHostData(host, DateTime.MaxValue, DateTime.MaxValue, null));

@@ -109,12 +109,12 @@ namespace Seldevel.Controller
 
         public IHost E() => TargetHost;
 
-        public bool A() => Mode == CollectorMode.FinalHopOnly;
+        public bool IsFinalHopOnly() => Mode == CollectorMode.FinalHopOnly;
 
         /// <summary>
         /// A kept session has all of its data in the store.
         /// </summary>
-        public override bool H() => _Config.ShouldPerformPersist;
+        public override bool ShouldPerformPersist() => _Config.ShouldPerformPersist;
 
         public string GetOriginalTargetWithAlias() => TargetName;
 
@@ -169,7 +169,7 @@ namespace Seldevel.Controller
 
             lock (_PersistLock)
             {
-                if (H() && discardSession)
+                if (ShouldPerformPersist() && discardSession)
                     _Server.Store.DeleteSession(SessionID);
             }
 
@@ -291,7 +291,7 @@ namespace Seldevel.Controller
                 SessionData data;
                 lock (_Lock)
                 {
-                    if (!H())
+                    if (!ShouldPerformPersist())
                         return;
                     data = ToSessionData(DateTime.MaxValue, DateTime.MaxValue, 0);
                 }
@@ -303,7 +303,7 @@ namespace Seldevel.Controller
         {
             lock (_PersistLock)
             {
-                if (H())
+                if (ShouldPerformPersist())
                     _Server.Store.SaveHost(SessionID, ToHostData(host, DateTime.MaxValue, DateTime.MaxValue, null));
             }
         }

@@ -137,7 +137,7 @@ namespace Seldevel.Controller
         /// <summary>
         /// True when only the final hop is traced.
         /// </summary>
-        bool A();
+        bool IsFinalHopOnly();
 
         string GetOriginalTargetWithAlias();
 

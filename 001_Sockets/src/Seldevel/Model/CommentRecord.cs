@@ -11,7 +11,7 @@ namespace Seldevel.Model
 
     /// <summary>
     /// A comment on a session. Each field is read by its method without arguments and set by the
-    /// same method with one; SessionId() holds the comment's text.
+    /// same method with one; Text() holds the comment's text.
     /// </summary>
     public class CommentRecord
     {
@@ -24,9 +24,9 @@ namespace Seldevel.Model
 
         public void Id(long value) { _Id = value; }
 
-        public string SessionId() { return _Text; }
+        public string Text() { return _Text; }
 
-        public void SessionId(string value) { _Text = value; }
+        public void Text(string value) { _Text = value; }
 
         public DateTime Date() { return _Date; }
 

@@ -39,8 +39,6 @@ namespace Seldevel.Model
 
         TimeSpan Period { get; }
 
-        List<IDataPointBucket> A();
-
         List<IDataPointBucket> GetBuckets();
     }
 
@@ -129,14 +127,9 @@ namespace Seldevel.Model
 
         public TimeSpan Period { get; }
 
-        public List<IDataPointBucket> A()
-        {
-            return new List<IDataPointBucket>(_Buckets);
-        }
-
         public List<IDataPointBucket> GetBuckets()
         {
-            return A();
+            return new List<IDataPointBucket>(_Buckets);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Seldevel.Model
         /// <summary>
         /// The names of the defined statistics, for the engine's stats call.
         /// </summary>
-        public string[] j()
+        public string[] GetNames()
         {
             return this.Select(s => s.Name).ToArray();
         }

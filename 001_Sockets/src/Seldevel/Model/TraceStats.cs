@@ -36,7 +36,7 @@ namespace Seldevel.Model
     }
 
     /// <summary>
-    /// Per-host statistics of a trace: A() lists the host IDs, a() their stats in the same order.
+    /// Per-host statistics of a trace: GetHostIDs() lists the host IDs, GetHostStats() their stats in the same order.
     /// </summary>
     public interface ITraceStats
     {
@@ -46,9 +46,9 @@ namespace Seldevel.Model
 
         StatDefinitions StatDefs { get; }
 
-        int[] A();
+        int[] GetHostIDs();
 
-        IHostTraceStats[] a();
+        IHostTraceStats[] GetHostStats();
 
         void SetStatDefs(StatDefinitions statDefs);
     }
@@ -144,12 +144,12 @@ namespace Seldevel.Model
 
         public StatDefinitions StatDefs { get; private set; }
 
-        public int[] A()
+        public int[] GetHostIDs()
         {
             return _Hosts.Select(h => h.HostID).ToArray();
         }
 
-        public IHostTraceStats[] a()
+        public IHostTraceStats[] GetHostStats()
         {
             return _Hosts.ToArray();
         }

@@ -127,7 +127,7 @@ namespace SelfHostedWebAPI.Services
                     includeJitter,
 					false
                 )
-				.A())
+				.GetBuckets())
                 .Select(p => p as DataPointBucket)
                 .ToList();
 			

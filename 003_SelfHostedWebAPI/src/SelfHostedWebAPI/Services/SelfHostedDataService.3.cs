@@ -142,7 +142,7 @@ namespace SelfHostedWebAPI.Services
                 {
                     // The stats call uses end for both bounds and passes no host IDs; a null
                     // result gives no rows rather than an error.
-                    int[] hosts = target.GetTraceStats(end, end, new int[0])?.A() ?? new int[0];
+                    int[] hosts = target.GetTraceStats(end, end, new int[0])?.GetHostIDs() ?? new int[0];
 
                     requests = hosts.Select(x => new TargetHostDTO(target, x, start, end) as IRowUpdateRequest).ToArray();
                 }
@@ -193,12 +193,12 @@ namespace SelfHostedWebAPI.Services
                     try
                     {
                         //get the rows that have data
-                        var route = fallbackCollector.GetTraceStatsByHostIDs(new int[] { host.HostID }, request.Start.ToUniversalTime(), request.End.ToUniversalTime(), statDefs.j());
+                        var route = fallbackCollector.GetTraceStatsByHostIDs(new int[] { host.HostID }, request.Start.ToUniversalTime(), request.End.ToUniversalTime(), statDefs.GetNames());
                         route.SetStatDefs(statDefs);
 
                         // Rows are numbered from 1 only in Target lists; every other list passes
                         // 0.
-                        var hostData = HostRowFactory.A(fallbackCollector, host, listType == SharedWebAPI.Services.ListType.Target ? i + 1 : 0, route.a()[0]);
+                        var hostData = HostRowFactory.A(fallbackCollector, host, listType == SharedWebAPI.Services.ListType.Target ? i + 1 : 0, route.GetHostStats()[0]);
                         convertedRow = HostRowFactory.A(hostData, deserialisedColumnDefs);
                         convertedRow.Editable = await UserPermission(hostData.i()) == UserPermissionType.Edit;
 
@@ -283,7 +283,7 @@ namespace SelfHostedWebAPI.Services
                 // and the loop goes on, so the other IDs are still toggled before the exception is
                 // thrown.
                 if (string.IsNullOrEmpty(collector.c()))
-                    collector.AdjustRoute(!collector.A(), null);
+                    collector.AdjustRoute(!collector.IsFinalHopOnly(), null);
                 else
                     hasFailure = true;
             }

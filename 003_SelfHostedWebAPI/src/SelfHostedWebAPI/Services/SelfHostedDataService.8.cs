@@ -70,7 +70,7 @@ namespace SelfHostedWebAPI.Services
             var newCommentObj = new CommentRecord();
             // The comment text is stored through SessionId(), and GetCommentsAsync reads it back
             // through the same member.
-            newCommentObj.SessionId(newComment.Text);
+            newCommentObj.Text(newComment.Text);
             newCommentObj.Date(newComment.When.ToUniversalTime());
             // Comments added here are always stored as non-public.
             newCommentObj.IsPublic(false);
@@ -101,7 +101,7 @@ namespace SelfHostedWebAPI.Services
               .Select(cmt => new CommentDTO()
               {
                   Id = cmt.Id().ToString(),
-                  Text = cmt.SessionId(),
+                  Text = cmt.Text(),
                   Type = "",
                   When = DateTime.SpecifyKind(cmt.Date(), DateTimeKind.Utc),
                   ExtraAttributesJson = "",
@@ -116,7 +116,7 @@ namespace SelfHostedWebAPI.Services
             var comment = new CommentRecord();
             // A null Id throws before any update; a non-numeric Id throws from Convert.ToInt64.
             comment.Id(Convert.ToInt64(updatedComment.Id ?? throw new Exception("No id")));
-            comment.SessionId(updatedComment.Text);
+            comment.Text(updatedComment.Text);
             comment.IsPublic(false);
             comment.Date(updatedComment.When.ToUniversalTime());
             collector.UpdateComment(comment, CommentAction.Update);
