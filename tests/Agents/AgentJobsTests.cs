@@ -46,7 +46,7 @@ namespace Tests.Agents
 
             var session = await app.Get("/cmd/newtarget?target=127.0.0.1&traceInterval=200&agentID=" + P(agent, "ID").GetInt64());
             await WebApp.Until(() => app.Collector(session)?.GetSampleCount() > 1);
-            Assert.Equal(uid, app.Collector(session).c());
+            Assert.Equal(uid, app.Collector(session).SentinelID);
             Assert.NotEmpty(app.Collector(session).GetRoute());
             agent = await Agent(app);
             Assert.Equal(1, P(agent, "OpenSessions").GetInt32());

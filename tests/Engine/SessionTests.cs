@@ -36,7 +36,7 @@ namespace Tests.Engine
                 ICollector loaded = again.GetCollectorByID(again.LoadSession(collector.SessionID));
                 Assert.Equal(CollectorStatus.Paused, loaded.GetStatus());
                 Assert.Equal(count, loaded.GetSampleCount());
-                Assert.Equal("home", loaded.E().PreferredName);
+                Assert.Equal("home", loaded.TargetHost.PreferredName);
                 Assert.Equal("note", loaded.GetComments().Single().Text());
                 Assert.Equal(collector.GetDataTemporals().End, loaded.GetDataTemporals().End);
 
@@ -80,7 +80,7 @@ namespace Tests.Engine
             Assert.Equal("imported", id);
             Assert.Equal(collector.GetHosts().Select(h => (h.HostID, h.IPAddress)), loaded.GetHosts().Select(h => (h.HostID, h.IPAddress)));
             Assert.Equal(collector.GetSamples(1, DateTime.MinValue, DateTime.MaxValue), loaded.GetSamples(1, DateTime.MinValue, DateTime.MaxValue));
-            Assert.Equal("lab", loaded.E().CustomValues["site"]);
+            Assert.Equal("lab", loaded.TargetHost.CustomValues["site"]);
             Assert.DoesNotContain(Server.GetStoredSessions(), s => s.SessionID == id);
 
             byte[] latest = await Server.SavePP2(collector.CollectorID, DateTime.MinValue, default(DateTime), 2, default(Seldevel.Licensing.LicenseStatusMode));
@@ -98,34 +98,34 @@ namespace Tests.Engine
             int configurations = 0;
             summary.ConfigurationChanged += e => configurations++;
 
-            summary.AddHost(first.B(), 1);
-            summary.AddHost(first.B(), 1);
-            Assert.Single(summary.A());
-            Assert.Equal(new[] { summary.B() }, first.DBSummaryIDs);
+            summary.AddHost(first.CollectorID, 1);
+            summary.AddHost(first.CollectorID, 1);
+            Assert.Single(summary.Items);
+            Assert.Equal(new[] { summary.SessionId }, first.DBSummaryIDs);
             first.Pause();
-            summary.RemoveHost(first.B(), 1);
+            summary.RemoveHost(first.CollectorID, 1);
             first.SetConfiguration("config-b");
-            summary.AddHost(first.C(), first.E().HostID);
+            summary.AddHost(first.CollectorID, first.TargetHost.HostID);
             first.SetConfiguration("config-c");
             Assert.Equal(1, configurations);
             first.Close(false);
 
             Assert.Equal(new[] { SummaryChangeType.HostAdded, SummaryChangeType.CollectorPaused, SummaryChangeType.HostRemoved, SummaryChangeType.HostAdded, SummaryChangeType.HostRemoved },
                 changes.Select(c => c.Item1));
-            Assert.Empty(summary.A());
+            Assert.Empty(summary.Items);
 
             ICollector running = Trace();
             ISummary all = Server.CreateSummary("all", true);
             ICollector later = Trace();
-            Assert.Equal(new[] { running.CollectorID, later.CollectorID }, all.A().Select(i => i.CollectorID));
-            Assert.True(all.a());
+            Assert.Equal(new[] { running.CollectorID, later.CollectorID }, all.Items.Select(i => i.CollectorID));
+            Assert.True(all.IncludeRunning);
             int statuses = 0;
             all.CollectorStatusChanged += e => statuses++;
             later.Pause();
             Assert.Equal(1, statuses);
-            Assert.Equal(all.B(), Server.GetSummaries().Single(s => s.C() == "all").UniqueID);
-            Assert.True(Server.CloseSummary(all.B()));
-            Assert.Null(Server.GetSummary(all.B()));
+            Assert.Equal(all.SessionId, Server.GetSummaries().Single(s => s.Name == "all").SessionId);
+            Assert.True(Server.CloseSummary(all.SessionId));
+            Assert.Null(Server.GetSummary(all.SessionId));
         }
     }
 }

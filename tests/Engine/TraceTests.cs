@@ -19,7 +19,7 @@ namespace Tests.Engine
             ICollector collector = Trace(target);
 
             WaitFor(() => collector.GetSampleCount() >= 3);
-            IHost host = collector.E();
+            IHost host = collector.TargetHost;
             Assert.Equal(1, host.HostID);
             Assert.Equal(1, host.HopNumber);
             Assert.True(IPAddress.IsLoopback(host.IPAddress));
@@ -101,13 +101,13 @@ namespace Tests.Engine
             collector.GetHostEvents(1).HostNameChanged += e => names.Add(e.Name);
 
             collector.ReResolveDnsName(1);
-            Assert.True(IPAddress.IsLoopback(collector.E().IPAddress));
+            Assert.True(IPAddress.IsLoopback(collector.TargetHost.IPAddress));
 
             collector.RenameHost(1, "home");
             collector.SetCustomValue(1, "site", "lab");
-            Assert.Equal("home", collector.E().PreferredName);
+            Assert.Equal("home", collector.TargetHost.PreferredName);
             Assert.Contains("home", names);
-            Assert.Equal("lab", collector.E().CustomValues["site"]);
+            Assert.Equal("lab", collector.TargetHost.CustomValues["site"]);
             Assert.Throws<KeyNotFoundException>(() => collector.RenameHost(99, "x"));
         }
 

@@ -62,7 +62,7 @@ namespace Tests.Web
             using var app = new WebApp();
             var id = await app.Trace();
             var collector = app.Collector(id);
-            Assert.Equal("127.0.0.1", collector.E().IPAddress.ToString());
+            Assert.Equal("127.0.0.1", collector.TargetHost.IPAddress.ToString());
 
             await app.Get($"/cmd/stoptrace?ID={id}");
             Assert.Equal(CollectorStatus.Paused, collector.GetStatus());
@@ -78,7 +78,7 @@ namespace Tests.Web
             var reset = app.Collector(await app.Get($"/cmd/resettrace?ID={id}"));
             Assert.Equal(CollectorStatus.Closed, collector.GetStatus());
             Assert.Equal(TimeSpan.FromMilliseconds(300), reset.GetTraceInterval());
-            await app.Get($"/cmd/close?ID={reset.B()}");
+            await app.Get($"/cmd/close?ID={reset.CollectorID}");
             Assert.Equal(CollectorStatus.Closed, reset.GetStatus());
 
             await using var hub = await app.Hub();
@@ -118,7 +118,7 @@ namespace Tests.Web
             await hub.InvokeAsync("RegisterForChangesToSummary", hubSummary);
             await hub.InvokeAsync("AddToSummary", hubSummary, id);
             var summaryOfEngine = app.Engine.FindSummaryByUniqueID(A.IdCodec.A(hubSummary.Substring(StringTable.GetString27().Length)));
-            Assert.Single(summaryOfEngine.A());
+            Assert.Single(summaryOfEngine.Items);
             var collector = app.Collector(id);
             await hub.InvokeAsync("ResetAndRestartForSummary", new[] { id }, hubSummary);
             Assert.Equal(CollectorStatus.Closed, collector.GetStatus());
@@ -150,7 +150,7 @@ namespace Tests.Web
             Assert.False(await hub.InvokeAsync<bool>("GetIsMagneto"));
             await hub.InvokeAsync("ReresolveHost", Host(id));
             await hub.InvokeAsync("UpdateHostValue", Host(id), "site", "lab");
-            Assert.Equal("lab", app.Collector(id).E().CustomValues["site"]);
+            Assert.Equal("lab", app.Collector(id).TargetHost.CustomValues["site"]);
         }
 
         [Fact]
@@ -165,9 +165,9 @@ namespace Tests.Web
             var form = new MultipartFormDataContent { { new ByteArrayContent(file), "file", "trace.pp2" } };
             var answer = await app.Post("/api/data/ImportPP2File", form);
             Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
-            var copy = ((PingServer)app.Engine.GetPingServer()).GetCollectors().Single(c => c.B() != id);
+            var copy = ((PingServer)app.Engine.GetPingServer()).GetCollectors().Single(c => c.CollectorID != id);
             Assert.Equal(app.Collector(id).GetSampleCount(), copy.GetSampleCount());
-            Assert.Equal("127.0.0.1", copy.E().IPAddress.ToString());
+            Assert.Equal("127.0.0.1", copy.TargetHost.IPAddress.ToString());
         }
 
         [Fact]

@@ -54,7 +54,7 @@ namespace BandwidthTests
 
         public IHost GetTargetHost()
         {
-            return _Collector.E();
+            return _Collector.TargetHost;
         }
 
         public IHost e()

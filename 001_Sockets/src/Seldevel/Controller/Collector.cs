@@ -99,16 +99,6 @@ namespace Seldevel.Controller
 
         public string[] DBSummaryIDs => _Server.GetSummaries().Where(s => s.Items.Any(i => i.CollectorID == CollectorID)).Select(s => s.SessionId).ToArray();
 
-        public string B() => CollectorID;
-
-        public string C() => CollectorID;
-
-        public string c() => SentinelID;
-
-        public long D() => SquadID;
-
-        public IHost E() => TargetHost;
-
         public bool IsFinalHopOnly() => Mode == CollectorMode.FinalHopOnly;
 
         /// <summary>

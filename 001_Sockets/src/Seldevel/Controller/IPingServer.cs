@@ -116,23 +116,14 @@ namespace Seldevel.Controller
         string[] DBSummaryIDs { get; }
 
         /// <summary>
-        /// The collector's ID.
-        /// </summary>
-        string B();
-
-        string C();
-
-        /// <summary>
         /// The ID of the agent that runs the session, null for a local one.
         /// </summary>
-        string c();
+        string SentinelID { get; }
 
         /// <summary>
         /// The squad (agent) number of the session, 0 for a local one.
         /// </summary>
-        long D();
-
-        IHost E();
+        long SquadID { get; }
 
         /// <summary>
         /// True when only the final hop is traced.

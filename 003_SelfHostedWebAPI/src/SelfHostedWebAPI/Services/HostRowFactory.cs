@@ -61,7 +61,7 @@ namespace SelfHostedWebAPI.Services
                 values[column.ColumnName] = column.ColumnName == "Hop" && row.RowNumber > 0 ? row.RowNumber : row.Stats.GetValue(column.ColumnName);
             return new TraceGraphRowDTO
             {
-                ID = new SessionIdHolder(row.Collector.B(), row.Host.HostID).ToSessionWebId(),
+                ID = new SessionIdHolder(row.Collector.CollectorID, row.Host.HostID).ToSessionWebId(),
                 Values = values,
             };
         }
@@ -71,20 +71,20 @@ namespace SelfHostedWebAPI.Services
         /// </summary>
         public static TargetDetailsDTO A(ICollector target)
         {
-            var host = target.E();
+            var host = target.TargetHost;
             var span = target.GetDataTemporals();
             return new TargetDetailsDTO
             {
                 TargetDescription = target.GetOriginalTargetWithAlias(),
                 TargetIPAddress = host.IsEmpty() ? null : host.IPAddress.ToString(),
                 TargetDNSName = host.DnsName,
-                TargetHostID = new SessionIdHolder(target.B(), host.HostID).ToSessionWebId(),
+                TargetHostID = new SessionIdHolder(target.CollectorID, host.HostID).ToSessionWebId(),
                 IsRunning = target.GetStatus() == CollectorStatus.Running,
                 IsNew = target.GetSampleCount() == 0,
                 TraceInterval = target.GetTraceInterval().TotalSeconds,
                 FirstSample = span.Start,
                 LatestSample = span.End,
-                HubSentinelID = target.D(),
+                HubSentinelID = target.SquadID,
                 ConfigurationID = target.ConfigID,
             };
         }

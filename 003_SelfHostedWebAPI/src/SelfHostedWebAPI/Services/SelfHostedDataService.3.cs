@@ -114,7 +114,7 @@ namespace SelfHostedWebAPI.Services
                     throw new Exception(StringTable.GetString84() + uniqueID + StringTable.GetString42());
                 // uniqueID becomes the collector's own ID, so the column definitions and
                 // Result.UniqueID use it instead of the raw request string.
-                uniqueID = target.B();
+                uniqueID = target.CollectorID;
             }
 
             // A single request with an empty ID means "all rows": it is expanded into one request
@@ -126,7 +126,7 @@ namespace SelfHostedWebAPI.Services
 
                 if (resolvedListType == SharedWebAPI.Services.ListType.Summary)
                 {
-                    requests = summary.A().Select(x => new TargetHostDTO(x, start, end) as IRowUpdateRequest).ToArray();
+                    requests = summary.Items.Select(x => new TargetHostDTO(x, start, end) as IRowUpdateRequest).ToArray();
                 }
                 else if (resolvedListType == SharedWebAPI.Services.ListType.CrossServer)
                 {
@@ -208,7 +208,7 @@ namespace SelfHostedWebAPI.Services
                         convertedRow.TraceEnd = fallbackCollector.GetDataTemporals().End;
                         convertedRow.TraceInterval = fallbackCollector.GetTraceInterval().TotalSeconds;
                         convertedRow.IsRunning = fallbackCollector.GetStatus() == CollectorStatus.Running;
-                        convertedRow.SentinelId = fallbackCollector.c();
+                        convertedRow.SentinelId = fallbackCollector.SentinelID;
 
                         dataCollection.Add(convertedRow);
                     }
@@ -228,14 +228,14 @@ namespace SelfHostedWebAPI.Services
             {
                 Result.Details = new SummaryDetailsDTO
                 {
-                    SummaryName = summary.C(),
-                    CanClose = !summary.a(),
-                    IsAllTargets = summary.a(),
-                    HostCount = summary.A().Count,
-                    ConfigurationID = summary.c(),
+                    SummaryName = summary.Name,
+                    CanClose = !summary.IncludeRunning,
+                    IsAllTargets = summary.IncludeRunning,
+                    HostCount = summary.Items.Count,
+                    ConfigurationID = summary.ConfigId,
                     Editable = _currentUserService == null ? true : await _currentUserService.HasTargetManagement()
                 };
-                Result.UniqueID = StringTable.GetString27() + IdCodec.a(summary.B());
+                Result.UniqueID = StringTable.GetString27() + IdCodec.a(summary.SessionId);
             }
             else if (resolvedListType == SharedWebAPI.Services.ListType.CrossServer)
             {
@@ -279,10 +279,10 @@ namespace SelfHostedWebAPI.Services
             {
                 var collector = await GetCollectorBySessionId(sessionIdHolder.A());
 
-                // A collector is toggled only when c() is empty; otherwise the failure is recorded
+                // A collector is toggled only when SentinelID is empty; otherwise the failure is recorded
                 // and the loop goes on, so the other IDs are still toggled before the exception is
                 // thrown.
-                if (string.IsNullOrEmpty(collector.c()))
+                if (string.IsNullOrEmpty(collector.SentinelID))
                     collector.AdjustRoute(!collector.IsFinalHopOnly(), null);
                 else
                     hasFailure = true;

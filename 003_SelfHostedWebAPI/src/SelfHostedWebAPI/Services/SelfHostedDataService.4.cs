@@ -63,7 +63,7 @@ namespace SelfHostedWebAPI.Services
 		public async Task<string> CreateNewTrace(string targetName, string configId, double? traceInterval, long? agentId, byte? persistenceMode)
 		{
 			var collector = await CreateCollector(targetName, configId, traceInterval, agentId, persistenceMode);
-			return collector.B();
+			return collector.CollectorID;
 		}
 
 		public async Task<string> ResetAndRestart(string sessionId)
@@ -71,7 +71,7 @@ namespace SelfHostedWebAPI.Services
 			// Only the first id part is used to find the session.
 			string[] idParts = sessionId.Split(new string[] { StringTable.GetString43() }, StringSplitOptions.None);
 			var collector = await ResetAndRestart(idParts);
-			return collector.B() + StringTable.GetString94();
+			return collector.CollectorID + StringTable.GetString94();
 		}
 
 		public async Task<UserPermissionType> GetCurrentUserPermissionTypeAsync()
@@ -96,7 +96,7 @@ namespace SelfHostedWebAPI.Services
 			string targetName = collector.GetOriginalTargetWithAlias();
 			var persistenceMode = await collector.GetPersistenceModeAsync();
 
-			long agentId = collector.D();
+			long agentId = collector.SquadID;
 
 			// Every setting is read before Close, so the new session copies the old one's
 			// settings.
@@ -113,10 +113,10 @@ namespace SelfHostedWebAPI.Services
 			foreach (string sessionId in sessionIds)
 			{
 				ICollector newCollector = await ResetAndRestart(sessionId.Split(new string[] { StringTable.GetString43() }, StringSplitOptions.None));
-				// Each session is restarted even when summary.a() holds; only adding the host is
+				// Each session is restarted even when summary.IncludeRunning holds; only adding the host is
 				// skipped.
-				if(!summary.a())
-					await summary.AddHost(newCollector.B(), newCollector.E().HostID);
+				if(!summary.IncludeRunning)
+					await summary.AddHost(newCollector.CollectorID, newCollector.TargetHost.HostID);
 			}
 		}
 
@@ -124,13 +124,13 @@ namespace SelfHostedWebAPI.Services
 		{
 			ISummary summary = GetPingServerSummary(summaryId);
 
-			if (!summary.a())
+			if (!summary.IncludeRunning)
 			{
 				string[] idParts = sessionId.Split(new string[] { StringTable.GetString43() }, StringSplitOptions.None);
 				ICollector oldCollector = await GetCollector(idParts.First());
 				// The second id part is the host id. When it is absent, the fallback string is
 				// parsed instead, and int.Parse throws on non-numeric text.
-				await summary.AddHost(oldCollector.C(), int.Parse(idParts.ElementAtOrDefault(1) ?? StringTable.GetString95()));
+				await summary.AddHost(oldCollector.CollectorID, int.Parse(idParts.ElementAtOrDefault(1) ?? StringTable.GetString95()));
 			}
 		}
 

@@ -83,7 +83,7 @@ namespace SelfHostedWebAPI.Services
             var mmd = _selfHostedPingServerService.CreateNewSummary(name);
             // The lookup key is the extra-summary flag prefixed to the encoded id, and that same
             // key is returned as UniqueID.
-            string combinedSummaryUniqueId = CombinedSummary.ExtraSummaryFlag + IdCodec.a(mmd.B());
+            string combinedSummaryUniqueId = CombinedSummary.ExtraSummaryFlag + IdCodec.a(mmd.SessionId);
             var summaryFromAzure = await _selfHostedPingServerService.GetSummary(combinedSummaryUniqueId);
 
             var summaryDTO = new SummaryDTO();

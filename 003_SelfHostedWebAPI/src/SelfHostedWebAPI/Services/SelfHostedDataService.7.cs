@@ -19,7 +19,7 @@ namespace SelfHostedWebAPI.Services
             ICollector collector = await this.GetCollector(iD.A());
             ISummary summary = this.GetPingServerSummary(summaryId);
             // A host query without its own number adds the host under number 1.
-            await summary.AddHost(collector.C(), iD.a() ?? 1);
+            await summary.AddHost(collector.CollectorID, iD.a() ?? 1);
         }
         public async Task RemoveHostFromSummary(string hostQuery, string summaryId)
         {
@@ -31,7 +31,7 @@ namespace SelfHostedWebAPI.Services
             {
                 throw new Exception(StringStore.StringTable.GetString107());
             }
-            ISummary.RemoveHost(collector.C(), iD.a().Value);
+            ISummary.RemoveHost(collector.CollectorID, iD.a().Value);
         }
         private async Task SetCollectorConfiguration(string webId, string configId)
         {
@@ -111,7 +111,7 @@ namespace SelfHostedWebAPI.Services
             SessionIdHolder iD = SessionIdHolder.A(sessionID);
             ICollector collector = await this.GetCollectorBySessionId(iD.A());
             // The export passes the license value along with the range and sample limit.
-            byte[] serializedFile = await this._selfHostedPingServerService.GetPingServer().SavePP2(collector.C(), beginRange, endRange, MaxSampleCount, this._selfHostedPingServerService.GetLicense().D());
+            byte[] serializedFile = await this._selfHostedPingServerService.GetPingServer().SavePP2(collector.CollectorID, beginRange, endRange, MaxSampleCount, this._selfHostedPingServerService.GetLicense().D());
             return serializedFile;
         }
         public async Task DeletePingServerCollector(string webId)
@@ -137,7 +137,7 @@ namespace SelfHostedWebAPI.Services
             string webId = this._selfHostedPingServerService.GetPingServer().LoadPP2(fileBytes, null, -1, false, Guid, null, false);
             // The host ID is read back from the collector that was just loaded, so LoadPP2 must
             // finish before this lookup.
-            int hostID = (await this._selfHostedPingServerService.GetPingServer().GetCollectorByIDAsync(webId)).E().HostID;
+            int hostID = (await this._selfHostedPingServerService.GetPingServer().GetCollectorByIDAsync(webId)).TargetHost.HostID;
             // With no summary the caller gets the new id and host ID combined into one formatted
             // string; otherwise only the new id is returned.
             if (ISummary == null)

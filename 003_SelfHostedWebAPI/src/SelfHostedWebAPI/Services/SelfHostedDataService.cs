@@ -184,9 +184,9 @@ namespace SelfHostedWebAPI.Services
             var user = _currentUserService.CurrentUser;
             var summary = BuildSummary(description);
             _selfHostedPingServerService.PersistSummary(summary);
-            await _userManager.AddIDToUsersSummaryClaim(user, summary.ID);
+            await _userManager.AddIDToUsersSummaryClaim(user, summary.SessionId);
 
-            return StringTable.GetString27() + A.IdCodec.B(summary.UniqueID);
+            return StringTable.GetString27() + A.IdCodec.B(summary.SessionId);
         }
 
         private ISummary BuildSummary(string description)

@@ -88,7 +88,7 @@ namespace SelfHostedWebAPI.Services
                 ServiceRunning = agent.ServiceRunning,
                 ClientDetails = agent.ClientDetails,
                 TotalSessions = agent.TotalSessions,
-                OpenSessions = collectors.Count(c => c.D() == agent.ID && c.IsLive),
+                OpenSessions = collectors.Count(c => c.SquadID == agent.ID && c.IsLive),
             };
         }
 
@@ -165,7 +165,7 @@ namespace SelfHostedWebAPI.Services
         /// </summary>
         public Task<(int Entitled, int Running)> GetEntitledAndRunningSessionCountForMagnetosAccount()
         {
-            var running = Server.GetCollectors().Count(c => c.D() > 0 && c.IsLive);
+            var running = Server.GetCollectors().Count(c => c.SquadID > 0 && c.IsLive);
             return Task.FromResult((AgentHub.EntitledTraces, running));
         }
 
@@ -188,12 +188,12 @@ namespace SelfHostedWebAPI.Services
                 CollectorMode.AllHops, null, agent.UniqueID, agent.ID, true));
             OnCollectionStatus(new CollectorStatusEventArgs { Action = CollectorAction.Started, CollectorID = collector.CollectorID, Status = collector.GetStatus() });
             AddToHistory(target);
-            return collector.B();
+            return collector.CollectorID;
         }
 
         void CloseAgentTraces(long agentId)
         {
-            foreach (var collector in Server.GetCollectors().Where(c => c.D() == agentId))
+            foreach (var collector in Server.GetCollectors().Where(c => c.SquadID == agentId))
                 collector.Close(false);
         }
     }

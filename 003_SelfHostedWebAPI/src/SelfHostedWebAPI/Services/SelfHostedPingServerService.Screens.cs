@@ -27,7 +27,7 @@ namespace SelfHostedWebAPI.Services
         {
             var collector = GetCollectorByID(tgm.K()) ?? throw new TargetNotFoundException(webID);
             var hostNumber = SessionIdHolder.A(webID).a();
-            return hostNumber.HasValue ? collector.GetHost(hostNumber.Value) : collector.E();
+            return hostNumber.HasValue ? collector.GetHost(hostNumber.Value) : collector.TargetHost;
         }
 
         public IScreenResponse LoadPage(string TemplateName, object requestParams, object workingState)

@@ -118,7 +118,7 @@ namespace SelfHostedWebAPI.Services
 
         void Watch(ISummary summary)
         {
-            var webId = WebSummaryId(summary.B());
+            var webId = WebSummaryId(summary.SessionId);
             summary.TraceHop += (sessionId, args) => _broadcaster.Summary_TraceHopEvent(webId, args.CollectorID, args.Time);
             summary.ItemsChanged += change => _broadcaster.SummaryChanged(webId);
             summary.NameChanged += (sessionId, name) => _broadcaster.SummaryChanged(webId);
@@ -141,7 +141,7 @@ namespace SelfHostedWebAPI.Services
             var collector = await Server.CreateCollectorAsync(targetInfoNormalizedTarget, targetIp, string.IsNullOrEmpty(configId) ? Server.GetDefaultConfigID() : configId, traceIntervalTimeSpan, newSessionID, autoStart);
             OnCollectionStatus(new CollectorStatusEventArgs { Action = CollectorAction.Started, CollectorID = collector.CollectorID, Status = collector.GetStatus() });
             AddToHistory(targetInfoHostname ?? targetInfoNormalizedTarget);
-            return collector.B();
+            return collector.CollectorID;
         }
 
         void AddToHistory(string target)
@@ -186,7 +186,7 @@ namespace SelfHostedWebAPI.Services
             if (collector == null && sessionID.StartsWith(StringTable.GetString27(), StringComparison.OrdinalIgnoreCase))
             {
                 var summary = FindSummaryByUniqueID(A.IdCodec.A(sessionID.Substring(StringTable.GetString27().Length)));
-                collector = summary?.A().Select(item => GetCollectorByID(item.CollectorID)).FirstOrDefault(c => c != null);
+                collector = summary?.Items.Select(item => GetCollectorByID(item.CollectorID)).FirstOrDefault(c => c != null);
             }
             return Task.FromResult(collector);
         }
@@ -223,7 +223,7 @@ namespace SelfHostedWebAPI.Services
         /// </summary>
         public void PersistSummary(ISummary summary)
         {
-            _broadcaster.SummaryChanged(WebSummaryId(summary.B()));
+            _broadcaster.SummaryChanged(WebSummaryId(summary.SessionId));
         }
 
         public ISummary FindSummaryByUniqueID(string actualSummaryId)
@@ -269,7 +269,7 @@ namespace SelfHostedWebAPI.Services
         /// </summary>
         public void DeleteSummary(string uniqueID)
         {
-            if (_allTargets != null && uniqueID == _allTargets.B())
+            if (_allTargets != null && uniqueID == _allTargets.SessionId)
                 throw new InvalidOperationException("The summary of all targets can't be closed");
             if (!Server.CloseSummary(uniqueID))
                 throw new NotFoundException("No summary " + uniqueID);
@@ -286,15 +286,15 @@ namespace SelfHostedWebAPI.Services
             {
                 var holder = SessionIdHolder.A(sessionId);
                 var collector = await GetCollectorBySessionID(holder.A()) ?? throw new TargetNotFoundException(sessionId);
-                await summary.A(collector.C(), holder.a() ?? collector.E().HostID);
+                await summary.A(collector.CollectorID, holder.a() ?? collector.TargetHost.HostID);
             }
         }
 
         public async Task<string[]> GetSummaryIdsForCollector(string collectorId, int hostId)
         {
             return Server.GetSummaries()
-                .Where(s => s.A().Any(item => item.CollectorID == collectorId && item.HostID == hostId))
-                .Select(s => WebSummaryId(s.B()))
+                .Where(s => s.Items.Any(item => item.CollectorID == collectorId && item.HostID == hostId))
+                .Select(s => WebSummaryId(s.SessionId))
                 .ToArray();
         }
 

@@ -94,7 +94,7 @@ namespace SelfHostedWebAPI.Services
         var targets = FindTargets();
         foreach( var target in targets ) {
           var summary = _pingServerService.CreateNewSummary( "Sidekick: " + target.Name );
-          target.SummaryID = SelfHostedPingServerService.WebSummaryId( summary.B() );
+          target.SummaryID = SelfHostedPingServerService.WebSummaryId( summary.SessionId );
           target.SessionID = await _pingServerService.CreateNewTraceAsync( target.TraceTarget, null, target.Name, null, TimeSpan.FromMilliseconds( 2500 ), null, true );
           await _pingServerService.AddTarget( target.SummaryID, target.SessionID );
           lock( _lock )

@@ -17,14 +17,14 @@ namespace SelfHostedWebAPI.Services
             _summary = summary;
         }
 
-        public string UniqueID => _summary.B();
+        public string UniqueID => _summary.SessionId;
 
-        public string Name => _summary.C();
+        public string Name => _summary.Name;
 
-        public bool Deletable => !_summary.a();
+        public bool Deletable => !_summary.IncludeRunning;
 
-        public bool IsAllTargets => _summary.a();
+        public bool IsAllTargets => _summary.IncludeRunning;
 
-        public IEnumerable<ISummaryItem> Hosts => _summary.A();
+        public IEnumerable<ISummaryItem> Hosts => _summary.Items;
     }
 }

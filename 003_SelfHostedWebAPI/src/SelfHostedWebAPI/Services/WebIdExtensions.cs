@@ -11,7 +11,7 @@ namespace SelfHostedWebAPI.Services
             /// <summary>
             /// The session's web id, the one the web pages find the session by.
             /// </summary>
-            public string WebSessionUniqueID => collector.B();
+            public string WebSessionUniqueID => collector.CollectorID;
 
             /// <summary>
             /// The web id of the newest summary that tracks a host of the session.

@@ -29,7 +29,7 @@ namespace SharedWebAPI.Models
 
         public TargetHostDTO(ICollector target, int hostId, DateTime start, DateTime end)
         {
-            ID = new SessionIdHolder(target.B(), hostId).ToSessionWebId();
+            ID = new SessionIdHolder(target.CollectorID, hostId).ToSessionWebId();
             Start = start;
             End = end;
         }

@@ -79,15 +79,15 @@ namespace SharedWebAPI.Controllers
             // DateTime.MinValue, no EndTime becomes default(DateTime), and no MaxSamples becomes
             // -1, so the service must treat these values as "not limited".
             var data = await _webDataService.GetPP2Data(collectorID, beginTime ?? DateTime.MinValue, endTime ?? default(DateTime), maxSamples ?? -1);
-            var fileName = col.E().PreferredName;
+            var fileName = col.TargetHost.PreferredName;
 
             // The agent name is appended only when the collector has an agent ID and a matching
             // agent with a non-empty name exists; otherwise the file keeps the preferred name
             // alone.
-            if (!string.IsNullOrEmpty(col.c()))
+            if (!string.IsNullOrEmpty(col.SentinelID))
             {
                 var agents = await _webDataService.GetAgentsListWithDetails();
-                var managed = agents.FirstOrDefault(r => r.UniqueID == col.c())?.Name;
+                var managed = agents.FirstOrDefault(r => r.UniqueID == col.SentinelID)?.Name;
                 if (!string.IsNullOrEmpty(managed))
                 {
                     fileName += StringTable.GetString168() + managed;
