@@ -14,7 +14,7 @@ namespace Tests.Engine
         static readonly IPAddress[] Routers = { IPAddress.Parse("10.9.0.1"), IPAddress.Parse("10.9.0.2") };
 
         [Fact]
-        public void E2_BucketsStatsAndTimeRangeOfARealTrace()
+        public void BucketsStatsAndTimeRangeOfARealTrace()
         {
             ICollector collector = Trace();
             WaitFor(() => collector.GetSampleCount() >= 4);
@@ -43,7 +43,7 @@ namespace Tests.Engine
         /// router rounds 2 and 3.
         /// </summary>
         [Fact]
-        public void E2_BucketAndStatsArithmeticOnAScriptedRoute()
+        public void BucketAndStatsArithmeticOnAScriptedRoute()
         {
             UseServer(new ScriptedProbeSender(Routers,
                 new double?[] { 1, 1, 1, 1 },
@@ -73,7 +73,7 @@ namespace Tests.Engine
         [Theory]
         [InlineData(false, new[] { 0, 2 })]
         [InlineData(true, new[] { 0, 1, 2 })]
-        public void E2_PeriodsSplitSamplesAndEmptyOnesAreLeftOutUnlessAsked(bool includeEmpty, int[] indexes)
+        public void PeriodsSplitSamplesAndEmptyOnesAreLeftOutUnlessAsked(bool includeEmpty, int[] indexes)
         {
             DateTime start = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             Sample[] samples =
@@ -92,7 +92,7 @@ namespace Tests.Engine
         }
 
         [Fact]
-        public void E3_CommentsAreInsertedUpdatedDeletedAndListed()
+        public void CommentsAreInsertedUpdatedDeletedAndListed()
         {
             ICollector collector = Trace();
             CommentRecord first = new CommentRecord();

@@ -14,7 +14,7 @@ namespace Tests.Engine
     public class SessionTests : EngineTestBase
     {
         [Fact]
-        public void E4_AKeptSessionIsListedLoadedAgainAndDeleted()
+        public void AKeptSessionIsListedLoadedAgainAndDeleted()
         {
             ICollector collector = Trace();
             collector.RenameHost(1, "home");
@@ -48,7 +48,7 @@ namespace Tests.Engine
         }
 
         [Fact]
-        public async Task E4_TheAdHocModeKeepsNothing()
+        public async Task TheAdHocModeKeepsNothing()
         {
             ICollector adHoc = Trace(persist: false);
             ICollector kept = Trace();
@@ -66,7 +66,7 @@ namespace Tests.Engine
         }
 
         [Fact]
-        public async Task E5_ASavedSessionLoadsBackAsANewSession()
+        public async Task ASavedSessionLoadsBackAsANewSession()
         {
             ICollector collector = Trace();
             collector.SetCustomValue(1, "site", "lab");
@@ -89,7 +89,7 @@ namespace Tests.Engine
         }
 
         [Fact]
-        public void C1_TheSummaryFollowsHostsAndCollectors()
+        public void TheSummaryFollowsHostsAndCollectors()
         {
             ICollector first = Trace();
             ISummary summary = Server.CreateSummary("mine");

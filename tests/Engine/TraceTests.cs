@@ -14,7 +14,7 @@ namespace Tests.Engine
         [Theory]
         [InlineData("127.0.0.1")]
         [InlineData("localhost")]
-        public void E1_TracesTheTargetOnItsInterval(string target)
+        public void TracesTheTargetOnItsInterval(string target)
         {
             ICollector collector = Trace(target);
 
@@ -32,7 +32,7 @@ namespace Tests.Engine
         }
 
         [Fact]
-        public async Task E1_PausesResumesClosesAndIsCreatedAgainWithItsSettings()
+        public async Task PausesResumesClosesAndIsCreatedAgainWithItsSettings()
         {
             ICollector collector = Trace();
             List<CollectorAction> actions = new List<CollectorAction>();
@@ -73,7 +73,7 @@ namespace Tests.Engine
         }
 
         [Fact]
-        public void E1_FinalHopOnlyProbesTheTargetAlone()
+        public void FinalHopOnlyProbesTheTargetAlone()
         {
             var sender = new CountingSender();
             UseServer(sender);
@@ -94,7 +94,7 @@ namespace Tests.Engine
         }
 
         [Fact]
-        public void E1_HostsAreReResolvedRenamedAndGivenValues()
+        public void HostsAreReResolvedRenamedAndGivenValues()
         {
             ICollector collector = Trace("localhost");
             List<string> names = new List<string>();
@@ -112,7 +112,7 @@ namespace Tests.Engine
         }
 
         [Fact]
-        public void E1_AnUnresolvableTargetIsRefused()
+        public void AnUnresolvableTargetIsRefused()
         {
             UseServer(new CountingSender());
             Assert.Throws<ArgumentException>(() => Trace("no-such-host.invalid"));

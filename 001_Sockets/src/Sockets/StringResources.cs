@@ -2,7 +2,7 @@ namespace Sockets
 {
     /// <summary>
     /// Accessors of the core library's hidden strings. Each returns a neutral text made from its own
-    /// name; where a job needs a working value (SQL, parameter names, a format) it returns the plainest
+    /// name; where its caller needs a working value (SQL, parameter names, a format) it returns the plainest
     /// one that works.
     /// </summary>
     public static class StringResources
