@@ -31,7 +31,7 @@ namespace DataAccess
 	        AddressBytes = address.GetAddressBytes();
 	        if (AddressBytes.Length != 16)
 	        {
-		        throw new Exception(string.Format(StringResources.Nw(), (object)AddressBytes.Length, (object)StringResources.Nx()));
+		        throw new Exception(string.Format(StringResources.Nw(), AddressBytes.Length, StringResources.Nx()));
 	        }
 	        ScopeId = NetworkByteConverter.HostToNetworkOrder((uint)address.ScopeId);
         }

@@ -52,7 +52,8 @@ namespace Requests
     }
 
     /// <summary>
-    /// The engine's collector: ShouldPerformPersist() tells whether it needs the entire data aggregated.
+    /// The engine's collector: ShouldPerformPersist() tells whether its session is kept, so that it needs
+    /// the entire data aggregated.
     /// </summary>
     public abstract class SessionHandle
     {

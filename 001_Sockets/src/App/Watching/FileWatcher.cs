@@ -38,8 +38,7 @@ namespace App.Watching {
         }
         
         public FileSnapshot Load() {
-            byte[] content = FileReader.ReadFolder(path, true);
-            return new FileSnapshot(name, content, false);
+            return new FileSnapshot(name, FileReader.ReadFolder(path, true), false);
         }
         
         private void OnChanged(object sender, FileSystemEventArgs e) {

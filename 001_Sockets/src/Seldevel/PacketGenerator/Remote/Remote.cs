@@ -140,7 +140,7 @@ namespace Seldevel.PacketGenerator.Remote
 						if (bytesRead > 0)
 						{
 							var bytes = new byte[bytesRead];
-							Buffer.BlockCopy(readBuffer, 0, bytes, 0, (int)bytesRead);
+							Buffer.BlockCopy(readBuffer, 0, bytes, 0, bytesRead);
 
 							HandleBytesReceived(bytes);
 						}
