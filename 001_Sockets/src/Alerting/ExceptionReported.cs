@@ -1,9 +1,3 @@
-using System;
-
-namespace Platform
-{
-    public delegate void FailureRaised(System.Exception exception);
-}
 namespace Alerting
 {
     /// <summary>

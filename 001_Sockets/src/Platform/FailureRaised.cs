@@ -1,0 +1,6 @@
+using System;
+
+namespace Platform
+{
+    public delegate void FailureRaised(System.Exception exception);
+}
