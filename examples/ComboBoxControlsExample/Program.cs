@@ -6,10 +6,10 @@ using AppKit;
 using ComboBoxControls;
 using CoreGraphics;
 using Dialogs;
-using d;
 using f;
 using G;
 using LiteHtmlSharp.CoreGraphics;
+using Seldevel.ScriptedDOMPage;
 
 // Runs the controls library on the stand-ins: a window with the item combo box, a dialog as a
 // sheet, the database move prompt and a scripted page, printing what each does.
@@ -63,8 +63,8 @@ File.WriteAllText(Path.Combine(folder, "page.css"), "body { margin: 4px }");
 File.WriteAllBytes(Path.Combine(folder, "logo.png"), new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 48, 0, 0, 0, 32 });
 var scroll = new NSScrollView(new CGRect(0, 0, 400, 300));
 window.ContentView.AddSubview(scroll);
-var view = new HtmlScrollView(scroll, new gi(folder), "body { font-size: 13px }");
-view.SetPageState(new A.w("<html><head><link rel=\"stylesheet\" href=\"page.css\"></head><body><img src=\"logo.png\">"
+var view = new HtmlScrollView(scroll, new ResourceProvider(folder), "body { font-size: 13px }");
+view.SetPageState(new PageState("<html><head><link rel=\"stylesheet\" href=\"page.css\"></head><body><img src=\"logo.png\">"
     + "<input id=\"name\" value=\"Ann\"><input id=\"ok\" type=\"checkbox\" onchange=\"document.getElementById('name').value = 'checked: ' + this.checked\"><input type=\"radio\" name=\"g\" checked><input type=\"radio\" name=\"g\">"
     + "<button onclick=\"document.getElementById('name').value = 'clicked'\">Go</button>"
     + "<select><option>One</option><option selected>Two</option></select><input type=\"range\" max=\"10\" value=\"4\"><div id=\"more\"></div></body></html>"));

@@ -4,11 +4,11 @@ using System.Linq;
 using AppKit;
 using ComboBoxControls;
 using CoreGraphics;
-using d;
 using G;
 using h;
 using I;
 using LiteHtmlSharp.CoreGraphics;
+using Seldevel.ScriptedDOMPage;
 using Xunit;
 
 namespace Tests.ComboBoxControls
@@ -31,8 +31,8 @@ namespace Tests.ComboBoxControls
         {
             File.WriteAllText(Path.Combine(folder, "page.css"), "p { color: red }");
             File.WriteAllBytes(Path.Combine(folder, "logo.png"), new byte[] { 0x89, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 48, 0, 0, 0, 32 });
-            view = new HtmlScrollView(scroll, new gi(folder), "");
-            view.SetPageState(new A.w(Page));
+            view = new HtmlScrollView(scroll, new ResourceProvider(folder), "");
+            view.SetPageState(new PageState(Page));
         }
 
         public void Dispose()
@@ -77,7 +77,7 @@ namespace Tests.ComboBoxControls
             view.ExecuteScript("document.getElementById('ok').remove();");
             Assert.DoesNotContain(check, scroll.DocumentView.Subviews);
 
-            view.SetPageState(values.Aggregate(new A.w(Page), (state, v) => { state.Values[v.Key] = v.Value; return state; }));
+            view.SetPageState(values.Aggregate(new PageState(Page), (state, v) => { state.Values[v.Key] = v.Value; return state; }));
             Assert.Equal(("Bob", true), (Controls[0].StringValue, ((hW)Controls[3]).B()));
         }
 

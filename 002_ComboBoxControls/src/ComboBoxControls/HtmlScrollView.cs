@@ -5,7 +5,6 @@ using AngleSharp.Css.Dom;
 using Seldevel.ScriptedDOMPage;
 
 using f;
-using d;
 using h;
 using I;
 using LiteHtmlSharp.Mac;
@@ -15,17 +14,17 @@ using CoreGraphics;
 
 namespace ComboBoxControls
 {
-    public class HtmlScrollView : B.Bf, IDisposable
+    public class HtmlScrollView : ScriptedPageView, IDisposable
     {
-        dm scriptedPage;
-        public B.BG GetScriptHandler() => scriptedPage.b();
-        public void SetScriptHandler(B.BG handler) => scriptedPage.A(handler);
-        public dm GetScriptedPage() => scriptedPage;
+        ScriptedPage scriptedPage;
+        public ScriptHandler GetScriptHandler() => scriptedPage.GetScriptHandler();
+        public void SetScriptHandler(ScriptHandler handler) => scriptedPage.SetScriptHandler(handler);
+        public ScriptedPage GetScriptedPage() => scriptedPage;
 
         private LiteHtmlNSView htmlView;
         private NSScrollView scrollView;
         private gM radioGroups;
-        private gi resources;
+        private ResourceProvider resources;
         private NSObject boundsObserver;
         private NSObject frameObserver;
 
@@ -39,7 +38,7 @@ namespace ComboBoxControls
         private Dictionary<gL, ControlHtmlElement> elementsByControl = new Dictionary<gL, ControlHtmlElement>();
         private Dictionary<ControlHtmlElement, gL> controlsByElement = new Dictionary<ControlHtmlElement, gL>();
 
-        public HtmlScrollView(NSScrollView container, gi resourceProvider, string css)
+        public HtmlScrollView(NSScrollView container, ResourceProvider resourceProvider, string css)
         {
             resources = resourceProvider;
 
@@ -64,15 +63,15 @@ namespace ComboBoxControls
 
             // Work queued by the scripted page is sent to the main thread through
             // InvokeOnMainThread, so the AppKit views are only touched there.
-            scriptedPage = new dm(htmlView.LiteHtmlContainer, new B.Bg(((NSObject)AppHost.A()).InvokeOnMainThread), new Type[0]);
-            scriptedPage.A(LoadResourceText);
-            scriptedPage.A(CreateControl);
-            scriptedPage.A(() => AppHost.A((object)null));
-            scriptedPage.B(TestMagnetoConfiguration);
-            scriptedPage.B(TestSentinelConfiguration);
-            scriptedPage.PT += OnHostActionRequested;
-            scriptedPage.Pt += OnHostActionRequested;
-            scriptedPage.Pq += OpenAutoSentinelConfig;
+            scriptedPage = new ScriptedPage(htmlView.LiteHtmlContainer, new MainThreadInvoker(AppHost.A().InvokeOnMainThread), new Type[0]);
+            scriptedPage.SetTextLoader(LoadResourceText);
+            scriptedPage.SetControlFactory(CreateControl);
+            scriptedPage.SetCloseHandler(() => AppHost.A((object)null));
+            scriptedPage.SetTestHubHandler(TestMagnetoConfiguration);
+            scriptedPage.SetTestAgentHandler(TestSentinelConfiguration);
+            scriptedPage.HostActionRequested += OnHostActionRequested;
+            scriptedPage.OtherHostActionRequested += OnHostActionRequested;
+            scriptedPage.AutoSentinelConfigRequested += OpenAutoSentinelConfig;
 
             radioGroups = new gM();
         }
@@ -150,14 +149,14 @@ namespace ComboBoxControls
             }
         }
 
-        public A.w GetPageState() => scriptedPage.A();
-        public void SetPageState(A.w state) => scriptedPage.A(state);
+        public PageState GetPageState() => scriptedPage.GetState();
+        public void SetPageState(PageState state) => scriptedPage.SetState(state);
 
-        public LiteHtmlSharp.Container GetContainer() => scriptedPage.a();
+        public LiteHtmlSharp.Container GetContainer() => scriptedPage.GetContainer();
 
-        public void RenderPage() => scriptedPage.B();
+        public void RenderPage() => scriptedPage.Render();
 
-        public void ExecuteScript(string script) => scriptedPage.A(script);
+        public void ExecuteScript(string script) => scriptedPage.ExecuteScript(script);
 
         private void RenderHtml(string html)
         {
@@ -173,7 +172,7 @@ namespace ComboBoxControls
         {
             htmlView.SetFrameSize(new CGSize(scrollView.ContentView.Bounds.Width, size.Height));
             htmlView.SetViewport(new CGRect(scrollView.ContentView.Bounds.Location, scrollView.ContentView.Frame.Size));
-            scriptedPage.c();
+            scriptedPage.PlaceControls();
         }
 
         /// <summary>
@@ -212,7 +211,7 @@ namespace ComboBoxControls
         /// </summary>
         private LiteHtmlSharp.CoreGraphics.ImageHolder LoadImage(string path)
         {
-            using var stream = resources.B(path);
+            using var stream = resources.OpenStream(path);
             NSImage image = new NSImage(NSData.FromStream(stream));
             CGRect rect = new CGRect(new CGPoint(0, 0), image.Size);
             CGImage cgImage = image.AsCGImage(ref rect, null, null);
@@ -676,7 +675,7 @@ namespace ComboBoxControls
             }
         }
 
-        private string ImportCss(string url, string baseUrl) => resources.a(url);
-        private string LoadResourceText(string path) => resources.a(path);
+        private string ImportCss(string url, string baseUrl) => resources.ReadText(url);
+        private string LoadResourceText(string path) => resources.ReadText(path);
     }
 }

@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 
-namespace A
+namespace Seldevel.ScriptedDOMPage
 {
     /// <summary>
     /// A scripted page as it stands: its HTML source and the values of its form controls by id.
     /// </summary>
-    public class w
+    public class PageState
     {
-        public w(string html)
+        public PageState(string html)
         {
             Html = html;
         }

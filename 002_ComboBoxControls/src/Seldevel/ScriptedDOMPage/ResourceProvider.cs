@@ -1,22 +1,22 @@
 using System.IO;
 
-namespace d
+namespace Seldevel.ScriptedDOMPage
 {
     /// <summary>
     /// Gives a page's resources (style sheets, scripts, images) from a folder.
     /// </summary>
-    public class gi
+    public class ResourceProvider
     {
         readonly string folder;
 
-        public gi(string folder)
+        public ResourceProvider(string folder)
         {
             this.folder = folder;
         }
 
-        public Stream B(string path) => File.OpenRead(Locate(path));
+        public Stream OpenStream(string path) => File.OpenRead(Locate(path));
 
-        public string a(string path) => File.ReadAllText(Locate(path));
+        public string ReadText(string path) => File.ReadAllText(Locate(path));
 
         string Locate(string path) => Path.Combine(folder, path.TrimStart('/'));
     }

@@ -1,21 +1,21 @@
 using System;
 
-namespace B
+namespace Seldevel.ScriptedDOMPage
 {
     /// <summary>
     /// Base of the views that show a scripted page.
     /// </summary>
-    public abstract class Bf
+    public abstract class ScriptedPageView
     {
     }
 
     /// <summary>
     /// Answers a page script's call to its host: a command name and its argument.
     /// </summary>
-    public delegate string BG(string name, string argument);
+    public delegate string ScriptHandler(string name, string argument);
 
     /// <summary>
     /// Runs work on the thread that owns the views.
     /// </summary>
-    public delegate void Bg(Action work);
+    public delegate void MainThreadInvoker(Action work);
 }

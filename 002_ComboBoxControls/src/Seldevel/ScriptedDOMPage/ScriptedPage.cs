@@ -9,9 +9,8 @@ using AngleSharp.Html.Parser;
 using Jint;
 using Jint.Runtime.Interop;
 using LiteHtmlSharp;
-using Seldevel.ScriptedDOMPage;
 
-namespace d
+namespace Seldevel.ScriptedDOMPage
 {
     /// <summary>
     /// A page whose DOM its scripts can change. Each form element gets a ControlHtmlElement,
@@ -19,7 +18,7 @@ namespace d
     /// all elements compare themselves with the DOM and raise their change events. Scripts see
     /// the document as "document" and the page's host as "host".
     /// </summary>
-    public class dm
+    public class ScriptedPage
     {
         const float Margin = 8;
 
@@ -37,7 +36,7 @@ namespace d
         };
 
         readonly Container container;
-        readonly B.Bg invoke;
+        readonly MainThreadInvoker invoke;
         readonly Type[] scriptTypes;
         readonly List<ControlHtmlElement> elements = new List<ControlHtmlElement>();
         readonly IBrowsingContext context = BrowsingContext.New(Configuration.Default.WithCss());
@@ -46,44 +45,44 @@ namespace d
         Action closeRequested;
         Action<string> testHub;
         Action testAgent;
-        B.BG handler;
+        ScriptHandler handler;
         string source = string.Empty;
         IHtmlDocument document;
         Engine engine;
         int lastIdent;
 
-        public event Action PT;
-        public event Action Pt;
-        public event Action Pq;
+        public event Action HostActionRequested;
+        public event Action OtherHostActionRequested;
+        public event Action AutoSentinelConfigRequested;
 
         /// <param name="invoke">Runs the page's calls to its host and control factory on the views' thread.</param>
         /// <param name="scriptTypes">Types that scripts may use by their names.</param>
-        public dm(Container container, B.Bg invoke, Type[] scriptTypes)
+        public ScriptedPage(Container container, MainThreadInvoker invoke, Type[] scriptTypes)
         {
             this.container = container;
             this.invoke = invoke;
             this.scriptTypes = scriptTypes;
         }
 
-        public B.BG b() => handler;
+        public ScriptHandler GetScriptHandler() => handler;
 
-        public void A(B.BG handler) => this.handler = handler;
+        public void SetScriptHandler(ScriptHandler handler) => this.handler = handler;
 
-        public void A(Func<string, string> loadText) => this.loadText = loadText;
+        public void SetTextLoader(Func<string, string> loadText) => this.loadText = loadText;
 
-        public void A(Action<ControlHtmlElement> createControl) => this.createControl = createControl;
+        public void SetControlFactory(Action<ControlHtmlElement> createControl) => this.createControl = createControl;
 
-        public void A(Action closeRequested) => this.closeRequested = closeRequested;
+        public void SetCloseHandler(Action closeRequested) => this.closeRequested = closeRequested;
 
-        public void B(Action<string> testHub) => this.testHub = testHub;
+        public void SetTestHubHandler(Action<string> testHub) => this.testHub = testHub;
 
-        public void B(Action testAgent) => this.testAgent = testAgent;
+        public void SetTestAgentHandler(Action testAgent) => this.testAgent = testAgent;
 
-        public Container a() => container;
+        public Container GetContainer() => container;
 
-        public A.w A()
+        public PageState GetState()
         {
-            var state = new A.w(source);
+            var state = new PageState(source);
             foreach (var element in elements)
             {
                 string value = element.StateValue;
@@ -98,7 +97,7 @@ namespace d
         /// order (a src is read through the resource loader), the saved values are applied, a
         /// control is made for each form element and the page is rendered.
         /// </summary>
-        public void A(A.w state)
+        public void SetState(PageState state)
         {
             foreach (var element in elements)
                 element.Remove();
@@ -119,32 +118,32 @@ namespace d
                     element.StateValue = value;
             }
             Sync();
-            B();
+            Render();
         }
 
         /// <summary>
         /// Hands the document, as it now stands, to the renderer.
         /// </summary>
-        public void B()
+        public void Render()
         {
             if (document != null)
                 container.RequestRender(document.DocumentElement.OuterHtml);
         }
 
-        public void A(string script)
+        public void ExecuteScript(string script)
         {
             if (engine == null)
                 throw new InvalidOperationException("No page is loaded");
             Run(script, null);
             Sync();
-            B();
+            Render();
         }
 
         /// <summary>
         /// Once the document size is known the controls are laid out down the page, in document
         /// order, a margin apart.
         /// </summary>
-        public void c()
+        public void PlaceControls()
         {
             float y = Margin;
             foreach (var element in elements)
@@ -227,7 +226,7 @@ namespace d
             Run(code, element.HtmlElement);
             Sync();
             if (!string.IsNullOrEmpty(code))
-                B();
+                Render();
         }
 
         /// <summary>
@@ -235,9 +234,9 @@ namespace d
         /// </summary>
         public class Host
         {
-            readonly dm page;
+            readonly ScriptedPage page;
 
-            internal Host(dm page)
+            internal Host(ScriptedPage page)
             {
                 this.page = page;
             }
@@ -252,11 +251,11 @@ namespace d
 
             public void testAgent() => page.invoke(() => page.testAgent?.Invoke());
 
-            public void PT() => page.invoke(() => page.PT?.Invoke());
+            public void requestHostAction() => page.invoke(() => page.HostActionRequested?.Invoke());
 
-            public void Pt() => page.invoke(() => page.Pt?.Invoke());
+            public void requestOtherHostAction() => page.invoke(() => page.OtherHostActionRequested?.Invoke());
 
-            public void Pq() => page.invoke(() => page.Pq?.Invoke());
+            public void openAutoSentinelConfig() => page.invoke(() => page.AutoSentinelConfigRequested?.Invoke());
         }
     }
 }
