@@ -5,8 +5,6 @@ using AppKit;
 using ComboBoxControls;
 using CoreGraphics;
 using G;
-using h;
-using I;
 using LiteHtmlSharp.CoreGraphics;
 using Seldevel.ScriptedDOMPage;
 using Xunit;
@@ -47,9 +45,9 @@ namespace Tests.ComboBoxControls
         public void MakesOneControlEachAndKeepsBothInStep()
         {
             var c = Controls;
-            Assert.Equal(new[] { typeof(IH), typeof(hv), typeof(hW), typeof(hW), typeof(hV), typeof(hw), typeof(hX) }, c.Select(x => x.GetType()));
-            var (text, check, r1, r2, button, select, slider) = ((IH)c[0], (hv)c[1], (hW)c[2], (hW)c[3], (hV)c[4], (hw)c[5], (hX)c[6]);
-            Assert.Equal(("Ann", true, "Go", 1, 4.0), (text.StringValue, r1.B(), button.Title, (int)select.SelectedIndex, slider.DoubleValue));
+            Assert.Equal(new[] { typeof(PageTextField), typeof(PageCheckBox), typeof(PageRadioButton), typeof(PageRadioButton), typeof(PagePushButton), typeof(PageComboBox), typeof(PageSlider) }, c.Select(x => x.GetType()));
+            var (text, check, r1, r2, button, select, slider) = ((PageTextField)c[0], (PageCheckBox)c[1], (PageRadioButton)c[2], (PageRadioButton)c[3], (PagePushButton)c[4], (PageComboBox)c[5], (PageSlider)c[6]);
+            Assert.Equal(("Ann", true, "Go", 1, 4.0), (text.StringValue, r1.IsChecked(), button.Title, (int)select.SelectedIndex, slider.DoubleValue));
             Assert.True(c[1].Frame.Y > c[0].Frame.Y + c[0].Frame.Height);
 
             text.StringValue = "Bob";
@@ -60,7 +58,7 @@ namespace Tests.ComboBoxControls
             slider.PerformClick(null);
             var values = view.GetPageState().Values;
             Assert.Equal(new[] { "Bob", "false", "false", "true", "0", "8" }, new[] { "name", "ok", "r1", "r2", "s", "rg" }.Select(id => values[id]));
-            Assert.False(r1.B());
+            Assert.False(r1.IsChecked());
 
             view.ExecuteScript("document.getElementById('ok').checked = true; document.getElementById('name').disabled = true; document.getElementById('rg').setAttribute('max', '20');");
             Assert.Equal((NSCellStateValue.On, false), (check.State, text.Enabled));
@@ -78,7 +76,7 @@ namespace Tests.ComboBoxControls
             Assert.DoesNotContain(check, scroll.DocumentView.Subviews);
 
             view.SetPageState(values.Aggregate(new PageState(Page), (state, v) => { state.Values[v.Key] = v.Value; return state; }));
-            Assert.Equal(("Bob", true), (Controls[0].StringValue, ((hW)Controls[3]).B()));
+            Assert.Equal(("Bob", true), (Controls[0].StringValue, ((PageRadioButton)Controls[3]).IsChecked()));
         }
 
         [Fact]

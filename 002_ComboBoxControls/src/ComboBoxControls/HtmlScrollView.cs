@@ -5,8 +5,6 @@ using AngleSharp.Css.Dom;
 using Seldevel.ScriptedDOMPage;
 
 using f;
-using h;
-using I;
 using LiteHtmlSharp.Mac;
 using AppKit;
 using Foundation;
@@ -23,7 +21,7 @@ namespace ComboBoxControls
 
         private LiteHtmlNSView htmlView;
         private NSScrollView scrollView;
-        private gM radioGroups;
+        private PageRadioGroups radioGroups;
         private ResourceProvider resources;
         private NSObject boundsObserver;
         private NSObject frameObserver;
@@ -34,9 +32,9 @@ namespace ComboBoxControls
 
         bool CheckFeatureEnabled() => AppHost.aJ();
 
-        private Dictionary<int, gL> controlsByTag = new Dictionary<int, gL>();
-        private Dictionary<gL, ControlHtmlElement> elementsByControl = new Dictionary<gL, ControlHtmlElement>();
-        private Dictionary<ControlHtmlElement, gL> controlsByElement = new Dictionary<ControlHtmlElement, gL>();
+        private Dictionary<int, IPageControl> controlsByTag = new Dictionary<int, IPageControl>();
+        private Dictionary<IPageControl, ControlHtmlElement> elementsByControl = new Dictionary<IPageControl, ControlHtmlElement>();
+        private Dictionary<ControlHtmlElement, IPageControl> controlsByElement = new Dictionary<ControlHtmlElement, IPageControl>();
 
         public HtmlScrollView(NSScrollView container, ResourceProvider resourceProvider, string css)
         {
@@ -73,7 +71,7 @@ namespace ComboBoxControls
             scriptedPage.OtherHostActionRequested += OnHostActionRequested;
             scriptedPage.AutoSentinelConfigRequested += OpenAutoSentinelConfig;
 
-            radioGroups = new gM();
+            radioGroups = new PageRadioGroups();
         }
 
         void OnHostActionRequested()
@@ -255,18 +253,18 @@ namespace ComboBoxControls
         /// tag ident points to that control. A second bind for the same tag or element replaces the
         /// earlier entry.
         /// </summary>
-        private void BindControl(gL control, ControlHtmlElement element)
+        private void BindControl(IPageControl control, ControlHtmlElement element)
         {
             controlsByTag[element.LiteHtmlTagIdent] = control;
             elementsByControl[control] = element;
             controlsByElement[element] = control;
 
-            htmlView.AddSubview(control.A());
+            htmlView.AddSubview(control.GetView());
 
             {
                 void OnPositionChanged(ControlHtmlElement sender, ControlElementPosition position)
                 {
-                    gk.A(control, position.X, position.Y);
+                    PageControlHelper.SetPosition(control, position.X, position.Y);
                 }
                 element.RenderedPositionChanged += OnPositionChanged;
             }
@@ -278,11 +276,11 @@ namespace ComboBoxControls
                 {
                     if (size.Width > 0)
                     {
-                        gk.a(control, size.Width, size.Height);
+                        PageControlHelper.SetSize(control, size.Width, size.Height);
                     }
                     else
                     {
-                        gk.a(control, size.Height);
+                        PageControlHelper.SetHeight(control, size.Height);
                     }
                 }
                 element.SizeChanged += OnSizeChanged;
@@ -301,7 +299,7 @@ namespace ComboBoxControls
                     {
                         return;
                     }
-                    control.A().Window.MakeFirstResponder(control.A());
+                    control.GetView().Window.MakeFirstResponder(control.GetView());
                 }
                 element.GainedFocus += OnGainedFocus;
             }
@@ -309,7 +307,7 @@ namespace ComboBoxControls
             {
                 void OnDisabledChanged(ControlHtmlElement sender)
                 {
-                    control.A().Enabled = !sender.IsDisabled;
+                    control.GetView().Enabled = !sender.IsDisabled;
                 }
                 element.IsDisabledStateChanged += OnDisabledChanged;
             }
@@ -319,10 +317,10 @@ namespace ComboBoxControls
                 // entries stay in the other two maps. An element that was never bound here throws.
                 void OnRemovedFromDom(ControlHtmlElement sender)
                 {
-                    gL existing;
+                    IPageControl existing;
                     if (controlsByElement.TryGetValue(sender, out existing))
                     {
-                        existing.A().RemoveFromSuperview();
+                        existing.GetView().RemoveFromSuperview();
                         controlsByTag.Remove(element.LiteHtmlTagIdent);
                     }
                     else
@@ -337,7 +335,7 @@ namespace ComboBoxControls
                 // Native focus flows into the page through element.Focus(). The finally block
                 // resets the guard even if Focus throws, so later focus requests from the page are
                 // not ignored.
-                void OnControlFocused(gL sender)
+                void OnControlFocused(IPageControl sender)
                 {
                     isFocusing = true;
                     try
@@ -349,28 +347,28 @@ namespace ComboBoxControls
                         isFocusing = false;
                     }
                 }
-                control.B(OnControlFocused);
+                control.AddFocusedHandler(OnControlFocused);
             }
             {
-                void OnControlBlurred(gL sender)
+                void OnControlBlurred(IPageControl sender)
                 {
                     element.Blur();
                 }
-                control.A(OnControlBlurred);
+                control.AddBlurredHandler(OnControlBlurred);
             }
 
             // Initial size, enabled state and tooltip are applied after the event handlers are
             // attached. The control then matches the element even if no change event ever fires.
-            gk.a(control, element.Size.Width, element.Size.Height);
-            gk.A(control, !element.IsDisabled);
+            PageControlHelper.SetSize(control, element.Size.Width, element.Size.Height);
+            PageControlHelper.SetEnabled(control, !element.IsDisabled);
             // An empty or missing title is passed as null rather than as an empty string.
-            gk.A(control, string.IsNullOrEmpty(element.HtmlElement.Title) ? null : element.HtmlElement.Title);
+            PageControlHelper.SetToolTip(control, string.IsNullOrEmpty(element.HtmlElement.Title) ? null : element.HtmlElement.Title);
             {
                 void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
                     if (attributeName == ja.Strings.gc())
                     {
-                        gk.A(control, string.IsNullOrEmpty(htmlElement.Title) ? null : htmlElement.Title);
+                        PageControlHelper.SetToolTip(control, string.IsNullOrEmpty(htmlElement.Title) ? null : htmlElement.Title);
                     }
                 }
                 element.AttributeChanged += OnAttributeChanged;
@@ -383,7 +381,7 @@ namespace ComboBoxControls
             // the second branch.
             if (element.InputType == ja.Strings.ca())
             {
-                Ih textBox = new Ih();
+                PageSecureTextField textBox = new PageSecureTextField();
                 BindControl(textBox, element);
                 void OnTextChanged(TextBoxControlHtmlElement sender, string text)
                 {
@@ -395,7 +393,7 @@ namespace ComboBoxControls
                     }
                 }
                 element.TextChanged += OnTextChanged;
-                textBox.A(sender =>
+                textBox.AddEnteredHandler(sender =>
                     {
                         element.Text = textBox.StringValue;
                     }
@@ -405,7 +403,7 @@ namespace ComboBoxControls
             {
                 // The constructor argument is true for single-line inputs and false for text
                 // areas.
-                IH textBox = new IH(!element.IsTextArea);
+                PageTextField textBox = new PageTextField(!element.IsTextArea);
                 BindControl(textBox, element);
                 {
                     void OnTextChanged(TextBoxControlHtmlElement sender, string text)
@@ -421,7 +419,7 @@ namespace ComboBoxControls
                     }
                     element.PlaceHolderChanged += OnPlaceholderChanged;
                 }
-                textBox.A(sender =>
+                textBox.AddEnteredHandler(sender =>
                     {
                         element.Text = textBox.StringValue;
                     }
@@ -441,24 +439,24 @@ namespace ComboBoxControls
 
         private void CreateRadioButton(RadioControlHtmlElement element)
         {
-            hW radio = new hW(element.GroupName);
+            PageRadioButton radio = new PageRadioButton(element.GroupName);
             BindControl(radio, element);
             {
                 void OnCheckedChanged(CheckableControlHtmlElement sender)
                 {
-                    radio.A(sender.IsChecked);
+                    radio.SetChecked(sender.IsChecked);
                 }
                 element.IsCheckedStateChanged += OnCheckedChanged;
             }
-            radio.A(sender =>
+            radio.AddChangedHandler(sender =>
                 {
-                    element.IsChecked = radio.B();
+                    element.IsChecked = radio.IsChecked();
                 }
             );
             // Added to the shared group object so that radios with the same group name can be
             // managed together.
-            radioGroups.A(radio);
-            radio.A(element.IsChecked);
+            radioGroups.Add(radio);
+            radio.SetChecked(element.IsChecked);
             radio.Title = element.HtmlElement.GetAttribute(ja.Strings.cB());
 
             {
@@ -482,21 +480,21 @@ namespace ComboBoxControls
 
         private void CreateCheckBox(CheckableControlHtmlElement element)
         {
-            hv checkBox = new hv();
+            PageCheckBox checkBox = new PageCheckBox();
             BindControl(checkBox, element);
             {
                 void OnCheckedChanged(CheckableControlHtmlElement sender)
                 {
-                    checkBox.A(sender.IsChecked);
+                    checkBox.SetChecked(sender.IsChecked);
                 }
                 element.IsCheckedStateChanged += OnCheckedChanged;
             }
-            checkBox.A(sender =>
+            checkBox.AddChangedHandler(sender =>
                 {
-                    element.IsChecked = checkBox.a();
+                    element.IsChecked = checkBox.IsChecked();
                 }
             );
-            checkBox.A(element.IsChecked);
+            checkBox.SetChecked(element.IsChecked);
             checkBox.Title = element.HtmlElement.GetAttribute(ja.Strings.cB()) ?? string.Empty;
             {
                 void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
@@ -513,7 +511,7 @@ namespace ComboBoxControls
 
         private void CreateButton(ButtonControlHtmlElement element)
         {
-            hV button = new hV();
+            PagePushButton button = new PagePushButton();
             BindControl(button, element);
             {
                 void OnValueChanged(ControlHtmlElement sender, string value)
@@ -522,7 +520,7 @@ namespace ComboBoxControls
                 }
                 element.ValueChanged += OnValueChanged;
             }
-            button.A(sender =>
+            button.AddPressedHandler(sender =>
                 {
                     element.Click();
                 }
@@ -532,7 +530,7 @@ namespace ComboBoxControls
 
         private void CreateSelect(SelectControlHtmlElement element)
         {
-            hw comboBox = new hw();
+            PageComboBox comboBox = new PageComboBox();
             BindControl(comboBox, element);
             
             // The old options are removed, the options are added in document order, and then the
@@ -544,9 +542,9 @@ namespace ComboBoxControls
                 comboBox.RemoveAll();
                 foreach (var option in options)
                 {
-                    comboBox.A(option.Text, option.Value, option.Selected);
+                    comboBox.AddOption(option.Text, option.Value, option.Selected);
                 }
-                comboBox.a(element.SelectedOptionIndex);
+                comboBox.SelectItem(element.SelectedOptionIndex);
                 comboBox.Editable = element.IsEditable;
             };
             {
@@ -559,7 +557,7 @@ namespace ComboBoxControls
             {
                 void OnSelectedIndexChanged(SelectControlHtmlElement sender)
                 {
-                    comboBox.A(element.SelectedOptionIndex);
+                    comboBox.SelectItem(element.SelectedOptionIndex);
                 }
                 element.SelectedIndexChanged += OnSelectedIndexChanged;
             }
@@ -580,7 +578,7 @@ namespace ComboBoxControls
                         element.Text = comboBox.StringValue;
                     }
                 };
-            comboBox.A(sender =>
+            comboBox.AddEnteredHandler(sender =>
                 {
                     element.Text = comboBox.StringValue;
                 }
@@ -594,14 +592,14 @@ namespace ComboBoxControls
             }
             // These are applied after the handlers are attached, so the box starts with the
             // element's current selection, editability and text.
-            comboBox.a(element.SelectedOptionIndex);
+            comboBox.SelectItem(element.SelectedOptionIndex);
             comboBox.Editable = element.IsEditable;
             comboBox.StringValue = element.Text ?? string.Empty;
         }
 
         private void CreateSlider(RangeControlHtmlElement element)
         {
-            hX slider = new hX();
+            PageSlider slider = new PageSlider();
             BindControl(slider, element);
             {
                 void OnValueChanged(RangeControlHtmlElement sender, float value)
@@ -639,7 +637,7 @@ namespace ComboBoxControls
             slider.AltIncrementValue = element.Step;
             slider.DoubleValue = element.Value;
             slider.TickMarkPosition = NSTickMarkPosition.Below;
-            slider.A(sender =>
+            slider.AddMovedHandler(sender =>
                 {
                     // The element is updated with the slider's value as a float.
                     element.Value = slider.FloatValue;
@@ -650,7 +648,7 @@ namespace ComboBoxControls
         /// <summary>
         /// The font and colour come from the container defaults, not from the element's own style.
         /// </summary>
-        private void ApplyDefaultFont(ControlHtmlElement element, gl target)
+        private void ApplyDefaultFont(ControlHtmlElement element, IStyledPageControl target)
         {
             LiteHtmlSharp.CoreGraphics.CGContainer container = (LiteHtmlSharp.CoreGraphics.CGContainer)element.LiteHtmlContainer;
             int fontSize = container.DefaultFontSize;
@@ -658,7 +656,7 @@ namespace ComboBoxControls
             LiteHtmlSharp.web_color fontColor = container.DefaultFontColor;
             AngleSharp.Css.Dom.ICssStyleDeclaration style = element.HtmlElement.GetStyle();
             target.Font = NSFont.FromFontName(fontName, fontSize);
-            target.A(fontColor);
+            target.SetColor(fontColor);
         }
 
         /// <summary>

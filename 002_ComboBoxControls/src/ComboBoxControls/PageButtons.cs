@@ -3,16 +3,16 @@ using System.Collections.Generic;
 using AppKit;
 using LiteHtmlSharp;
 
-namespace h
+namespace ComboBoxControls
 {
     /// <summary>
     /// A button of a page: its title fits its width, and it tells its handlers when it takes or
     /// loses the focus.
     /// </summary>
-    public abstract class FocusButton : NSButton, gL
+    public abstract class FocusButton : NSButton, IPageControl
     {
-        Action<gL> focused;
-        Action<gL> blurred;
+        Action<IPageControl> focused;
+        Action<IPageControl> blurred;
 
         public new string Title
         {
@@ -20,13 +20,13 @@ namespace h
             set
             {
                 base.Title = value;
-                gk.FitWidth(this);
+                PageControlHelper.FitWidth(this);
             }
         }
 
-        NSControl gL.A() => this;
-        void gL.B(Action<gL> handler) => focused += handler;
-        void gL.A(Action<gL> handler) => blurred += handler;
+        NSControl IPageControl.GetView() => this;
+        void IPageControl.AddFocusedHandler(Action<IPageControl> handler) => focused += handler;
+        void IPageControl.AddBlurredHandler(Action<IPageControl> handler) => blurred += handler;
 
         public override bool BecomeFirstResponder()
         {
@@ -42,11 +42,11 @@ namespace h
     }
 
     /// <summary>
-    /// A radio button of a named group; A(handler) is told when the user clicks it.
+    /// A radio button of a named group; a changed handler is told when the user clicks it.
     /// </summary>
-    public class hW : FocusButton, gl
+    public class PageRadioButton : FocusButton, IStyledPageControl
     {
-        public hW(string groupName)
+        public PageRadioButton(string groupName)
         {
             GroupName = groupName;
             SetButtonType(NSButtonType.Radio);
@@ -54,70 +54,70 @@ namespace h
 
         public string GroupName { get; }
 
-        public void A(bool on) => State = on ? NSCellStateValue.On : NSCellStateValue.Off;
+        public void SetChecked(bool on) => State = on ? NSCellStateValue.On : NSCellStateValue.Off;
 
-        public bool B() => State == NSCellStateValue.On;
+        public bool IsChecked() => State == NSCellStateValue.On;
 
-        public void A(Action<hW> changed) => Activated += (sender, e) => changed(this);
+        public void AddChangedHandler(Action<PageRadioButton> changed) => Activated += (sender, e) => changed(this);
 
-        public void A(web_color color) => ContentTintColor = gk.Color(color);
+        public void SetColor(web_color color) => ContentTintColor = PageControlHelper.Color(color);
     }
 
     /// <summary>
-    /// A check box; A(handler) is told when the user clicks it.
+    /// A check box; a changed handler is told when the user clicks it.
     /// </summary>
-    public class hv : FocusButton, gl
+    public class PageCheckBox : FocusButton, IStyledPageControl
     {
-        public hv()
+        public PageCheckBox()
         {
             SetButtonType(NSButtonType.Switch);
         }
 
-        public void A(bool on) => State = on ? NSCellStateValue.On : NSCellStateValue.Off;
+        public void SetChecked(bool on) => State = on ? NSCellStateValue.On : NSCellStateValue.Off;
 
-        public bool a() => State == NSCellStateValue.On;
+        public bool IsChecked() => State == NSCellStateValue.On;
 
-        public void A(Action<hv> changed) => Activated += (sender, e) => changed(this);
+        public void AddChangedHandler(Action<PageCheckBox> changed) => Activated += (sender, e) => changed(this);
 
-        public void A(web_color color) => ContentTintColor = gk.Color(color);
+        public void SetColor(web_color color) => ContentTintColor = PageControlHelper.Color(color);
     }
 
     /// <summary>
-    /// A push button; A(handler) is told when it is pressed.
+    /// A push button; a pressed handler is told when it is pressed.
     /// </summary>
-    public class hV : FocusButton
+    public class PagePushButton : FocusButton
     {
-        public hV()
+        public PagePushButton()
         {
             BezelStyle = NSBezelStyle.Rounded;
         }
 
-        public void A(Action<hV> pressed) => Activated += (sender, e) => pressed(this);
+        public void AddPressedHandler(Action<PagePushButton> pressed) => Activated += (sender, e) => pressed(this);
     }
 
     /// <summary>
     /// The radio groups of a page: when the user turns a radio on, the others of its group go
     /// off. A radio without a group name stands alone.
     /// </summary>
-    public class gM
+    public class PageRadioGroups
     {
-        readonly Dictionary<string, List<hW>> groups = new Dictionary<string, List<hW>>();
+        readonly Dictionary<string, List<PageRadioButton>> groups = new Dictionary<string, List<PageRadioButton>>();
 
-        public void A(hW radio)
+        public void Add(PageRadioButton radio)
         {
             if (string.IsNullOrEmpty(radio.GroupName))
                 return;
             if (!groups.TryGetValue(radio.GroupName, out var group))
-                groups[radio.GroupName] = group = new List<hW>();
+                groups[radio.GroupName] = group = new List<PageRadioButton>();
             group.Add(radio);
-            radio.A(sender =>
+            radio.AddChangedHandler(sender =>
             {
-                if (!sender.B())
+                if (!sender.IsChecked())
                     return;
                 foreach (var other in group)
                 {
                     if (other != sender)
-                        other.A(false);
+                        other.SetChecked(false);
                 }
             });
         }

@@ -3,22 +3,22 @@ using System.Collections.Generic;
 using AppKit;
 using Foundation;
 
-namespace h
+namespace ComboBoxControls
 {
     /// <summary>
-    /// A combo box of a select's options, each known by its value; A(handler) is told when the
-    /// user enters a text.
+    /// A combo box of a select's options, each known by its value; an entered handler is told when
+    /// the user enters a text.
     /// </summary>
-    public class hw : NSComboBox, gL
+    public class PageComboBox : NSComboBox, IPageControl
     {
         readonly List<string> values = new List<string>();
-        Action<gL> focused;
-        Action<gL> blurred;
+        Action<IPageControl> focused;
+        Action<IPageControl> blurred;
 
         /// <summary>
         /// Adds the option unless one with that value is there, and selects it if it is selected.
         /// </summary>
-        public void A(string text, string value, bool selected)
+        public void AddOption(string text, string value, bool selected)
         {
             int index = values.IndexOf(value);
             if (index < 0)
@@ -28,7 +28,7 @@ namespace h
                 index = values.Count - 1;
             }
             if (selected)
-                A(index);
+                SelectItem(index);
         }
 
         /// <summary>
@@ -40,18 +40,11 @@ namespace h
             values.Clear();
         }
 
-        /// <summary>
-        /// Selects the option at the index; a negative index clears the selection.
-        /// </summary>
-        public void A(int index) => SelectItem(index);
+        public void AddEnteredHandler(Action<PageComboBox> entered) => Activated += (sender, e) => entered(this);
 
-        public void a(int index) => A(index);
-
-        public void A(Action<hw> entered) => Activated += (sender, e) => entered(this);
-
-        NSControl gL.A() => this;
-        void gL.B(Action<gL> handler) => focused += handler;
-        void gL.A(Action<gL> handler) => blurred += handler;
+        NSControl IPageControl.GetView() => this;
+        void IPageControl.AddFocusedHandler(Action<IPageControl> handler) => focused += handler;
+        void IPageControl.AddBlurredHandler(Action<IPageControl> handler) => blurred += handler;
 
         public override bool BecomeFirstResponder()
         {
@@ -67,18 +60,18 @@ namespace h
     }
 
     /// <summary>
-    /// A slider; A(handler) is told when the user moves it.
+    /// A slider; a moved handler is told when the user moves it.
     /// </summary>
-    public class hX : NSSlider, gL
+    public class PageSlider : NSSlider, IPageControl
     {
-        Action<gL> focused;
-        Action<gL> blurred;
+        Action<IPageControl> focused;
+        Action<IPageControl> blurred;
 
-        public void A(Action<hX> moved) => Activated += (sender, e) => moved(this);
+        public void AddMovedHandler(Action<PageSlider> moved) => Activated += (sender, e) => moved(this);
 
-        NSControl gL.A() => this;
-        void gL.B(Action<gL> handler) => focused += handler;
-        void gL.A(Action<gL> handler) => blurred += handler;
+        NSControl IPageControl.GetView() => this;
+        void IPageControl.AddFocusedHandler(Action<IPageControl> handler) => focused += handler;
+        void IPageControl.AddBlurredHandler(Action<IPageControl> handler) => blurred += handler;
 
         public override bool BecomeFirstResponder()
         {

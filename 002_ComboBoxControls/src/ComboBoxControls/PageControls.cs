@@ -3,57 +3,57 @@ using AppKit;
 using CoreGraphics;
 using LiteHtmlSharp;
 
-namespace h
+namespace ComboBoxControls
 {
     /// <summary>
     /// A native control shown for a page element: its view, and the handlers told when it takes
-    /// (B) or loses (A) the focus.
+    /// or loses the focus.
     /// </summary>
-    public interface gL
+    public interface IPageControl
     {
-        NSControl A();
-        void B(Action<gL> focused);
-        void A(Action<gL> blurred);
+        NSControl GetView();
+        void AddFocusedHandler(Action<IPageControl> focused);
+        void AddBlurredHandler(Action<IPageControl> blurred);
     }
 
     /// <summary>
     /// A control whose text takes the page's font and colour.
     /// </summary>
-    public interface gl
+    public interface IStyledPageControl
     {
         NSFont Font { get; set; }
-        void A(web_color color);
+        void SetColor(web_color color);
     }
 
     /// <summary>
     /// Places a page control's view and sets its state.
     /// </summary>
-    public static class gk
+    public static class PageControlHelper
     {
-        public static void A(gL control, float x, float y)
+        public static void SetPosition(IPageControl control, float x, float y)
         {
-            var view = control.A();
+            var view = control.GetView();
             view.Frame = new CGRect(x, y, view.Frame.Width, view.Frame.Height);
         }
 
-        public static void a(gL control, float width, float height)
+        public static void SetSize(IPageControl control, float width, float height)
         {
-            var view = control.A();
+            var view = control.GetView();
             view.Frame = new CGRect(view.Frame.X, view.Frame.Y, width, height);
         }
 
         /// <summary>
         /// Sets the height and leaves the control's own width.
         /// </summary>
-        public static void a(gL control, float height)
+        public static void SetHeight(IPageControl control, float height)
         {
-            var view = control.A();
+            var view = control.GetView();
             view.Frame = new CGRect(view.Frame.X, view.Frame.Y, view.Frame.Width, height);
         }
 
-        public static void A(gL control, bool enabled) => control.A().Enabled = enabled;
+        public static void SetEnabled(IPageControl control, bool enabled) => control.GetView().Enabled = enabled;
 
-        public static void A(gL control, string toolTip) => control.A().ToolTip = toolTip;
+        public static void SetToolTip(IPageControl control, string toolTip) => control.GetView().ToolTip = toolTip;
 
         /// <summary>
         /// Fits the width to the control's text and keeps the height.

@@ -1,22 +1,22 @@
 using System;
 using AppKit;
-using h;
 
-namespace I
+namespace ComboBoxControls
 {
     /// <summary>
-    /// A secure text field for a page's text input; A(handler) is told when the user enters text.
+    /// A secure text field for a page's text input; an entered handler is told when the user enters
+    /// text.
     /// </summary>
-    public class Ih : NSSecureTextField, gL
+    public class PageSecureTextField : NSSecureTextField, IPageControl
     {
-        Action<gL> focused;
-        Action<gL> blurred;
+        Action<IPageControl> focused;
+        Action<IPageControl> blurred;
 
-        public void A(Action<Ih> entered) => Activated += (sender, e) => entered(this);
+        public void AddEnteredHandler(Action<PageSecureTextField> entered) => Activated += (sender, e) => entered(this);
 
-        NSControl gL.A() => this;
-        void gL.B(Action<gL> handler) => focused += handler;
-        void gL.A(Action<gL> handler) => blurred += handler;
+        NSControl IPageControl.GetView() => this;
+        void IPageControl.AddFocusedHandler(Action<IPageControl> handler) => focused += handler;
+        void IPageControl.AddBlurredHandler(Action<IPageControl> handler) => blurred += handler;
 
         public override bool BecomeFirstResponder()
         {
@@ -32,24 +32,24 @@ namespace I
     }
 
     /// <summary>
-    /// A text field for a page's text input (single line) or text area; A(handler) is told when
-    /// the user enters text.
+    /// A text field for a page's text input (single line) or text area; an entered handler is told
+    /// when the user enters text.
     /// </summary>
-    public class IH : NSTextField, gL
+    public class PageTextField : NSTextField, IPageControl
     {
-        Action<gL> focused;
-        Action<gL> blurred;
+        Action<IPageControl> focused;
+        Action<IPageControl> blurred;
 
-        public IH(bool singleLine)
+        public PageTextField(bool singleLine)
         {
             UsesSingleLineMode = singleLine;
         }
 
-        public void A(Action<IH> entered) => Activated += (sender, e) => entered(this);
+        public void AddEnteredHandler(Action<PageTextField> entered) => Activated += (sender, e) => entered(this);
 
-        NSControl gL.A() => this;
-        void gL.B(Action<gL> handler) => focused += handler;
-        void gL.A(Action<gL> handler) => blurred += handler;
+        NSControl IPageControl.GetView() => this;
+        void IPageControl.AddFocusedHandler(Action<IPageControl> handler) => focused += handler;
+        void IPageControl.AddBlurredHandler(Action<IPageControl> handler) => blurred += handler;
 
         public override bool BecomeFirstResponder()
         {
