@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AppKit;
+using AppServices;
 using ComboBoxControls;
 using CoreGraphics;
 using Dialogs;
-using f;
-using G;
 using LiteHtmlSharp.CoreGraphics;
 using Seldevel.ScriptedDOMPage;
 
@@ -18,8 +17,8 @@ window.ContentView = new NSView();
 window.MakeKeyAndOrderFront(null);
 
 // U1: the item combo box.
-AppHost.B().SetConfiguration("http://127.0.0.1:8001", "http://127.0.0.1:8001");
-AppHost.B().SetConfiguration("http://127.0.0.1:8002", "http://127.0.0.1:8002");
+AppHost.GetHubs().SetConfiguration("http://127.0.0.1:8001", "http://127.0.0.1:8001");
+AppHost.GetHubs().SetConfiguration("http://127.0.0.1:8002", "http://127.0.0.1:8002");
 var combo = new ItemComboBox(new List<ComboItem> { new ComboItem("First hub", "http://127.0.0.1:8001"), new ComboItem("Second hub", "http://127.0.0.1:8002") });
 window.ContentView.AddSubview(combo);
 combo.AddOpeningHandler(() => Console.WriteLine("U1 the list opens"));
@@ -44,8 +43,8 @@ dialog.Close();
 Console.WriteLine("U2 sheet on the window after closing: " + (window.AttachedSheet != null));
 
 // U3: the old database is moved after the user has looked at the help page.
-PathProvider.d = Directory.CreateTempSubdirectory("controls-example").FullName;
-File.WriteAllText(Path.Combine(PathProvider.d, ja.Strings.Dd), "old database");
+PathProvider.DataFolder = Directory.CreateTempSubdirectory("controls-example").FullName;
+File.WriteAllText(Path.Combine(PathProvider.DataFolder, ja.Strings.Dd), "old database");
 var answers = new Queue<string>(new[] { ja.Strings.Hg, ja.Strings.gb });
 AlertService.Shown += alert =>
 {
@@ -54,7 +53,7 @@ AlertService.Shown += alert =>
     alert.Answer(answer);
 };
 bool kept = await UpgradeHelper.PromptMigrationAsync();
-Console.WriteLine("U3 old database kept: " + kept + ", new one present: " + File.Exists(Path.Combine(PathProvider.d, ja.Strings.DE)));
+Console.WriteLine("U3 old database kept: " + kept + ", new one present: " + File.Exists(Path.Combine(PathProvider.DataFolder, ja.Strings.DE)));
 Console.WriteLine("U3 opened: " + string.Join(", ", NSWorkspace.SharedWorkspace.OpenedUrls));
 
 // U4: a scripted page with native controls, its style sheet and image read from a folder.

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using AppKit;
+using AppServices;
 using ComboBoxControls;
 using CoreGraphics;
-using G;
 using LiteHtmlSharp.CoreGraphics;
 using Seldevel.ScriptedDOMPage;
 using Xunit;
@@ -98,7 +98,7 @@ namespace Tests.ComboBoxControls
 
             // A hub configuration that is no address goes to the error report; an exception that
             // escaped the async void handler would fail this test.
-            PathProvider.d = folder;
+            PathProvider.DataFolder = folder;
             view.ExecuteScript("host.testHub('localhost:9001')");
         }
     }

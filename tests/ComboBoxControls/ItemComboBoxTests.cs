@@ -1,6 +1,6 @@
 using System.Collections.Generic;
+using AppServices;
 using ComboBoxControls;
-using f;
 using Xunit;
 
 namespace Tests.ComboBoxControls
@@ -10,9 +10,9 @@ namespace Tests.ComboBoxControls
     {
         static ItemComboBox NewBox()
         {
-            AppHost.B().SetConfiguration("http://127.0.0.1:9001", "one");
-            AppHost.B().SetConfiguration("http://127.0.0.1:9002", "two");
-            AppHost.B().SetConfiguration("http://127.0.0.1:9009", "configured, not listed");
+            AppHost.GetHubs().SetConfiguration("http://127.0.0.1:9001", "one");
+            AppHost.GetHubs().SetConfiguration("http://127.0.0.1:9002", "two");
+            AppHost.GetHubs().SetConfiguration("http://127.0.0.1:9009", "configured, not listed");
             return new ItemComboBox(new List<ComboItem>
             {
                 new ComboItem("One", "http://127.0.0.1:9001"),

@@ -3,7 +3,6 @@ using System.Linq;
 using AppKit;
 using CoreGraphics;
 using Dialogs;
-using G;
 using Xunit;
 
 namespace Tests.ComboBoxControls

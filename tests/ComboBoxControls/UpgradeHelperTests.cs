@@ -4,9 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using AppKit;
+using AppServices;
 using Dialogs;
-using f;
-using G;
 using ja;
 using Xunit;
 
@@ -22,7 +21,7 @@ namespace Tests.ComboBoxControls
 
         public UpgradeHelperTests()
         {
-            PathProvider.d = folder;
+            PathProvider.DataFolder = folder;
             answer = alert =>
             {
                 asked.Add(alert.Message);

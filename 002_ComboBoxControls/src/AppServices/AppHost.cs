@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using Foundation;
 
-namespace f
+namespace AppServices
 {
     /// <summary>
     /// The application's host: its name, the hubs it knows, whether the page features are on,
@@ -16,28 +16,26 @@ namespace f
         /// <summary>
         /// The application's name, shown in window and alert titles.
         /// </summary>
-        public static string a { get; set; } = Assembly.GetEntryAssembly()?.GetName().Name ?? nameof(AppHost);
+        public static string AppName { get; set; } = Assembly.GetEntryAssembly()?.GetName().Name ?? nameof(AppHost);
 
         public static bool FeatureEnabled { get; set; }
 
-        public static bool aJ() => FeatureEnabled;
+        public static AppHost GetShared() => shared;
 
-        public static AppHost A() => shared;
-
-        public static HubRegistry B() => hubs;
+        public static HubRegistry GetHubs() => hubs;
 
         /// <summary>
         /// Raised, with the sender, when a page asks the application to act for it.
         /// </summary>
         public static event Action<object> PageActionRequested;
 
-        public static void A(object sender) => PageActionRequested?.Invoke(sender);
+        public static void RequestPageAction(object sender) => PageActionRequested?.Invoke(sender);
 
         /// <summary>
         /// Raised on the main thread when the host is asked to act.
         /// </summary>
         public event Action HostActionRequested;
 
-        public void w() => InvokeOnMainThread(() => HostActionRequested?.Invoke());
+        public void RequestHostAction() => InvokeOnMainThread(() => HostActionRequested?.Invoke());
     }
 }

@@ -2,18 +2,17 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using f;
 
-namespace G
+namespace AppServices
 {
     /// <summary>
     /// Writes error reports into the reports folder of the data folder, one file each.
     /// </summary>
     public static class ErrorReporter
     {
-        public static string Folder => Path.Combine(PathProvider.d, "Reports");
+        public static string Folder => Path.Combine(PathProvider.DataFolder, "Reports");
 
-        public static async Task A(ExceptionWrapper error, string comment)
+        public static async Task ReportAsync(ExceptionWrapper error, string comment)
         {
             Directory.CreateDirectory(Folder);
             var report = new StringBuilder()

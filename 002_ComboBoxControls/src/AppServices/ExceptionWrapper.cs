@@ -1,12 +1,11 @@
 using System;
 using System.Threading.Tasks;
-using G;
 
-namespace f
+namespace AppServices
 {
     /// <summary>
     /// An exception as it goes into an error report, with the time it was caught. The shared
-    /// instance from b() handles exceptions that no caller can take.
+    /// instance from GetHandler() handles exceptions that no caller can take.
     /// </summary>
     public class ExceptionWrapper
     {
@@ -22,25 +21,25 @@ namespace f
 
         public DateTime Time { get; }
 
-        public static ExceptionWrapper B(Exception exception) => new ExceptionWrapper(exception);
+        public static ExceptionWrapper Wrap(Exception exception) => new ExceptionWrapper(exception);
 
         /// <summary>
         /// Reports an exception, with its message as the comment.
         /// </summary>
-        public static Task C(Exception exception) => ErrorReporter.A(B(exception), exception.Message);
+        public static Task ReportAsync(Exception exception) => ErrorReporter.ReportAsync(Wrap(exception), exception.Message);
 
-        public static ExceptionWrapper b() => handler;
+        public static ExceptionWrapper GetHandler() => handler;
 
         /// <summary>
         /// Writes the exception to the error output and reports it; a failing report is written
         /// out too, never thrown.
         /// </summary>
-        public async void b(Exception exception)
+        public async void Handle(Exception exception)
         {
             Console.Error.WriteLine(exception);
             try
             {
-                await C(exception);
+                await ReportAsync(exception);
             }
             catch (Exception ex)
             {

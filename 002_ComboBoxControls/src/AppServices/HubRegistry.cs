@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
-namespace f
+namespace AppServices
 {
     /// <summary>
     /// The hubs the application knows, each by its URL with its configuration.

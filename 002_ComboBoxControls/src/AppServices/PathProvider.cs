@@ -1,8 +1,7 @@
 using System;
 using System.IO;
-using f;
 
-namespace G
+namespace AppServices
 {
     /// <summary>
     /// Where the application keeps its files.
@@ -12,6 +11,6 @@ namespace G
         /// <summary>
         /// The data folder: the application's folder in the user's application data, unless set.
         /// </summary>
-        public static string d { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppHost.a);
+        public static string DataFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppHost.AppName);
     }
 }

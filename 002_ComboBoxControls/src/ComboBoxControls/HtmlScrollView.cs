@@ -4,7 +4,8 @@ using System.Linq;
 using AngleSharp.Css.Dom;
 using Seldevel.ScriptedDOMPage;
 
-using f;
+using AppServices;
+using Dialogs;
 using LiteHtmlSharp.Mac;
 using AppKit;
 using Foundation;
@@ -30,7 +31,7 @@ namespace ComboBoxControls
 
         public bool IsFeatureEnabled() => CheckFeatureEnabled();
 
-        bool CheckFeatureEnabled() => AppHost.aJ();
+        bool CheckFeatureEnabled() => AppHost.FeatureEnabled;
 
         private Dictionary<int, IPageControl> controlsByTag = new Dictionary<int, IPageControl>();
         private Dictionary<IPageControl, ControlHtmlElement> elementsByControl = new Dictionary<IPageControl, ControlHtmlElement>();
@@ -61,10 +62,10 @@ namespace ComboBoxControls
 
             // Work queued by the scripted page is sent to the main thread through
             // InvokeOnMainThread, so the AppKit views are only touched there.
-            scriptedPage = new ScriptedPage(htmlView.LiteHtmlContainer, new MainThreadInvoker(AppHost.A().InvokeOnMainThread), new Type[0]);
+            scriptedPage = new ScriptedPage(htmlView.LiteHtmlContainer, new MainThreadInvoker(AppHost.GetShared().InvokeOnMainThread), new Type[0]);
             scriptedPage.SetTextLoader(LoadResourceText);
             scriptedPage.SetControlFactory(CreateControl);
-            scriptedPage.SetCloseHandler(() => AppHost.A((object)null));
+            scriptedPage.SetCloseHandler(() => AppHost.RequestPageAction(null));
             scriptedPage.SetTestHubHandler(TestMagnetoConfiguration);
             scriptedPage.SetTestAgentHandler(TestSentinelConfiguration);
             scriptedPage.HostActionRequested += OnHostActionRequested;
@@ -76,19 +77,19 @@ namespace ComboBoxControls
 
         void OnHostActionRequested()
         {
-             AppHost.A().w();
+             AppHost.GetShared().RequestHostAction();
         }
 
         async void TestMagnetoConfiguration(string configuration)
         {
             try
             {
-                var result = await AppHost.B().TestMagnetoConfiguration(configuration);
-                AlertService.A(result);
+                var result = await AppHost.GetHubs().TestMagnetoConfiguration(configuration);
+                AlertService.ShowMessage(result);
             }
             catch (Exception ex)
             {
-                ExceptionWrapper.b().b(ex);
+                ExceptionWrapper.GetHandler().Handle(ex);
             }
         }
 
@@ -101,12 +102,12 @@ namespace ComboBoxControls
             try
             {
 
-                var result = await AppHost.B().TestSentinelConfiguration();
-                AlertService.A(result);
+                var result = await AppHost.GetHubs().TestSentinelConfiguration();
+                AlertService.ShowMessage(result);
             }
             catch (Exception ex)
             {
-                ExceptionWrapper.b().b(ex);
+                ExceptionWrapper.GetHandler().Handle(ex);
             }
         }
 
@@ -119,16 +120,16 @@ namespace ComboBoxControls
         {
             try
             {
-                string link = await AppHost.B().GetAutoSentinelConfigLink();
-                gX answer = await gx.A(ja.Strings.gB(), ja.Strings.gb, ja.Strings.K, null, link);
-                if (answer.A())
+                string link = await AppHost.GetHubs().GetAutoSentinelConfigLink();
+                ConfirmationResult answer = await ConfirmationPrompt.ShowAsync(ja.Strings.gB(), ja.Strings.gb, ja.Strings.K, null, link);
+                if (answer.IsConfirmed())
                 {
-                    fP.A(link);
+                    LinkOpener.Open(link);
                 }
             }
             catch (Exception ex)
             {
-                ExceptionWrapper.b().b(ex);
+                ExceptionWrapper.GetHandler().Handle(ex);
             }
         }
 

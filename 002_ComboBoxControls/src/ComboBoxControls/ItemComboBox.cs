@@ -4,7 +4,7 @@ using System;
 using Foundation;
 using System.Threading;
 using CoreGraphics;
-using f;
+using AppServices;
 using ja;
 
 namespace ComboBoxControls {
@@ -143,7 +143,7 @@ namespace ComboBoxControls {
         {
             var hubSpec = new { hub = hub };
 
-            if (string.IsNullOrEmpty(hubSpec.hub) || AppHost.B().GetConfiguration(hubSpec.hub) == null)
+            if (string.IsNullOrEmpty(hubSpec.hub) || AppHost.GetHubs().GetConfiguration(hubSpec.hub) == null)
             {
                 var first = routes.Count > 0 ? 0 : -1;
                 this.SelectItem(first);

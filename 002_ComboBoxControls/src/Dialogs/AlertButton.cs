@@ -1,4 +1,4 @@
-namespace G
+namespace Dialogs
 {
     /// <summary>
     /// An alert button: its title and the value the alert gives when it is chosen.
@@ -15,6 +15,6 @@ namespace G
 
         public T Value { get; }
 
-        public static AlertButton<T> A(string title, T value) => new AlertButton<T>(title, value);
+        public static AlertButton<T> Create(string title, T value) => new AlertButton<T>(title, value);
     }
 }

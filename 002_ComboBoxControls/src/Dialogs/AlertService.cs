@@ -4,9 +4,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AppKit;
-using G;
+using AppServices;
 
-namespace f
+namespace Dialogs
 {
     /// <summary>
     /// An alert waiting for its answer: what it shows and the titles of its buttons.
@@ -63,7 +63,7 @@ namespace f
         /// Completes with the chosen button's value, or is cancelled through the token source;
         /// either way the alert closes once.
         /// </summary>
-        public static Task<T> A<T>(NSWindow parent, CancellationTokenSource cancellation, NSAlertStyle style, string title, string message, AlertButton<T>[] buttons)
+        public static Task<T> ShowAsync<T>(NSWindow parent, CancellationTokenSource cancellation, NSAlertStyle style, string title, string message, AlertButton<T>[] buttons)
         {
             var result = new TaskCompletionSource<T>();
             OpenAlert alert = null;
@@ -91,9 +91,9 @@ namespace f
         /// <summary>
         /// Shows a message with a single button.
         /// </summary>
-        public static void A(string message)
+        public static void ShowMessage(string message)
         {
-            A(null, null, NSAlertStyle.Informational, AppHost.a, message, new[] { AlertButton<bool>.A("OK", true) });
+            ShowAsync(null, null, NSAlertStyle.Informational, AppHost.AppName, message, new[] { AlertButton<bool>.Create("OK", true) });
         }
 
         static bool Close(OpenAlert alert)

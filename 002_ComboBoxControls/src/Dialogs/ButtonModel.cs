@@ -1,6 +1,6 @@
 using System;
 
-namespace G
+namespace Dialogs
 {
     /// <summary>
     /// A dialog button: its title and what it does when pressed.

@@ -1,47 +1,37 @@
 using System.Threading;
 using System.Threading.Tasks;
 using AppKit;
-using Foundation;
-using G;
 
-namespace f
+namespace Dialogs
 {
     /// <summary>
-    /// The answer to a yes-or-no prompt; A() is true when the user confirmed.
+    /// The answer to a yes-or-no prompt; IsConfirmed() is true when the user confirmed.
     /// </summary>
-    public class gX
+    public class ConfirmationResult
     {
         readonly bool confirmed;
 
-        public gX(bool confirmed)
+        public ConfirmationResult(bool confirmed)
         {
             this.confirmed = confirmed;
         }
 
-        public bool A() => confirmed;
+        public bool IsConfirmed() => confirmed;
     }
 
     /// <summary>
     /// Asks a yes-or-no question through the alert service.
     /// </summary>
-    public static class gx
+    public static class ConfirmationPrompt
     {
-        public static async Task<gX> A(string title, string confirmButton, string cancelButton, NSWindow parent, string message)
+        public static async Task<ConfirmationResult> ShowAsync(string title, string confirmButton, string cancelButton, NSWindow parent, string message)
         {
-            bool confirmed = await AlertService.A(parent, new CancellationTokenSource(), NSAlertStyle.Informational, title, message, new[]
+            bool confirmed = await AlertService.ShowAsync(parent, new CancellationTokenSource(), NSAlertStyle.Informational, title, message, new[]
             {
-                AlertButton<bool>.A(confirmButton, true),
-                AlertButton<bool>.A(cancelButton, false)
+                AlertButton<bool>.Create(confirmButton, true),
+                AlertButton<bool>.Create(cancelButton, false)
             });
-            return new gX(confirmed);
+            return new ConfirmationResult(confirmed);
         }
-    }
-
-    /// <summary>
-    /// Opens a link with the system.
-    /// </summary>
-    public static class fP
-    {
-        public static void A(string url) => NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(url));
     }
 }

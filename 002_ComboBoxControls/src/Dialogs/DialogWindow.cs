@@ -2,7 +2,7 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 
-namespace G
+namespace Dialogs
 {
     /// <summary>
     /// The window of a dialog; Escape closes it as its close button does.

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using G;
-using f;
+using AppServices;
 using ja;
 using Foundation;
 using AppKit;
@@ -198,7 +197,7 @@ namespace Dialogs
             if (IsModal)
             {
                 // Only standalone windows get a title; sheets have no title bar.
-                Window.Title = AppHost.a + Strings.De + appendTitle;
+                Window.Title = AppHost.AppName + Strings.De + appendTitle;
             }
             Window.ContentView = this.bodyView;
             Window.WillClose += window_WillClose;

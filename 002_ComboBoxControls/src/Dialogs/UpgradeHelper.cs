@@ -5,9 +5,8 @@ using System.Threading.Tasks;
 
 using AppKit;
 using ComboBoxControls;
-using f;
+using AppServices;
 using Foundation;
-using G;
 using ja;
 using PingPlotter.Mac;
 
@@ -21,8 +20,8 @@ namespace Dialogs
         /// <summary>
         /// Old and new database file names, both in the same data folder.
         /// </summary>
-        static string path => Path.Combine(PathProvider.d, Strings.Dd);
-        static string newPath => Path.Combine(PathProvider.d, Strings.DE);
+        static string path => Path.Combine(PathProvider.DataFolder, Strings.Dd);
+        static string newPath => Path.Combine(PathProvider.DataFolder, Strings.DE);
 
 
         /// <summary>
@@ -36,17 +35,17 @@ namespace Dialogs
             if (File.Exists(path) && !File.Exists(newPath))
             {
                 var tokenSource = new CancellationTokenSource();
-                var which = await AlertService.A<PromptChoice>(
+                var which = await AlertService.ShowAsync<PromptChoice>(
                     null,
                     tokenSource,
                     NSAlertStyle.Informational,
-                    AppHost.a,
+                    AppHost.AppName,
                     Strings.Hf,
                     new[] {
-                        AlertButton<PromptChoice>.A(Strings.gb, PromptChoice.Move),
-                        AlertButton<PromptChoice>.A(Strings.K, PromptChoice.Skip),
-                        AlertButton<PromptChoice>.A(Strings.HG, PromptChoice.ReportError),
-                        AlertButton<PromptChoice>.A(Strings.Hg, PromptChoice.OpenHelp)
+                        AlertButton<PromptChoice>.Create(Strings.gb, PromptChoice.Move),
+                        AlertButton<PromptChoice>.Create(Strings.K, PromptChoice.Skip),
+                        AlertButton<PromptChoice>.Create(Strings.HG, PromptChoice.ReportError),
+                        AlertButton<PromptChoice>.Create(Strings.Hg, PromptChoice.OpenHelp)
                     }
                 );
 
@@ -70,7 +69,7 @@ namespace Dialogs
                             {
                                 // Cancelling the report is not an error; the prompt is simply
                                 // shown again.
-                                await ErrorReporter.A(ExceptionWrapper.B(new OldDatabaseSupportException()), Strings.M);
+                                await ErrorReporter.ReportAsync(ExceptionWrapper.Wrap(new OldDatabaseSupportException()), Strings.M);
                             }
                             catch (OperationCanceledException) { }
 
@@ -124,7 +123,7 @@ namespace Dialogs
             {
                 // Failures while reporting are swallowed so the caller still gets false and can
                 // ask again.
-                await ExceptionWrapper.C(new Exception(Strings.Hh, lastError));
+                await ExceptionWrapper.ReportAsync(new Exception(Strings.Hh, lastError));
             }
             catch { }
 
