@@ -44,8 +44,8 @@ Console.WriteLine("U2 sheet on the window after closing: " + (window.AttachedShe
 
 // U3: the old database is moved after the user has looked at the help page.
 PathProvider.DataFolder = Directory.CreateTempSubdirectory("controls-example").FullName;
-File.WriteAllText(Path.Combine(PathProvider.DataFolder, ja.Strings.Dd), "old database");
-var answers = new Queue<string>(new[] { ja.Strings.Hg, ja.Strings.gb });
+File.WriteAllText(Path.Combine(PathProvider.DataFolder, Resources.Strings.Dd), "old database");
+var answers = new Queue<string>(new[] { Resources.Strings.Hg, Resources.Strings.gb });
 AlertService.Shown += alert =>
 {
     string answer = answers.Count > 0 ? answers.Dequeue() : alert.Buttons[0];
@@ -53,7 +53,7 @@ AlertService.Shown += alert =>
     alert.Answer(answer);
 };
 bool kept = await UpgradeHelper.PromptMigrationAsync();
-Console.WriteLine("U3 old database kept: " + kept + ", new one present: " + File.Exists(Path.Combine(PathProvider.DataFolder, ja.Strings.DE)));
+Console.WriteLine("U3 old database kept: " + kept + ", new one present: " + File.Exists(Path.Combine(PathProvider.DataFolder, Resources.Strings.DE)));
 Console.WriteLine("U3 opened: " + string.Join(", ", NSWorkspace.SharedWorkspace.OpenedUrls));
 
 // U4: a scripted page with native controls, its style sheet and image read from a folder.

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using AppKit;
 using AppServices;
 using Dialogs;
-using ja;
+using Resources;
 using Xunit;
 
 namespace Tests.ComboBoxControls

@@ -121,7 +121,7 @@ namespace ComboBoxControls
             try
             {
                 string link = await AppHost.GetHubs().GetAutoSentinelConfigLink();
-                ConfirmationResult answer = await ConfirmationPrompt.ShowAsync(ja.Strings.gB(), ja.Strings.gb, ja.Strings.K, null, link);
+                ConfirmationResult answer = await ConfirmationPrompt.ShowAsync(Resources.Strings.gB(), Resources.Strings.gb, Resources.Strings.K, null, link);
                 if (answer.IsConfirmed())
                 {
                     LinkOpener.Open(link);
@@ -198,7 +198,7 @@ namespace ComboBoxControls
         /// </summary>
         private void OnAnchorClicked(string url)
         {
-            if (url.StartsWith(ja.Strings.BG(), StringComparison.OrdinalIgnoreCase))
+            if (url.StartsWith(Resources.Strings.BG(), StringComparison.OrdinalIgnoreCase))
             {
                 NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(url));
             }
@@ -326,7 +326,7 @@ namespace ComboBoxControls
                     }
                     else
                     {
-                        throw new Exception(ja.Strings.gC());
+                        throw new Exception(Resources.Strings.gC());
                     }
                 }
                 element.RemovedFromDom += OnRemovedFromDom;
@@ -367,7 +367,7 @@ namespace ComboBoxControls
             {
                 void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
-                    if (attributeName == ja.Strings.gc())
+                    if (attributeName == Resources.Strings.gc())
                     {
                         PageControlHelper.SetToolTip(control, string.IsNullOrEmpty(htmlElement.Title) ? null : htmlElement.Title);
                     }
@@ -380,7 +380,7 @@ namespace ComboBoxControls
         {
             // This input type uses its own field class. The other text inputs and text areas use
             // the second branch.
-            if (element.InputType == ja.Strings.ca())
+            if (element.InputType == Resources.Strings.ca())
             {
                 PageSecureTextField textBox = new PageSecureTextField();
                 BindControl(textBox, element);
@@ -458,16 +458,16 @@ namespace ComboBoxControls
             // managed together.
             radioGroups.Add(radio);
             radio.SetChecked(element.IsChecked);
-            radio.Title = element.HtmlElement.GetAttribute(ja.Strings.cB());
+            radio.Title = element.HtmlElement.GetAttribute(Resources.Strings.cB());
 
             {
                 void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
-                    if (attributeName == ja.Strings.gD())
+                    if (attributeName == Resources.Strings.gD())
                     {
-                        radio.Title = htmlElement.GetAttribute(ja.Strings.cB());
+                        radio.Title = htmlElement.GetAttribute(Resources.Strings.cB());
                     }
-                    else if (attributeName == ja.Strings.gd())
+                    else if (attributeName == Resources.Strings.gd())
                     {
                         (sender as RadioControlHtmlElement).IsChecked = (htmlElement as AngleSharp.Html.Dom.IHtmlInputElement).IsChecked;
                     }
@@ -496,13 +496,13 @@ namespace ComboBoxControls
                 }
             );
             checkBox.SetChecked(element.IsChecked);
-            checkBox.Title = element.HtmlElement.GetAttribute(ja.Strings.cB()) ?? string.Empty;
+            checkBox.Title = element.HtmlElement.GetAttribute(Resources.Strings.cB()) ?? string.Empty;
             {
                 void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
-                    if (attributeName == ja.Strings.gD())
+                    if (attributeName == Resources.Strings.gD())
                     {
-                        checkBox.Title = htmlElement.GetAttribute(ja.Strings.cB());
+                        checkBox.Title = htmlElement.GetAttribute(Resources.Strings.cB());
                     }
                 }
                 element.AttributeChanged += OnAttributeChanged;

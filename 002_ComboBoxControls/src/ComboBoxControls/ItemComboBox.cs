@@ -5,7 +5,7 @@ using Foundation;
 using System.Threading;
 using CoreGraphics;
 using AppServices;
-using ja;
+using Resources;
 
 namespace ComboBoxControls {
     /// <summary>

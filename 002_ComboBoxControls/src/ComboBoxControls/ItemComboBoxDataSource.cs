@@ -3,7 +3,7 @@ using Foundation;
 using System.Collections.Generic;
 using System;
 using CoreGraphics;
-using ja;
+using Resources;
 
 namespace ComboBoxControls {
     public class ItemComboBoxDataSource : NSComboBoxDataSource    

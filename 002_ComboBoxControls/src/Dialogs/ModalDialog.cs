@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using AppServices;
-using ja;
+using Resources;
 using Foundation;
 using AppKit;
 using CoreGraphics;

@@ -7,7 +7,7 @@ using AppKit;
 using ComboBoxControls;
 using AppServices;
 using Foundation;
-using ja;
+using Resources;
 using PingPlotter.Mac;
 
 

@@ -1,5 +1,5 @@
 using System;
-using ja;
+using Resources;
 
 namespace PingPlotter.Mac
 {

@@ -1,4 +1,4 @@
-namespace ja
+namespace Resources
 {
     /// <summary>
     /// The program's hidden texts. Each accessor gives a neutral text made from its own name;
