@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AngleSharp.Css.Dom;
 using Seldevel.ScriptedDOMPage;
 
 using AppServices;
@@ -655,7 +654,6 @@ namespace ComboBoxControls
             int fontSize = container.DefaultFontSize;
             string fontName = container.DefaultFontName;
             LiteHtmlSharp.web_color fontColor = container.DefaultFontColor;
-            AngleSharp.Css.Dom.ICssStyleDeclaration style = element.HtmlElement.GetStyle();
             target.Font = NSFont.FromFontName(fontName, fontSize);
             target.SetColor(fontColor);
         }

@@ -120,7 +120,7 @@ namespace ComboBoxControls {
             this.BezelStyle = NSTextFieldBezelStyle.Rounded;
             this.TextColor = NSColor.ControlText;
             
-            this.BackgroundColor = NSColor.TextBackground.ColorWithAlphaComponent((float)0.8f);
+            this.BackgroundColor = NSColor.TextBackground.ColorWithAlphaComponent(0.8f);
 
             this.Activated += (sender, e) => Console.WriteLine(Strings.HF);
         }
@@ -141,9 +141,7 @@ namespace ComboBoxControls {
         /// </summary>
         public void SelectByName(string hub)
         {
-            var hubSpec = new { hub = hub };
-
-            if (string.IsNullOrEmpty(hubSpec.hub) || AppHost.GetHubs().GetConfiguration(hubSpec.hub) == null)
+            if (string.IsNullOrEmpty(hub) || AppHost.GetHubs().GetConfiguration(hub) == null)
             {
                 var first = routes.Count > 0 ? 0 : -1;
                 this.SelectItem(first);
@@ -154,11 +152,11 @@ namespace ComboBoxControls {
 
             // Recorded before selecting, so the resulting selection-change notification matches
             // currentHub and raises no event.
-            currentHub = hubSpec.hub;
+            currentHub = hub;
             this.ReloadData();
             // FindIndex gives -1 when the name is configured but absent from the list; the data
             // source then shows its fallback text.
-            var index = routes.FindIndex(item => item.HubURL == hubSpec.hub);
+            var index = routes.FindIndex(item => item.HubURL == hub);
             this.SelectItem(index);
             this.ObjectValue = this.DataSource.ObjectValueForItem(this, index);
 

@@ -25,9 +25,9 @@ namespace ComboBoxControls {
         /// <summary>
         /// Matches on Name, while the combo box selects by HubURL; returns -1 when nothing matches.
         /// </summary>
-        public override nint IndexOfItem(NSComboBox aComboBox, string aStirng)
+        public override nint IndexOfItem(NSComboBox aComboBox, string aString)
         {
-            return routes.FindIndex(item => item.Name == aStirng);
+            return routes.FindIndex(item => item.Name == aString);
         }
 
 

@@ -59,8 +59,7 @@ namespace Dialogs
                             if (moved)
                                 return false;
 
-                            bool convert = await PromptMigrationAsync();
-                            return convert;
+                            return await PromptMigrationAsync();
                         }
                     case PromptChoice.Skip: return true;
                     case PromptChoice.ReportError:
@@ -73,8 +72,7 @@ namespace Dialogs
                             }
                             catch (OperationCanceledException) { }
 
-                            bool convert = await PromptMigrationAsync();
-                            return convert;
+                            return await PromptMigrationAsync();
                         }
 
                     case PromptChoice.OpenHelp:
