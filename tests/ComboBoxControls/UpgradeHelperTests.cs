@@ -4,10 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using AppKit;
+using AppServices;
 using Dialogs;
-using f;
-using G;
-using ja;
+using Resources;
 using Xunit;
 
 namespace Tests.ComboBoxControls
@@ -22,7 +21,7 @@ namespace Tests.ComboBoxControls
 
         public UpgradeHelperTests()
         {
-            PathProvider.d = folder;
+            PathProvider.DataFolder = folder;
             answer = alert =>
             {
                 asked.Add(alert.Message);

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AngleSharp.Css.Dom;
 using Seldevel.ScriptedDOMPage;
 
-using f;
-using d;
-using h;
-using I;
+using AppServices;
+using Dialogs;
 using LiteHtmlSharp.Mac;
 using AppKit;
 using Foundation;
@@ -15,17 +12,17 @@ using CoreGraphics;
 
 namespace ComboBoxControls
 {
-    public class HtmlScrollView : B.Bf, IDisposable
+    public class HtmlScrollView : ScriptedPageView, IDisposable
     {
-        dm scriptedPage;
-        public B.BG GetScriptHandler() => scriptedPage.b();
-        public void SetScriptHandler(B.BG handler) => scriptedPage.A(handler);
-        public dm GetScriptedPage() => scriptedPage;
+        ScriptedPage scriptedPage;
+        public ScriptHandler GetScriptHandler() => scriptedPage.GetScriptHandler();
+        public void SetScriptHandler(ScriptHandler handler) => scriptedPage.SetScriptHandler(handler);
+        public ScriptedPage GetScriptedPage() => scriptedPage;
 
         private LiteHtmlNSView htmlView;
         private NSScrollView scrollView;
-        private gM radioGroups;
-        private gi resources;
+        private PageRadioGroups radioGroups;
+        private ResourceProvider resources;
         private NSObject boundsObserver;
         private NSObject frameObserver;
 
@@ -33,13 +30,13 @@ namespace ComboBoxControls
 
         public bool IsFeatureEnabled() => CheckFeatureEnabled();
 
-        bool CheckFeatureEnabled() => AppHost.aJ();
+        bool CheckFeatureEnabled() => AppHost.FeatureEnabled;
 
-        private Dictionary<int, gL> controlsByTag = new Dictionary<int, gL>();
-        private Dictionary<gL, ControlHtmlElement> elementsByControl = new Dictionary<gL, ControlHtmlElement>();
-        private Dictionary<ControlHtmlElement, gL> controlsByElement = new Dictionary<ControlHtmlElement, gL>();
+        private Dictionary<int, IPageControl> controlsByTag = new Dictionary<int, IPageControl>();
+        private Dictionary<IPageControl, ControlHtmlElement> elementsByControl = new Dictionary<IPageControl, ControlHtmlElement>();
+        private Dictionary<ControlHtmlElement, IPageControl> controlsByElement = new Dictionary<ControlHtmlElement, IPageControl>();
 
-        public HtmlScrollView(NSScrollView container, gi resourceProvider, string css)
+        public HtmlScrollView(NSScrollView container, ResourceProvider resourceProvider, string css)
         {
             resources = resourceProvider;
 
@@ -64,34 +61,34 @@ namespace ComboBoxControls
 
             // Work queued by the scripted page is sent to the main thread through
             // InvokeOnMainThread, so the AppKit views are only touched there.
-            scriptedPage = new dm(htmlView.LiteHtmlContainer, new B.Bg(((NSObject)AppHost.A()).InvokeOnMainThread), new Type[0]);
-            scriptedPage.A(LoadResourceText);
-            scriptedPage.A(CreateControl);
-            scriptedPage.A(() => AppHost.A((object)null));
-            scriptedPage.B(TestMagnetoConfiguration);
-            scriptedPage.B(TestSentinelConfiguration);
-            scriptedPage.PT += OnHostActionRequested;
-            scriptedPage.Pt += OnHostActionRequested;
-            scriptedPage.Pq += OpenAutoSentinelConfig;
+            scriptedPage = new ScriptedPage(htmlView.LiteHtmlContainer, new MainThreadInvoker(AppHost.GetShared().InvokeOnMainThread), new Type[0]);
+            scriptedPage.SetTextLoader(LoadResourceText);
+            scriptedPage.SetControlFactory(CreateControl);
+            scriptedPage.SetCloseHandler(() => AppHost.RequestPageAction(null));
+            scriptedPage.SetTestHubHandler(TestMagnetoConfiguration);
+            scriptedPage.SetTestAgentHandler(TestSentinelConfiguration);
+            scriptedPage.HostActionRequested += OnHostActionRequested;
+            scriptedPage.OtherHostActionRequested += OnHostActionRequested;
+            scriptedPage.AutoSentinelConfigRequested += OpenAutoSentinelConfig;
 
-            radioGroups = new gM();
+            radioGroups = new PageRadioGroups();
         }
 
         void OnHostActionRequested()
         {
-             AppHost.A().w();
+             AppHost.GetShared().RequestHostAction();
         }
 
         async void TestMagnetoConfiguration(string configuration)
         {
             try
             {
-                var result = await AppHost.B().TestMagnetoConfiguration(configuration);
-                AlertService.A(result);
+                var result = await AppHost.GetHubs().TestMagnetoConfiguration(configuration);
+                AlertService.ShowMessage(result);
             }
             catch (Exception ex)
             {
-                ExceptionWrapper.b().b(ex);
+                ExceptionWrapper.GetHandler().Handle(ex);
             }
         }
 
@@ -104,12 +101,12 @@ namespace ComboBoxControls
             try
             {
 
-                var result = await AppHost.B().TestSentinelConfiguration();
-                AlertService.A(result);
+                var result = await AppHost.GetHubs().TestSentinelConfiguration();
+                AlertService.ShowMessage(result);
             }
             catch (Exception ex)
             {
-                ExceptionWrapper.b().b(ex);
+                ExceptionWrapper.GetHandler().Handle(ex);
             }
         }
 
@@ -122,16 +119,16 @@ namespace ComboBoxControls
         {
             try
             {
-                string link = await AppHost.B().GetAutoSentinelConfigLink();
-                gX answer = await gx.A(ja.Strings.gB(), ja.Strings.gb, ja.Strings.K, null, link);
-                if (answer.A())
+                string link = await AppHost.GetHubs().GetAutoSentinelConfigLink();
+                ConfirmationResult answer = await ConfirmationPrompt.ShowAsync(Resources.Strings.gB(), Resources.Strings.gb, Resources.Strings.K, null, link);
+                if (answer.IsConfirmed())
                 {
-                    fP.A(link);
+                    LinkOpener.Open(link);
                 }
             }
             catch (Exception ex)
             {
-                ExceptionWrapper.b().b(ex);
+                ExceptionWrapper.GetHandler().Handle(ex);
             }
         }
 
@@ -150,14 +147,14 @@ namespace ComboBoxControls
             }
         }
 
-        public A.w GetPageState() => scriptedPage.A();
-        public void SetPageState(A.w state) => scriptedPage.A(state);
+        public PageState GetPageState() => scriptedPage.GetState();
+        public void SetPageState(PageState state) => scriptedPage.SetState(state);
 
-        public LiteHtmlSharp.Container GetContainer() => scriptedPage.a();
+        public LiteHtmlSharp.Container GetContainer() => scriptedPage.GetContainer();
 
-        public void RenderPage() => scriptedPage.B();
+        public void RenderPage() => scriptedPage.Render();
 
-        public void ExecuteScript(string script) => scriptedPage.A(script);
+        public void ExecuteScript(string script) => scriptedPage.ExecuteScript(script);
 
         private void RenderHtml(string html)
         {
@@ -173,7 +170,7 @@ namespace ComboBoxControls
         {
             htmlView.SetFrameSize(new CGSize(scrollView.ContentView.Bounds.Width, size.Height));
             htmlView.SetViewport(new CGRect(scrollView.ContentView.Bounds.Location, scrollView.ContentView.Frame.Size));
-            scriptedPage.c();
+            scriptedPage.PlaceControls();
         }
 
         /// <summary>
@@ -200,7 +197,7 @@ namespace ComboBoxControls
         /// </summary>
         private void OnAnchorClicked(string url)
         {
-            if (url.StartsWith(ja.Strings.BG(), StringComparison.OrdinalIgnoreCase))
+            if (url.StartsWith(Resources.Strings.BG(), StringComparison.OrdinalIgnoreCase))
             {
                 NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(url));
             }
@@ -212,7 +209,7 @@ namespace ComboBoxControls
         /// </summary>
         private LiteHtmlSharp.CoreGraphics.ImageHolder LoadImage(string path)
         {
-            using var stream = resources.B(path);
+            using var stream = resources.OpenStream(path);
             NSImage image = new NSImage(NSData.FromStream(stream));
             CGRect rect = new CGRect(new CGPoint(0, 0), image.Size);
             CGImage cgImage = image.AsCGImage(ref rect, null, null);
@@ -256,18 +253,18 @@ namespace ComboBoxControls
         /// tag ident points to that control. A second bind for the same tag or element replaces the
         /// earlier entry.
         /// </summary>
-        private void BindControl(gL control, ControlHtmlElement element)
+        private void BindControl(IPageControl control, ControlHtmlElement element)
         {
             controlsByTag[element.LiteHtmlTagIdent] = control;
             elementsByControl[control] = element;
             controlsByElement[element] = control;
 
-            htmlView.AddSubview(control.A());
+            htmlView.AddSubview(control.GetView());
 
             {
                 void OnPositionChanged(ControlHtmlElement sender, ControlElementPosition position)
                 {
-                    gk.A(control, position.X, position.Y);
+                    PageControlHelper.SetPosition(control, position.X, position.Y);
                 }
                 element.RenderedPositionChanged += OnPositionChanged;
             }
@@ -279,11 +276,11 @@ namespace ComboBoxControls
                 {
                     if (size.Width > 0)
                     {
-                        gk.a(control, size.Width, size.Height);
+                        PageControlHelper.SetSize(control, size.Width, size.Height);
                     }
                     else
                     {
-                        gk.a(control, size.Height);
+                        PageControlHelper.SetHeight(control, size.Height);
                     }
                 }
                 element.SizeChanged += OnSizeChanged;
@@ -302,7 +299,7 @@ namespace ComboBoxControls
                     {
                         return;
                     }
-                    control.A().Window.MakeFirstResponder(control.A());
+                    control.GetView().Window.MakeFirstResponder(control.GetView());
                 }
                 element.GainedFocus += OnGainedFocus;
             }
@@ -310,7 +307,7 @@ namespace ComboBoxControls
             {
                 void OnDisabledChanged(ControlHtmlElement sender)
                 {
-                    control.A().Enabled = !sender.IsDisabled;
+                    control.GetView().Enabled = !sender.IsDisabled;
                 }
                 element.IsDisabledStateChanged += OnDisabledChanged;
             }
@@ -320,15 +317,15 @@ namespace ComboBoxControls
                 // entries stay in the other two maps. An element that was never bound here throws.
                 void OnRemovedFromDom(ControlHtmlElement sender)
                 {
-                    gL existing;
+                    IPageControl existing;
                     if (controlsByElement.TryGetValue(sender, out existing))
                     {
-                        existing.A().RemoveFromSuperview();
+                        existing.GetView().RemoveFromSuperview();
                         controlsByTag.Remove(element.LiteHtmlTagIdent);
                     }
                     else
                     {
-                        throw new Exception(ja.Strings.gC());
+                        throw new Exception(Resources.Strings.gC());
                     }
                 }
                 element.RemovedFromDom += OnRemovedFromDom;
@@ -338,7 +335,7 @@ namespace ComboBoxControls
                 // Native focus flows into the page through element.Focus(). The finally block
                 // resets the guard even if Focus throws, so later focus requests from the page are
                 // not ignored.
-                void OnControlFocused(gL sender)
+                void OnControlFocused(IPageControl sender)
                 {
                     isFocusing = true;
                     try
@@ -350,28 +347,28 @@ namespace ComboBoxControls
                         isFocusing = false;
                     }
                 }
-                control.B(OnControlFocused);
+                control.AddFocusedHandler(OnControlFocused);
             }
             {
-                void OnControlBlurred(gL sender)
+                void OnControlBlurred(IPageControl sender)
                 {
                     element.Blur();
                 }
-                control.A(OnControlBlurred);
+                control.AddBlurredHandler(OnControlBlurred);
             }
 
             // Initial size, enabled state and tooltip are applied after the event handlers are
             // attached. The control then matches the element even if no change event ever fires.
-            gk.a(control, element.Size.Width, element.Size.Height);
-            gk.A(control, !element.IsDisabled);
+            PageControlHelper.SetSize(control, element.Size.Width, element.Size.Height);
+            PageControlHelper.SetEnabled(control, !element.IsDisabled);
             // An empty or missing title is passed as null rather than as an empty string.
-            gk.A(control, string.IsNullOrEmpty(element.HtmlElement.Title) ? null : element.HtmlElement.Title);
+            PageControlHelper.SetToolTip(control, string.IsNullOrEmpty(element.HtmlElement.Title) ? null : element.HtmlElement.Title);
             {
                 void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
-                    if (attributeName == ja.Strings.gc())
+                    if (attributeName == Resources.Strings.gc())
                     {
-                        gk.A(control, string.IsNullOrEmpty(htmlElement.Title) ? null : htmlElement.Title);
+                        PageControlHelper.SetToolTip(control, string.IsNullOrEmpty(htmlElement.Title) ? null : htmlElement.Title);
                     }
                 }
                 element.AttributeChanged += OnAttributeChanged;
@@ -382,9 +379,9 @@ namespace ComboBoxControls
         {
             // This input type uses its own field class. The other text inputs and text areas use
             // the second branch.
-            if (element.InputType == ja.Strings.ca())
+            if (element.InputType == Resources.Strings.ca())
             {
-                Ih textBox = new Ih();
+                PageSecureTextField textBox = new PageSecureTextField();
                 BindControl(textBox, element);
                 void OnTextChanged(TextBoxControlHtmlElement sender, string text)
                 {
@@ -396,7 +393,7 @@ namespace ComboBoxControls
                     }
                 }
                 element.TextChanged += OnTextChanged;
-                textBox.A(sender =>
+                textBox.AddEnteredHandler(sender =>
                     {
                         element.Text = textBox.StringValue;
                     }
@@ -406,7 +403,7 @@ namespace ComboBoxControls
             {
                 // The constructor argument is true for single-line inputs and false for text
                 // areas.
-                IH textBox = new IH(!element.IsTextArea);
+                PageTextField textBox = new PageTextField(!element.IsTextArea);
                 BindControl(textBox, element);
                 {
                     void OnTextChanged(TextBoxControlHtmlElement sender, string text)
@@ -422,7 +419,7 @@ namespace ComboBoxControls
                     }
                     element.PlaceHolderChanged += OnPlaceholderChanged;
                 }
-                textBox.A(sender =>
+                textBox.AddEnteredHandler(sender =>
                     {
                         element.Text = textBox.StringValue;
                     }
@@ -442,34 +439,34 @@ namespace ComboBoxControls
 
         private void CreateRadioButton(RadioControlHtmlElement element)
         {
-            hW radio = new hW(element.GroupName);
+            PageRadioButton radio = new PageRadioButton(element.GroupName);
             BindControl(radio, element);
             {
                 void OnCheckedChanged(CheckableControlHtmlElement sender)
                 {
-                    radio.A(sender.IsChecked);
+                    radio.SetChecked(sender.IsChecked);
                 }
                 element.IsCheckedStateChanged += OnCheckedChanged;
             }
-            radio.A(sender =>
+            radio.AddChangedHandler(sender =>
                 {
-                    element.IsChecked = radio.B();
+                    element.IsChecked = radio.IsChecked();
                 }
             );
             // Added to the shared group object so that radios with the same group name can be
             // managed together.
-            radioGroups.A(radio);
-            radio.A(element.IsChecked);
-            radio.Title = element.HtmlElement.GetAttribute(ja.Strings.cB());
+            radioGroups.Add(radio);
+            radio.SetChecked(element.IsChecked);
+            radio.Title = element.HtmlElement.GetAttribute(Resources.Strings.cB());
 
             {
                 void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
-                    if (attributeName == ja.Strings.gD())
+                    if (attributeName == Resources.Strings.gD())
                     {
-                        radio.Title = htmlElement.GetAttribute(ja.Strings.cB());
+                        radio.Title = htmlElement.GetAttribute(Resources.Strings.cB());
                     }
-                    else if (attributeName == ja.Strings.gd())
+                    else if (attributeName == Resources.Strings.gd())
                     {
                         (sender as RadioControlHtmlElement).IsChecked = (htmlElement as AngleSharp.Html.Dom.IHtmlInputElement).IsChecked;
                     }
@@ -483,28 +480,28 @@ namespace ComboBoxControls
 
         private void CreateCheckBox(CheckableControlHtmlElement element)
         {
-            hv checkBox = new hv();
+            PageCheckBox checkBox = new PageCheckBox();
             BindControl(checkBox, element);
             {
                 void OnCheckedChanged(CheckableControlHtmlElement sender)
                 {
-                    checkBox.A(sender.IsChecked);
+                    checkBox.SetChecked(sender.IsChecked);
                 }
                 element.IsCheckedStateChanged += OnCheckedChanged;
             }
-            checkBox.A(sender =>
+            checkBox.AddChangedHandler(sender =>
                 {
-                    element.IsChecked = checkBox.a();
+                    element.IsChecked = checkBox.IsChecked();
                 }
             );
-            checkBox.A(element.IsChecked);
-            checkBox.Title = element.HtmlElement.GetAttribute(ja.Strings.cB()) ?? string.Empty;
+            checkBox.SetChecked(element.IsChecked);
+            checkBox.Title = element.HtmlElement.GetAttribute(Resources.Strings.cB()) ?? string.Empty;
             {
                 void OnAttributeChanged(ControlHtmlElement sender, AngleSharp.Html.Dom.IHtmlElement htmlElement, string attributeName)
                 {
-                    if (attributeName == ja.Strings.gD())
+                    if (attributeName == Resources.Strings.gD())
                     {
-                        checkBox.Title = htmlElement.GetAttribute(ja.Strings.cB());
+                        checkBox.Title = htmlElement.GetAttribute(Resources.Strings.cB());
                     }
                 }
                 element.AttributeChanged += OnAttributeChanged;
@@ -514,7 +511,7 @@ namespace ComboBoxControls
 
         private void CreateButton(ButtonControlHtmlElement element)
         {
-            hV button = new hV();
+            PagePushButton button = new PagePushButton();
             BindControl(button, element);
             {
                 void OnValueChanged(ControlHtmlElement sender, string value)
@@ -523,7 +520,7 @@ namespace ComboBoxControls
                 }
                 element.ValueChanged += OnValueChanged;
             }
-            button.A(sender =>
+            button.AddPressedHandler(sender =>
                 {
                     element.Click();
                 }
@@ -533,7 +530,7 @@ namespace ComboBoxControls
 
         private void CreateSelect(SelectControlHtmlElement element)
         {
-            hw comboBox = new hw();
+            PageComboBox comboBox = new PageComboBox();
             BindControl(comboBox, element);
             
             // The old options are removed, the options are added in document order, and then the
@@ -545,9 +542,9 @@ namespace ComboBoxControls
                 comboBox.RemoveAll();
                 foreach (var option in options)
                 {
-                    comboBox.A(option.Text, option.Value, option.Selected);
+                    comboBox.AddOption(option.Text, option.Value, option.Selected);
                 }
-                comboBox.a(element.SelectedOptionIndex);
+                comboBox.SelectItem(element.SelectedOptionIndex);
                 comboBox.Editable = element.IsEditable;
             };
             {
@@ -560,7 +557,7 @@ namespace ComboBoxControls
             {
                 void OnSelectedIndexChanged(SelectControlHtmlElement sender)
                 {
-                    comboBox.A(element.SelectedOptionIndex);
+                    comboBox.SelectItem(element.SelectedOptionIndex);
                 }
                 element.SelectedIndexChanged += OnSelectedIndexChanged;
             }
@@ -581,7 +578,7 @@ namespace ComboBoxControls
                         element.Text = comboBox.StringValue;
                     }
                 };
-            comboBox.A(sender =>
+            comboBox.AddEnteredHandler(sender =>
                 {
                     element.Text = comboBox.StringValue;
                 }
@@ -595,14 +592,14 @@ namespace ComboBoxControls
             }
             // These are applied after the handlers are attached, so the box starts with the
             // element's current selection, editability and text.
-            comboBox.a(element.SelectedOptionIndex);
+            comboBox.SelectItem(element.SelectedOptionIndex);
             comboBox.Editable = element.IsEditable;
             comboBox.StringValue = element.Text ?? string.Empty;
         }
 
         private void CreateSlider(RangeControlHtmlElement element)
         {
-            hX slider = new hX();
+            PageSlider slider = new PageSlider();
             BindControl(slider, element);
             {
                 void OnValueChanged(RangeControlHtmlElement sender, float value)
@@ -640,7 +637,7 @@ namespace ComboBoxControls
             slider.AltIncrementValue = element.Step;
             slider.DoubleValue = element.Value;
             slider.TickMarkPosition = NSTickMarkPosition.Below;
-            slider.A(sender =>
+            slider.AddMovedHandler(sender =>
                 {
                     // The element is updated with the slider's value as a float.
                     element.Value = slider.FloatValue;
@@ -651,15 +648,14 @@ namespace ComboBoxControls
         /// <summary>
         /// The font and colour come from the container defaults, not from the element's own style.
         /// </summary>
-        private void ApplyDefaultFont(ControlHtmlElement element, gl target)
+        private void ApplyDefaultFont(ControlHtmlElement element, IStyledPageControl target)
         {
             LiteHtmlSharp.CoreGraphics.CGContainer container = (LiteHtmlSharp.CoreGraphics.CGContainer)element.LiteHtmlContainer;
             int fontSize = container.DefaultFontSize;
             string fontName = container.DefaultFontName;
             LiteHtmlSharp.web_color fontColor = container.DefaultFontColor;
-            AngleSharp.Css.Dom.ICssStyleDeclaration style = element.HtmlElement.GetStyle();
             target.Font = NSFont.FromFontName(fontName, fontSize);
-            target.A(fontColor);
+            target.SetColor(fontColor);
         }
 
         /// <summary>
@@ -676,7 +672,7 @@ namespace ComboBoxControls
             }
         }
 
-        private string ImportCss(string url, string baseUrl) => resources.a(url);
-        private string LoadResourceText(string path) => resources.a(path);
+        private string ImportCss(string url, string baseUrl) => resources.ReadText(url);
+        private string LoadResourceText(string path) => resources.ReadText(path);
     }
 }

@@ -5,10 +5,9 @@ using System.Threading.Tasks;
 
 using AppKit;
 using ComboBoxControls;
-using f;
+using AppServices;
 using Foundation;
-using G;
-using ja;
+using Resources;
 using PingPlotter.Mac;
 
 
@@ -21,8 +20,8 @@ namespace Dialogs
         /// <summary>
         /// Old and new database file names, both in the same data folder.
         /// </summary>
-        static string path => Path.Combine(PathProvider.d, Strings.Dd);
-        static string newPath => Path.Combine(PathProvider.d, Strings.DE);
+        static string path => Path.Combine(PathProvider.DataFolder, Strings.Dd);
+        static string newPath => Path.Combine(PathProvider.DataFolder, Strings.DE);
 
 
         /// <summary>
@@ -36,17 +35,17 @@ namespace Dialogs
             if (File.Exists(path) && !File.Exists(newPath))
             {
                 var tokenSource = new CancellationTokenSource();
-                var which = await AlertService.A<PromptChoice>(
+                var which = await AlertService.ShowAsync<PromptChoice>(
                     null,
                     tokenSource,
                     NSAlertStyle.Informational,
-                    AppHost.a,
+                    AppHost.AppName,
                     Strings.Hf,
                     new[] {
-                        AlertButton<PromptChoice>.A(Strings.gb, PromptChoice.Move),
-                        AlertButton<PromptChoice>.A(Strings.K, PromptChoice.Skip),
-                        AlertButton<PromptChoice>.A(Strings.HG, PromptChoice.ReportError),
-                        AlertButton<PromptChoice>.A(Strings.Hg, PromptChoice.OpenHelp)
+                        AlertButton<PromptChoice>.Create(Strings.gb, PromptChoice.Move),
+                        AlertButton<PromptChoice>.Create(Strings.K, PromptChoice.Skip),
+                        AlertButton<PromptChoice>.Create(Strings.HG, PromptChoice.ReportError),
+                        AlertButton<PromptChoice>.Create(Strings.Hg, PromptChoice.OpenHelp)
                     }
                 );
 
@@ -60,8 +59,7 @@ namespace Dialogs
                             if (moved)
                                 return false;
 
-                            bool convert = await PromptMigrationAsync();
-                            return convert;
+                            return await PromptMigrationAsync();
                         }
                     case PromptChoice.Skip: return true;
                     case PromptChoice.ReportError:
@@ -70,12 +68,11 @@ namespace Dialogs
                             {
                                 // Cancelling the report is not an error; the prompt is simply
                                 // shown again.
-                                await ErrorReporter.A(ExceptionWrapper.B(new OldDatabaseSupportException()), Strings.M);
+                                await ErrorReporter.ReportAsync(ExceptionWrapper.Wrap(new OldDatabaseSupportException()), Strings.M);
                             }
                             catch (OperationCanceledException) { }
 
-                            bool convert = await PromptMigrationAsync();
-                            return convert;
+                            return await PromptMigrationAsync();
                         }
 
                     case PromptChoice.OpenHelp:
@@ -124,7 +121,7 @@ namespace Dialogs
             {
                 // Failures while reporting are swallowed so the caller still gets false and can
                 // ask again.
-                await ExceptionWrapper.C(new Exception(Strings.Hh, lastError));
+                await ExceptionWrapper.ReportAsync(new Exception(Strings.Hh, lastError));
             }
             catch { }
 
