@@ -117,7 +117,7 @@ namespace Tests.Web
             var hubSummary = await hub.InvokeAsync<string>("CreateSummary", "hub");
             await hub.InvokeAsync("RegisterForChangesToSummary", hubSummary);
             await hub.InvokeAsync("AddToSummary", hubSummary, id);
-            var summaryOfEngine = app.Engine.FindSummaryByUniqueID(A.IdCodec.A(hubSummary.Substring(StringTable.GetString27().Length)));
+            var summaryOfEngine = app.Engine.FindSummaryByUniqueID(IdCodec.Decode(hubSummary.Substring(StringTable.GetString27().Length)));
             Assert.Single(summaryOfEngine.Items);
             var collector = app.Collector(id);
             await hub.InvokeAsync("ResetAndRestartForSummary", new[] { id }, hubSummary);

@@ -4,7 +4,6 @@ using SharedWebAPI.Hubs;
 using SharedWebAPI.Services;
 using SharedWebAPI.Models;
 using StringStore;
-using c;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;

@@ -38,7 +38,7 @@ namespace SelfHostedWebAPI
             services.AddSingleton(new WebServerSettingsProvider(settings));
             services.AddIdentityParts(settings.DataFolder, settings.RequireSignIn);
 
-            services.AddSingleton<c.ServiceResolver>();
+            services.AddSingleton<ServiceResolver>();
             services.AddSingleton<SelfHostedPingServerService>();
             services.AddSingleton<IPingServerService>(sp => sp.GetRequiredService<SelfHostedPingServerService>());
             services.AddSingleton<SelfHostedEventBroadcastingService>();

@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using SharedWebAPI.Models;
 using StringStore;
 using Seldevel;
-using A;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Persistence;
@@ -82,7 +81,7 @@ namespace SelfHostedWebAPI.Services
             if (resolvedListType == SharedWebAPI.Services.ListType.Summary)
             {
                 //summary list.
-                var unformattedSummaryID = IdCodec.A(uniqueID.Remove(0, 4));
+                var unformattedSummaryID = IdCodec.Decode(uniqueID.Remove(0, 4));
 
                 summary = _selfHostedPingServerService.FindSummaryByUniqueID(unformattedSummaryID);
 
@@ -235,7 +234,7 @@ namespace SelfHostedWebAPI.Services
                     ConfigurationID = summary.ConfigId,
                     Editable = _currentUserService == null ? true : await _currentUserService.HasTargetManagement()
                 };
-                Result.UniqueID = StringTable.GetString27() + IdCodec.a(summary.SessionId);
+                Result.UniqueID = StringTable.GetString27() + IdCodec.Encode(summary.SessionId);
             }
             else if (resolvedListType == SharedWebAPI.Services.ListType.CrossServer)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using A;
 using SharedWebAPI.Services;
 using StringStore;
 using Seldevel.Controller;
@@ -17,15 +16,15 @@ namespace SelfHostedWebAPI.Services
 
 		public async Task<ICollector> CreateCollector(string targetName, string configId, double? traceInterval, long? agentId, byte? persistenceMode)
 		{
-			TargetInfo targetInfo = TargetInfo.A(targetName, false);
-			IPAddress targetIP = targetInfo.E();
+			TargetInfo targetInfo = TargetInfo.Parse(targetName, false);
+			IPAddress targetIP = targetInfo.GetAddress();
 			// An address is resolved only when no agent id above zero is given. The agent path
 			// creates the session from the target name, so the unresolved address is passed on
 			// unused.
-			if (IpAddressChecker.A(targetIP) && (!agentId.HasValue || agentId <= 0))
+			if (IpAddressChecker.IsNoneOrAny(targetIP) && (!agentId.HasValue || agentId <= 0))
 			{
-				targetIP = await HostResolver.B(_resolver, targetInfo);
-				if (IpAddressChecker.A(targetIP))
+				targetIP = await HostResolver.ResolveAsync(_resolver, targetInfo);
+				if (IpAddressChecker.IsNoneOrAny(targetIP))
 					throw new Exception(StringTable.GetString91() + targetName + StringTable.GetString92());
 			}
 
@@ -48,7 +47,7 @@ namespace SelfHostedWebAPI.Services
 			// This uses the same agent test as the resolution step above.
 			if (agentId == null || agentId <= 0)
 				sessionId = await _selfHostedPingServerService.CreateNewTraceAsync(
-					targetInfo.B(), targetIP, targetInfo.b(), configId, traceIntervalTimeSpan, null, true);
+					targetInfo.GetNormalizedTarget(), targetIP, targetInfo.GetHostname(), configId, traceIntervalTimeSpan, null, true);
 			else
 				sessionId = await _selfHostedPingServerService.CreateNewTraceOnSentinel(targetName, configId, traceIntervalTimeSpan, agentId.Value, false);
 

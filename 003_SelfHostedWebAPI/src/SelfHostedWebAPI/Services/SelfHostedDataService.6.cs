@@ -1,6 +1,5 @@
 using SharedWebAPI.Models;
 using SharedWebAPI.Services;
-using A;
 using Seldevel.Model;
 using Seldevel.Controller;
 using System;
@@ -83,7 +82,7 @@ namespace SelfHostedWebAPI.Services
             var mmd = _selfHostedPingServerService.CreateNewSummary(name);
             // The lookup key is the extra-summary flag prefixed to the encoded id, and that same
             // key is returned as UniqueID.
-            string combinedSummaryUniqueId = CombinedSummary.ExtraSummaryFlag + IdCodec.a(mmd.SessionId);
+            string combinedSummaryUniqueId = CombinedSummary.ExtraSummaryFlag + IdCodec.Encode(mmd.SessionId);
             var summaryFromAzure = await _selfHostedPingServerService.GetSummary(combinedSummaryUniqueId);
 
             var summaryDTO = new SummaryDTO();

@@ -8,7 +8,6 @@ namespace SelfHostedWebAPI.Services
     using System.Threading.Tasks;
     using Seldevel.Controller;
     using Seldevel.Model;
-    using A;
     using SummaryRecord = d.SummaryInfo;
 
     public partial class SelfHostedDataService : IWebDataService
@@ -62,7 +61,7 @@ namespace SelfHostedWebAPI.Services
                 }
                 // The shared link's summary id is normalised and decoded so it can be compared
                 // with the raw UniqueID values below; only that one summary is then returned.
-                summaryFilter = IdCodec.A(cookieLiveShareLink.SummaryID.Replace(StringStore.StringTable.GetString27(), StringStore.StringTable.GetString5()));
+                summaryFilter = IdCodec.Decode(cookieLiveShareLink.SummaryID.Replace(StringStore.StringTable.GetString27(), StringStore.StringTable.GetString5()));
             }
              
             // Without a current-user service both flags stay false and every summary is reported
@@ -75,7 +74,7 @@ namespace SelfHostedWebAPI.Services
                                                     .Where(s => string.IsNullOrEmpty(summaryFilter) ||  summaryFilter == s.UniqueID)
                                                     .OrderByDescending(s => s.IsAllTargets)
                                                     .ThenBy(s => s.Name ?? StringStore.StringTable.GetString78())
-                                                    .Select(s => new SummaryDTO() { UniqueID = StringStore.StringTable.GetString27() + IdCodec.a(s.UniqueID), Name = s.Name, CanClose = s.Deletable, CanChangeTargets = !s.IsAllTargets, TargetCount = s.Hosts?.Count() ?? 0, IsAllTargets = s.IsAllTargets, Editable = s.IsAllTargets ? canEditAllTargets : canEdit })
+                                                    .Select(s => new SummaryDTO() { UniqueID = StringStore.StringTable.GetString27() + IdCodec.Encode(s.UniqueID), Name = s.Name, CanClose = s.Deletable, CanChangeTargets = !s.IsAllTargets, TargetCount = s.Hosts?.Count() ?? 0, IsAllTargets = s.IsAllTargets, Editable = s.IsAllTargets ? canEditAllTargets : canEdit })
                                                     .ToList();
         }
 
@@ -154,12 +153,12 @@ namespace SelfHostedWebAPI.Services
         {
             // The first four characters of a web summary id are dropped before decoding; ids
             // shorter than four characters make Remove throw.
-            var summaryId = IdCodec.A(webSummaryId.Remove(0, 4));
+            var summaryId = IdCodec.Decode(webSummaryId.Remove(0, 4));
             this._selfHostedPingServerService.RenameSummary(summaryId, newName);
         }
         public async Task DeleteSummary(string webSummaryId)
         {
-            var summaryId = IdCodec.A(webSummaryId.Remove(0, 4));
+            var summaryId = IdCodec.Decode(webSummaryId.Remove(0, 4));
             this._selfHostedPingServerService.DeleteSummary(summaryId);
         }
     }

@@ -29,7 +29,7 @@ namespace SelfHostedWebAPI.Services
         readonly SelfHostedPingServerService _selfHostedPingServerService;
         readonly SelfHostedEventBroadcastingService _eventBroadcastingService;
         readonly IHttpContextAccessor _httpContextAccessor;
-        readonly c.ServiceResolver _resolver;
+        readonly ServiceResolver _resolver;
         readonly ILogger _logger;
         readonly UserManager<ApplicationUser> _userManager;
         readonly WebInterfaceContext _context;
@@ -42,7 +42,7 @@ namespace SelfHostedWebAPI.Services
             SelfHostedEventBroadcastingService eventBroadcastingService,
             IServiceProvider serviceProvider,
             IHttpContextAccessor httpContextAccessor,
-            c.ServiceResolver resolver, 
+            ServiceResolver resolver, 
             ILogger<SelfHostedDataService> logger,
             UserManager<ApplicationUser> userManager
             )
@@ -186,7 +186,7 @@ namespace SelfHostedWebAPI.Services
             _selfHostedPingServerService.PersistSummary(summary);
             await _userManager.AddIDToUsersSummaryClaim(user, summary.SessionId);
 
-            return StringTable.GetString27() + A.IdCodec.B(summary.SessionId);
+            return StringTable.GetString27() + IdCodec.Encode(summary.SessionId);
         }
 
         private ISummary BuildSummary(string description)
@@ -196,7 +196,7 @@ namespace SelfHostedWebAPI.Services
 
         private ISummary GetPingServerSummary(string webSummaryId)
         {
-            var pingServerUniqueId = A.IdCodec.A(webSummaryId.Remove(0, 4));
+            var pingServerUniqueId = IdCodec.Decode(webSummaryId.Remove(0, 4));
             return _selfHostedPingServerService.FindSummaryByUniqueID(pingServerUniqueId);
         }
 

@@ -4,9 +4,6 @@ using SharedWebAPI.Services;
 using System;
 using SharedWebAPI.Wisdom;
 
-using A;
-using c;
-
 namespace SelfHostedWebAPI.Services
 {
     /// <summary>

@@ -129,7 +129,7 @@ namespace SelfHostedWebAPI.Services
         /// </summary>
         public static string WebSummaryId(string uniqueId)
         {
-            return StringTable.GetString27() + A.IdCodec.a(uniqueId);
+            return StringTable.GetString27() + IdCodec.Encode(uniqueId);
         }
 
         #endregion
@@ -185,7 +185,7 @@ namespace SelfHostedWebAPI.Services
             var collector = GetCollectorByID(Server.GetCollectorIDBySessionID(sessionID));
             if (collector == null && sessionID.StartsWith(StringTable.GetString27(), StringComparison.OrdinalIgnoreCase))
             {
-                var summary = FindSummaryByUniqueID(A.IdCodec.A(sessionID.Substring(StringTable.GetString27().Length)));
+                var summary = FindSummaryByUniqueID(IdCodec.Decode(sessionID.Substring(StringTable.GetString27().Length)));
                 collector = summary?.Items.Select(item => GetCollectorByID(item.CollectorID)).FirstOrDefault(c => c != null);
             }
             return Task.FromResult(collector);
@@ -248,7 +248,7 @@ namespace SelfHostedWebAPI.Services
         {
             var summary = FindSummaryByUniqueID(summaryID);
             if (summary == null && summaryID != null && summaryID.StartsWith(StringTable.GetString27(), StringComparison.OrdinalIgnoreCase))
-                summary = FindSummaryByUniqueID(A.IdCodec.A(summaryID.Substring(StringTable.GetString27().Length)));
+                summary = FindSummaryByUniqueID(IdCodec.Decode(summaryID.Substring(StringTable.GetString27().Length)));
             return Task.FromResult(summary == null ? null : new d.SummaryInfo(summary));
         }
 

@@ -2,7 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
-namespace c
+namespace SelfHostedWebAPI.Services
 {
     /// <summary>
     /// The web program's name resolution (System.Net.Dns); a name that does not resolve gives no

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace A
+namespace SelfHostedWebAPI.Services
 {
     /// <summary>
     /// Turns an engine id into the form a web id carries (URL-safe Base64 of its UTF-8 bytes) and
@@ -12,7 +12,7 @@ namespace A
         /// <summary>
         /// Decodes a web form back to the engine id; null when the text is no encoded id.
         /// </summary>
-        public static string A(string encoded)
+        public static string Decode(string encoded)
         {
             if (string.IsNullOrEmpty(encoded))
                 return null;
@@ -28,16 +28,11 @@ namespace A
             }
         }
 
-        public static string a(string id)
+        public static string Encode(string id)
         {
             if (id == null)
                 return null;
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(id)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-        }
-
-        public static string B(string id)
-        {
-            return a(id);
         }
     }
 }

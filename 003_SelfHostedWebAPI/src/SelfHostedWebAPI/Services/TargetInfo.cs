@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
-namespace A
+namespace SelfHostedWebAPI.Services
 {
     /// <summary>
     /// A target as the user entered it: an address, or a host name still to be resolved.
@@ -23,7 +23,7 @@ namespace A
         /// <summary>
         /// Reads a target name; an empty name is refused unless allowEmpty is set.
         /// </summary>
-        public static TargetInfo A(string targetName, bool allowEmpty)
+        public static TargetInfo Parse(string targetName, bool allowEmpty)
         {
             var entered = (targetName ?? string.Empty).Trim();
             if (entered.Length == 0 && !allowEmpty)
@@ -35,7 +35,7 @@ namespace A
         /// <summary>
         /// The target as the engine takes it: the address when one was entered, else the name.
         /// </summary>
-        public string B()
+        public string GetNormalizedTarget()
         {
             return _address != null ? _address.ToString() : _entered.ToLowerInvariant();
         }
@@ -43,7 +43,7 @@ namespace A
         /// <summary>
         /// The host name entered; null when an address was entered.
         /// </summary>
-        public string b()
+        public string GetHostname()
         {
             return _address != null ? null : _entered;
         }
@@ -51,7 +51,7 @@ namespace A
         /// <summary>
         /// The address entered; IPAddress.None when a name was entered.
         /// </summary>
-        public IPAddress E()
+        public IPAddress GetAddress()
         {
             return _address ?? IPAddress.None;
         }
@@ -62,7 +62,7 @@ namespace A
         /// <summary>
         /// True when the address can't be traced: none, or an any-address.
         /// </summary>
-        public static bool A(IPAddress address)
+        public static bool IsNoneOrAny(IPAddress address)
         {
             return address == null || address.Equals(IPAddress.None) || address.Equals(IPAddress.Any) || address.Equals(IPAddress.IPv6Any) || address.Equals(IPAddress.IPv6None);
         }
@@ -73,9 +73,9 @@ namespace A
         /// <summary>
         /// Resolves the target's host name, IPv4 first; IPAddress.None when it has no address.
         /// </summary>
-        public static async Task<IPAddress> B(c.ServiceResolver resolver, TargetInfo targetInfo)
+        public static async Task<IPAddress> ResolveAsync(ServiceResolver resolver, TargetInfo targetInfo)
         {
-            var name = targetInfo.b();
+            var name = targetInfo.GetHostname();
             if (string.IsNullOrEmpty(name))
                 return IPAddress.None;
             var addresses = await resolver.ResolveAsync(name);
