@@ -171,9 +171,9 @@ namespace Tests.Identity
             await users.AddIDToUsersSummaryClaim(bobUser, "S2");
 
             Assert.True((await users.GetUserAccessFilter(bobUser)).HasAccess("S2"));
-            Assert.Equal(UserPermissionType.Edit, await users.SweBA(bobUser, "S3", "S3,S1"));
-            Assert.Equal(UserPermissionType.ViewOnly, await users.SweBA(bobUser, "S2", "S3"));
-            Assert.Equal(UserPermissionType.None, await users.SweBA(bobUser, "S3", "S3"));
+            Assert.Equal(UserPermissionType.Edit, await users.GetUserPermission(bobUser, "S3", "S3,S1"));
+            Assert.Equal(UserPermissionType.ViewOnly, await users.GetUserPermission(bobUser, "S2", "S3"));
+            Assert.Equal(UserPermissionType.None, await users.GetUserPermission(bobUser, "S3", "S3"));
             foreach (var id in new[] { root.Id, carol.Id })
                 Assert.True((await users.GetUserAccessFilter(await users.FindByIdAsync(id))).HasAccess("S3"));
             Assert.False((await users.GetUserAccessFilter(null)).HasAccess("S1"));

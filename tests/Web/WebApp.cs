@@ -40,7 +40,7 @@ namespace Tests.Web
 
         public SelfHostedPingServerService Engine => Services.GetRequiredService<SelfHostedPingServerService>();
 
-        public ICollector Collector(string webId) => Engine.GetCollectorBySessionID(SessionIdHolder.A(webId).A()).Result;
+        public ICollector Collector(string webId) => Engine.GetCollectorBySessionID(SessionIdHolder.FromSessionWebId(webId).CollectorId).Result;
 
         HttpClient Client => _client ??= CreateClient();
 

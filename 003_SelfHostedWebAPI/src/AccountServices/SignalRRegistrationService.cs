@@ -28,15 +28,15 @@ namespace AccountServices
 
 		public async Task RegisterForComments(string connectionID, string sessionId)
 		{
-			var id = SessionIdHolder.Create(sessionId);
-			var collector = await _dataService.GetCollectorBySessionId(id.GetSessionId());
+			var id = SessionIdHolder.FromSessionWebId(sessionId);
+			var collector = await _dataService.GetCollectorBySessionId(id.CollectorId);
 			if (collector == null)
 				throw new NotFoundException(StringTable.GetString109() + sessionId);
 
 			// The collector check runs even when the connection ID is null or empty, so an unknown
 			// session still throws.
 			if (!String.IsNullOrEmpty(connectionID))
-				await _mainHub.Groups.AddToGroupAsync(connectionID, SignalRRegistrationConstants.COMMENT_GROUP_NOTIFICATION_PREFIX + id.GetSessionId());
+				await _mainHub.Groups.AddToGroupAsync(connectionID, SignalRRegistrationConstants.COMMENT_GROUP_NOTIFICATION_PREFIX + id.CollectorId);
 		}
 
 		public async Task RegisterToSummaryTraceHops(string connectionID, string traceUniqueID)
@@ -64,8 +64,8 @@ namespace AccountServices
 
 		public async Task RegisterForNewSamples(string connectionID, string sessionId)
 		{
-			var id = SessionIdHolder.Create(sessionId);
-			var collector = await _dataService.GetCollectorBySessionId(id.GetSessionId());
+			var id = SessionIdHolder.FromSessionWebId(sessionId);
+			var collector = await _dataService.GetCollectorBySessionId(id.CollectorId);
 			if(collector == null)
 				throw new NotFoundException(StringTable.GetString109() + sessionId);
 
@@ -75,8 +75,8 @@ namespace AccountServices
 
 		public async Task UnregisterForComments(string connectionID, string sessionId)
 		{
-			var id = SessionIdHolder.Create(sessionId);
-			await _mainHub.Groups.RemoveFromGroupAsync(connectionID, SignalRRegistrationConstants.COMMENT_GROUP_NOTIFICATION_PREFIX + id.GetSessionId());
+			var id = SessionIdHolder.FromSessionWebId(sessionId);
+			await _mainHub.Groups.RemoveFromGroupAsync(connectionID, SignalRRegistrationConstants.COMMENT_GROUP_NOTIFICATION_PREFIX + id.CollectorId);
 		}
 
 		public async Task UnregisterForSummaryTraceHops(string connectionID, string traceUniqueID)
@@ -95,14 +95,14 @@ namespace AccountServices
         /// </summary>
         public async Task RegisterForWisdom(string connectionID, string sessionId)
         {
-            var id = SessionIdHolder.Create(sessionId);
-            await _mainHub.Groups.AddToGroupAsync(connectionID, StringTable.GetString39() + id.GetSessionId());
+            var id = SessionIdHolder.FromSessionWebId(sessionId);
+            await _mainHub.Groups.AddToGroupAsync(connectionID, StringTable.GetString39() + id.CollectorId);
         }
 
         public async Task UnregisterForWisdom(string connectionID, string sessionId)
         {
-            var id = SessionIdHolder.Create(sessionId);
-            await _mainHub.Groups.RemoveFromGroupAsync(connectionID, StringTable.GetString39() + id.GetSessionId());
+            var id = SessionIdHolder.FromSessionWebId(sessionId);
+            await _mainHub.Groups.RemoveFromGroupAsync(connectionID, StringTable.GetString39() + id.CollectorId);
         }
 
         /// <summary>

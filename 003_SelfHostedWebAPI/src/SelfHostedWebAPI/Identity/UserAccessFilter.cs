@@ -86,7 +86,7 @@ namespace SelfHostedWebAPI.Identity
         /// summaries claim holds one of editIds, ViewOnly when it holds one of viewIds, else None.
         /// Both lists are batched ids (ToStringBatched).
         /// </summary>
-        public static async Task<UserPermissionType> SweBA(this UserManager<ApplicationUser> userManager, ApplicationUser user, string viewIds, string editIds)
+        public static async Task<UserPermissionType> GetUserPermission(this UserManager<ApplicationUser> userManager, ApplicationUser user, string viewIds, string editIds)
         {
             if (user == null)
                 return UserPermissionType.None;

@@ -29,11 +29,6 @@ namespace SelfHostedWebAPI.Services
         public int RowNumber { get; }
 
         public IHostTraceStats Stats { get; }
-
-        public ICollector i()
-        {
-            return Collector;
-        }
     }
 
     /// <summary>
@@ -41,7 +36,7 @@ namespace SelfHostedWebAPI.Services
     /// </summary>
     public static class HostRowFactory
     {
-        public static HostRow A(ICollector collector, IHost host, int rowNumber, IHostTraceStats stats)
+        public static HostRow CreateHostRow(ICollector collector, IHost host, int rowNumber, IHostTraceStats stats)
         {
             return new HostRow(collector, host, rowNumber, stats);
         }
@@ -50,7 +45,7 @@ namespace SelfHostedWebAPI.Services
         /// The row with the host's address and name and a value for each column; the hop column
         /// counts from the row number when the row has one.
         /// </summary>
-        public static TraceGraphRowDTO A(HostRow row, List<C.ColumnDefinition> columns)
+        public static TraceGraphRowDTO ToTraceGraphRow(HostRow row, List<C.ColumnDefinition> columns)
         {
             var values = new Dictionary<string, object>
             {
@@ -69,7 +64,7 @@ namespace SelfHostedWebAPI.Services
         /// <summary>
         /// The details of a target's grid.
         /// </summary>
-        public static TargetDetailsDTO A(ICollector target)
+        public static TargetDetailsDTO CreateTargetDetails(ICollector target)
         {
             var host = target.TargetHost;
             var span = target.GetDataTemporals();

@@ -30,7 +30,7 @@ namespace SelfHostedWebAPI.Services
         /// </summary>
         public async Task AppendSessionComment(string sessionWebId, Comment comment, DateTime? at)
         {
-            comment.SessionWebID = SessionIdHolder.A(sessionWebId).CollectorId;
+            comment.SessionWebID = SessionIdHolder.FromSessionWebId(sessionWebId).CollectorId;
             if (at.HasValue)
                 comment.CreatedAt = at.Value;
             _context.Comments.Add(comment);
@@ -64,14 +64,14 @@ namespace SelfHostedWebAPI.Services
 
         public async Task<IEnumerable<SessionComment>> GetSessionComments(string sessionWebId)
         {
-            var sessionId = SessionIdHolder.A(sessionWebId).CollectorId;
+            var sessionId = SessionIdHolder.FromSessionWebId(sessionWebId).CollectorId;
             var comments = await _context.Comments.Where(c => c.SessionWebID == sessionId).OrderBy(c => c.CommentID).ToListAsync();
             return comments.Select(c => new SessionComment(c)).ToList();
         }
 
         async Task<Comment> Find(string sessionWebId, long commentId)
         {
-            var sessionId = SessionIdHolder.A(sessionWebId).CollectorId;
+            var sessionId = SessionIdHolder.FromSessionWebId(sessionWebId).CollectorId;
             var comment = await _context.Comments.FirstOrDefaultAsync(c => c.CommentID == commentId && c.SessionWebID == sessionId);
             if (comment == null)
                 throw new NotFoundException("No comment " + commentId + " on session " + sessionWebId);
@@ -97,15 +97,15 @@ namespace SelfHostedWebAPI.Services
         }
 
         public long ID => _comment.CommentID;
-        public DateTime B() => _comment.CreatedAt;
-        public string F() => _comment.CreatedBy;
-        public string G() => _comment.DataPath;
-        public string I() => _comment.Type;
-        public DateTime J() => _comment.StartTime;
-        public DateTime K() => _comment.EndTime;
-        public string L() => _comment.Role;
-        public bool M() => _comment.Locked;
-        public string N() => _comment.Text;
-        public DateTime? O() => _comment.EditedAt;
+        public DateTime CreatedAt => _comment.CreatedAt;
+        public string CreatedBy => _comment.CreatedBy;
+        public string DataPath => _comment.DataPath;
+        public string Type => _comment.Type;
+        public DateTime StartTime => _comment.StartTime;
+        public DateTime EndTime => _comment.EndTime;
+        public string Role => _comment.Role;
+        public bool Locked => _comment.Locked;
+        public string Text => _comment.Text;
+        public DateTime? EditedAt => _comment.EditedAt;
     }
 }

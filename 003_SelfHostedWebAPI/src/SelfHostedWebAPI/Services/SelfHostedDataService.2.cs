@@ -57,7 +57,7 @@ namespace SelfHostedWebAPI.Services
 		
 		public async Task UpdateComment(CommentDTO updatedComment)
 		{
-			var user = await this.GetUserByWebID(updatedComment.User);
+			var user = await this.GetUser(updatedComment.User);
 			await this._selfHostedAuthService.EditSessionComment(updatedComment.SessionWebID, updatedComment.CommentID, updatedComment.Type, updatedComment.Role, updatedComment.StartTime, updatedComment.EndTime, updatedComment.Text, null);
 		}
 		
@@ -66,25 +66,25 @@ namespace SelfHostedWebAPI.Services
 			var comments = await this._selfHostedAuthService.GetSessionComments(sessionWebId);
 			// This filters on the value that fills CreatedAt, not on StartTime or EndTime, and
 			// both bounds are inclusive.
-			var desired = comments.Where(cmt => cmt.B() >= startDate && cmt.B() <= endDate);
+			var desired = comments.Where(cmt => cmt.CreatedAt >= startDate && cmt.CreatedAt <= endDate);
 			var list = new List<CommentDTO>();
 			foreach (var d in desired)
 			{
-				var ud = await this.GetUser(d.F());
+				var ud = await this.GetUser(d.CreatedBy);
 				list.Add(new CommentDTO()
 				{
 					CommentID = d.ID,
 					User = ud.WebID,
 					SessionWebID = sessionWebId,
-					DataPath = d.G(),
-					StartTime = d.J(),
-					EndTime = d.K(),
-					Locked = d.M(),
-					Role = d.L(),
-					Type = d.I(),
-					Text = d.N(),
-					CreatedAt = d.B(),
-					EditedAt = d.O()
+					DataPath = d.DataPath,
+					StartTime = d.StartTime,
+					EndTime = d.EndTime,
+					Locked = d.Locked,
+					Role = d.Role,
+					Type = d.Type,
+					Text = d.Text,
+					CreatedAt = d.CreatedAt,
+					EditedAt = d.EditedAt
 				});
 			}
 			return list;
@@ -149,11 +149,6 @@ namespace SelfHostedWebAPI.Services
 		{
 			var user = string.IsNullOrEmpty(id) ? null : await _userManager.FindByIdAsync(id);
 			return user ?? _currentUserService.CurrentUser;
-		}
-
-		private Task<ApplicationUser> GetUserByWebID(string webId)
-		{
-			return GetUser(webId);
 		}
     }
 }

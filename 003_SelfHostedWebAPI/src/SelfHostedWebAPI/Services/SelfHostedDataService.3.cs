@@ -49,11 +49,11 @@ namespace SelfHostedWebAPI.Services
                         throw new UnauthorizedAccessException();
 
                     // parse resulting identifier
-                    var parsedId = SentinelQuery.A(liveShareLink.SummaryID);
+                    var parsedId = SentinelQuery.Create(liveShareLink.SummaryID);
 
                     // An ID that parses as no known kind is treated as a summary ID; anything else
                     // is treated as an agent.
-                    if (parsedId.B() == IdKind.None)
+                    if (parsedId.GetKind() == IdKind.None)
                     {
                         // RESOLVED AS A SUMMARY ID
                         uniqueID = liveShareLink.SummaryID;
@@ -91,7 +91,7 @@ namespace SelfHostedWebAPI.Services
             else if (resolvedListType == SharedWebAPI.Services.ListType.CrossServer)
             {
 
-                var webSummaryId = SentinelQuery.A(uniqueID);
+                var webSummaryId = SentinelQuery.Create(uniqueID);
 
                 //find agent with same unique id as the select
                 agent = agents.FirstOrDefault(x => x.UniqueID == webSummaryId);
@@ -197,9 +197,9 @@ namespace SelfHostedWebAPI.Services
 
                         // Rows are numbered from 1 only in Target lists; every other list passes
                         // 0.
-                        var hostData = HostRowFactory.A(fallbackCollector, host, listType == SharedWebAPI.Services.ListType.Target ? i + 1 : 0, route.GetHostStats()[0]);
-                        convertedRow = HostRowFactory.A(hostData, deserialisedColumnDefs);
-                        convertedRow.Editable = await UserPermission(hostData.i()) == UserPermissionType.Edit;
+                        var hostData = HostRowFactory.CreateHostRow(fallbackCollector, host, listType == SharedWebAPI.Services.ListType.Target ? i + 1 : 0, route.GetHostStats()[0]);
+                        convertedRow = HostRowFactory.ToTraceGraphRow(hostData, deserialisedColumnDefs);
+                        convertedRow.Editable = await UserPermission(hostData.Collector) == UserPermissionType.Edit;
 
                         convertedRow.Start = request.Start;
                         convertedRow.End = request.End;
@@ -238,7 +238,7 @@ namespace SelfHostedWebAPI.Services
             }
             else if (resolvedListType == SharedWebAPI.Services.ListType.CrossServer)
             {
-                Result.UniqueID = new SentinelQuery(agent.UniqueID, IdKind.Track).A();
+                Result.UniqueID = new SentinelQuery(agent.UniqueID, IdKind.Track).ToString();
                 // Cross-server results are never editable or closable and use the default
                 // configuration for their thresholds.
                 Result.Details = new SummaryDetailsDTO
@@ -254,7 +254,7 @@ namespace SelfHostedWebAPI.Services
             }
             else
             {
-                Result.Details = HostRowFactory.A(target);
+                Result.Details = HostRowFactory.CreateTargetDetails(target);
                 Result.Details.Editable = await UserPermission(target) == UserPermissionType.Edit;
                 Result.UniqueID = uniqueID;
             }
@@ -274,9 +274,9 @@ namespace SelfHostedWebAPI.Services
         {
             var hasFailure = false;
 
-            foreach (var sessionIdHolder in ids.Select(SessionIdHolder.A))
+            foreach (var sessionIdHolder in ids.Select(SessionIdHolder.FromSessionWebId))
             {
-                var collector = await GetCollectorBySessionId(sessionIdHolder.A());
+                var collector = await GetCollectorBySessionId(sessionIdHolder.CollectorId);
 
                 // A collector is toggled only when SentinelID is empty; otherwise the failure is recorded
                 // and the loop goes on, so the other IDs are still toggled before the exception is

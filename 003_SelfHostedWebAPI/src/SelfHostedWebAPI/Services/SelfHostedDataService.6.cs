@@ -79,10 +79,10 @@ namespace SelfHostedWebAPI.Services
 
         async Task<SummaryDTO> IWebDataService.GetSummaryByName(string name)
         {
-            var mmd = _selfHostedPingServerService.CreateNewSummary(name);
+            var summary = _selfHostedPingServerService.CreateNewSummary(name);
             // The lookup key is the extra-summary flag prefixed to the encoded id, and that same
             // key is returned as UniqueID.
-            string combinedSummaryUniqueId = CombinedSummary.ExtraSummaryFlag + IdCodec.Encode(mmd.SessionId);
+            string combinedSummaryUniqueId = CombinedSummary.ExtraSummaryFlag + IdCodec.Encode(summary.SessionId);
             var summaryFromAzure = await _selfHostedPingServerService.GetSummary(combinedSummaryUniqueId);
 
             var summaryDTO = new SummaryDTO();

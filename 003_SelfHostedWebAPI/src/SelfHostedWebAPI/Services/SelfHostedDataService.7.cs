@@ -14,36 +14,36 @@ namespace SelfHostedWebAPI.Services
     {
         public async Task AddHostToSummary(string hostQuery, string summaryId)
         {
-            SessionIdHolder iD = SessionIdHolder.A(hostQuery);
-            ICollector collector = await this.GetCollector(iD.A());
+            SessionIdHolder id = SessionIdHolder.FromSessionWebId(hostQuery);
+            ICollector collector = await this.GetCollector(id.CollectorId);
             ISummary summary = this.GetPingServerSummary(summaryId);
             // A host query without its own number adds the host under number 1.
-            await summary.AddHost(collector.CollectorID, iD.a() ?? 1);
+            await summary.AddHost(collector.CollectorID, id.HostNumber ?? 1);
         }
         public async Task RemoveHostFromSummary(string hostQuery, string summaryId)
         {
-            SessionIdHolder iD = SessionIdHolder.A(hostQuery);
-            ICollector collector = await this.GetCollector(iD.A());
-            ISummary ISummary = this.GetPingServerSummary(summaryId);
+            SessionIdHolder id = SessionIdHolder.FromSessionWebId(hostQuery);
+            ICollector collector = await this.GetCollector(id.CollectorId);
+            ISummary summary = this.GetPingServerSummary(summaryId);
             // Removal has no default number, unlike adding, so a query without one is rejected.
-            if (!iD.a().HasValue)
+            if (!id.HostNumber.HasValue)
             {
                 throw new Exception(StringStore.StringTable.GetString107());
             }
-            ISummary.RemoveHost(collector.CollectorID, iD.a().Value);
+            summary.RemoveHost(collector.CollectorID, id.HostNumber.Value);
         }
         private async Task SetCollectorConfiguration(string webId, string configId)
         {
-            SessionIdHolder iD = SessionIdHolder.A(webId);
+            SessionIdHolder id = SessionIdHolder.FromSessionWebId(webId);
 
-            ICollector collector = await this.GetCollector(iD.A());
+            ICollector collector = await this.GetCollector(id.CollectorId);
 
             collector.SetConfiguration(configId);
         }
         private async Task SetCollectorTraceInterval(string webId, TimeSpan newTraceInterval)
         {
-            SessionIdHolder iD = SessionIdHolder.A(webId);
-            ICollector collector = await this.GetCollector(iD.A());
+            SessionIdHolder id = SessionIdHolder.FromSessionWebId(webId);
+            ICollector collector = await this.GetCollector(id.CollectorId);
             collector.SetTraceInterval(newTraceInterval);
         }
 
@@ -85,8 +85,8 @@ namespace SelfHostedWebAPI.Services
             {
                 return;
             }
-            SessionIdHolder cCW = SessionIdHolder.A(webId);
-            ICollector collectorBySessionId = await this.GetCollectorBySessionId(cCW.A());
+            SessionIdHolder id = SessionIdHolder.FromSessionWebId(webId);
+            ICollector collectorBySessionId = await this.GetCollectorBySessionId(id.CollectorId);
             if (collectorBySessionId == null)
             {
                 throw new Exception(StringStore.StringTable.GetString109() + webId + StringStore.StringTable.GetString42());
@@ -96,8 +96,8 @@ namespace SelfHostedWebAPI.Services
 
         public async Task StartCollector(string webId)
         {
-            SessionIdHolder cCW = SessionIdHolder.A(webId);
-            ICollector collectorBySessionId = await GetCollectorBySessionId(cCW.A());
+            SessionIdHolder id = SessionIdHolder.FromSessionWebId(webId);
+            ICollector collectorBySessionId = await GetCollectorBySessionId(id.CollectorId);
             if (collectorBySessionId == null)
             {
                 throw new Exception(StringStore.StringTable.GetString109() + webId + StringStore.StringTable.GetString42());
@@ -107,16 +107,16 @@ namespace SelfHostedWebAPI.Services
 
         public async Task<byte[]> GetTracePP2(string sessionID, DateTime beginRange, DateTime endRange, int MaxSampleCount)
         {
-            SessionIdHolder iD = SessionIdHolder.A(sessionID);
-            ICollector collector = await this.GetCollectorBySessionId(iD.A());
+            SessionIdHolder id = SessionIdHolder.FromSessionWebId(sessionID);
+            ICollector collector = await this.GetCollectorBySessionId(id.CollectorId);
             // The export passes the license value along with the range and sample limit.
             byte[] serializedFile = await this._selfHostedPingServerService.GetPingServer().SavePP2(collector.CollectorID, beginRange, endRange, MaxSampleCount, this._selfHostedPingServerService.GetLicense().D());
             return serializedFile;
         }
         public async Task DeletePingServerCollector(string webId)
         {
-            SessionIdHolder iD = SessionIdHolder.A(webId);
-            ICollector collector = await this._selfHostedPingServerService.GetCollectorBySessionID(iD.A());
+            SessionIdHolder id = SessionIdHolder.FromSessionWebId(webId);
+            ICollector collector = await this._selfHostedPingServerService.GetCollectorBySessionID(id.CollectorId);
             collector.Close(false);
         }
         public async Task<string> CreatePingServerCollector(string summaryId, byte[] fileBytes)
@@ -132,8 +132,8 @@ namespace SelfHostedWebAPI.Services
                     throw new Exception(StringStore.StringTable.GetString111() + summaryId + StringStore.StringTable.GetString112());
                 }
             }
-            string Guid = GuidFormatter.A(System.Guid.NewGuid());
-            string webId = this._selfHostedPingServerService.GetPingServer().LoadPP2(fileBytes, null, -1, false, Guid, null, false);
+            string sessionID = GuidFormatter.Format(System.Guid.NewGuid());
+            string webId = this._selfHostedPingServerService.GetPingServer().LoadPP2(fileBytes, null, -1, false, sessionID, null, false);
             // The host ID is read back from the collector that was just loaded, so LoadPP2 must
             // finish before this lookup.
             int hostID = (await this._selfHostedPingServerService.GetPingServer().GetCollectorByIDAsync(webId)).TargetHost.HostID;
@@ -141,12 +141,12 @@ namespace SelfHostedWebAPI.Services
             // string; otherwise only the new id is returned.
             if (ISummary == null)
             {
-                return string.Format(StringStore.StringTable.GetString113(), Guid, hostID);
+                return string.Format(StringStore.StringTable.GetString113(), sessionID, hostID);
             }
             // The collector is attached only after loading succeeds, so a bad file never changes
             // the summary.
             await ISummary.A(webId, hostID);
-            return Guid;
+            return sessionID;
         }
 
         public async Task RenameSummary(string webSummaryId, string newName)

@@ -129,7 +129,7 @@ namespace SelfHostedWebAPI.Services
             var user = _currentUserService.CurrentUser;
             var idsOfSummariesOfTheTrace = collector.DBSummaryIDs.ToStringBatched();
 
-            return await _userManager.SweBA(user, idsOfSummariesOfTheTrace, idsOfSummariesOfTheTrace);
+            return await _userManager.GetUserPermission(user, idsOfSummariesOfTheTrace, idsOfSummariesOfTheTrace);
         }
 
         public async Task ResetAndRestartForSummary(string[] sessionIds, string summaryId)

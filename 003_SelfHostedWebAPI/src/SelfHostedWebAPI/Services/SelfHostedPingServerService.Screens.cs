@@ -16,7 +16,7 @@ namespace SelfHostedWebAPI.Services
     {
         public async Task<d.CollectorViewModel> GetVMforCollector(string webID)
         {
-            var collector = await GetCollectorBySessionID(SessionIdHolder.A(webID).A()) ?? throw new TargetNotFoundException(webID);
+            var collector = await GetCollectorBySessionID(SessionIdHolder.FromSessionWebId(webID).CollectorId) ?? throw new TargetNotFoundException(webID);
             return new d.CollectorViewModel(collector);
         }
 
@@ -26,7 +26,7 @@ namespace SelfHostedWebAPI.Services
         public IHost GetHost(d.CollectorViewModel tgm, string webID)
         {
             var collector = GetCollectorByID(tgm.K()) ?? throw new TargetNotFoundException(webID);
-            var hostNumber = SessionIdHolder.A(webID).a();
+            var hostNumber = SessionIdHolder.FromSessionWebId(webID).HostNumber;
             return hostNumber.HasValue ? collector.GetHost(hostNumber.Value) : collector.TargetHost;
         }
 

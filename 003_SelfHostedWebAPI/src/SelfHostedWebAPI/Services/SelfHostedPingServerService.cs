@@ -284,9 +284,9 @@ namespace SelfHostedWebAPI.Services
             var summary = (await GetSummary(ID.CheckForValidID(summaryId).ID)) ?? throw new NotFoundException("No summary " + summaryId);
             foreach (var sessionId in sessionIds.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                var holder = SessionIdHolder.A(sessionId);
-                var collector = await GetCollectorBySessionID(holder.A()) ?? throw new TargetNotFoundException(sessionId);
-                await summary.A(collector.CollectorID, holder.a() ?? collector.TargetHost.HostID);
+                var holder = SessionIdHolder.FromSessionWebId(sessionId);
+                var collector = await GetCollectorBySessionID(holder.CollectorId) ?? throw new TargetNotFoundException(sessionId);
+                await summary.A(collector.CollectorID, holder.HostNumber ?? collector.TargetHost.HostID);
             }
         }
 
@@ -309,19 +309,19 @@ namespace SelfHostedWebAPI.Services
 
         public async Task<long> GetSampleCountForSession(string sessionId)
         {
-            return Server.GetSampleCount(SessionIdHolder.A(sessionId).A());
+            return Server.GetSampleCount(SessionIdHolder.FromSessionWebId(sessionId).CollectorId);
         }
 
         public async Task<string> LoadSession(string id)
         {
-            var collectorId = Server.LoadSession(SessionIdHolder.A(id).A());
+            var collectorId = Server.LoadSession(SessionIdHolder.FromSessionWebId(id).CollectorId);
             OnCollectionStatus(new CollectorStatusEventArgs { Action = CollectorAction.Started, CollectorID = collectorId, Status = CollectorStatus.Paused });
             return collectorId;
         }
 
         public async Task<string> DeleteSessionAsync(string id)
         {
-            var sessionId = SessionIdHolder.A(id).A();
+            var sessionId = SessionIdHolder.FromSessionWebId(id).CollectorId;
             if (!Server.DeleteSession(sessionId))
                 throw new TargetNotFoundException("No stored session " + id);
             return sessionId;

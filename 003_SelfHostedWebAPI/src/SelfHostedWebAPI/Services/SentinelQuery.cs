@@ -28,7 +28,7 @@ namespace SelfHostedWebAPI.Services
             _kind = kind;
         }
 
-        public static SentinelQuery A(string text)
+        public static SentinelQuery Create(string text)
         {
             text = text ?? string.Empty;
             var separator = text.IndexOf(KindSeparator);
@@ -37,27 +37,9 @@ namespace SelfHostedWebAPI.Services
             return new SentinelQuery(text, IdKind.None);
         }
 
-        public static SentinelQuery Create(string text)
-        {
-            return A(text);
-        }
-
-        /// <summary>
-        /// The id in its web form.
-        /// </summary>
-        public string A()
-        {
-            return _kind == IdKind.None ? _id : _kind.ToString() + KindSeparator + _id;
-        }
-
-        public IdKind B()
-        {
-            return _kind;
-        }
-
         public IdKind GetKind()
         {
-            return B();
+            return _kind;
         }
 
         public string GetSentinelId()
@@ -78,9 +60,12 @@ namespace SelfHostedWebAPI.Services
             return query?._id;
         }
 
+        /// <summary>
+        /// The id in its web form.
+        /// </summary>
         public override string ToString()
         {
-            return A();
+            return _kind == IdKind.None ? _id : _kind.ToString() + KindSeparator + _id;
         }
     }
 }

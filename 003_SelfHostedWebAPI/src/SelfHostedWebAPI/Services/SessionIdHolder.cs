@@ -22,38 +22,13 @@ namespace SelfHostedWebAPI.Services
 
         public int? HostNumber { get; }
 
-        public static SessionIdHolder A(string webId)
+        public static SessionIdHolder FromSessionWebId(string webId)
         {
             var parts = (webId ?? string.Empty).Split(new[] { StringTable.GetString43() }, StringSplitOptions.RemoveEmptyEntries);
             int? host = null;
             if (parts.Length > 1 && int.TryParse(parts[1], out var number))
                 host = number;
             return new SessionIdHolder(parts.Length > 0 ? parts[0] : string.Empty, host);
-        }
-
-        public static SessionIdHolder Create(string webId)
-        {
-            return A(webId);
-        }
-
-        public static SessionIdHolder FromSessionWebId(string webId)
-        {
-            return A(webId);
-        }
-
-        public string A()
-        {
-            return CollectorId;
-        }
-
-        public int? a()
-        {
-            return HostNumber;
-        }
-
-        public string GetSessionId()
-        {
-            return CollectorId;
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace SelfHostedWebAPI.Services
         /// <summary>
         /// A new session's id: the GUID's 32 digits.
         /// </summary>
-        public static string A(Guid guid)
+        public static string Format(Guid guid)
         {
             return guid.ToString("N");
         }
