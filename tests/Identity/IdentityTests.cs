@@ -22,7 +22,7 @@ namespace Tests.Identity
         static string[] Claims(JsonElement user) => user.GetProperty("claims").EnumerateArray().Select(c => c.GetString()).ToArray();
 
         [Fact]
-        public async Task W11_UsersAreCreatedListedEditedAndDeleted()
+        public async Task UsersAreCreatedListedEditedAndDeleted()
         {
             using var app = new IdentityApp(false);
             var client = app.CreateClient();
@@ -52,7 +52,7 @@ namespace Tests.Identity
         }
 
         [Fact]
-        public async Task W12_AUserSignsInReadsItselfChangesItsPasswordAndSignsOut()
+        public async Task AUserSignsInReadsItselfChangesItsPasswordAndSignsOut()
         {
             using var app = new IdentityApp(true);
             await app.AddUser("admin", "Secret1!");
@@ -87,7 +87,7 @@ namespace Tests.Identity
         static string Cookie(JsonElement link) => link.GetProperty("shareId").GetString() + "/" + link.GetProperty("securePW").GetString();
 
         [Fact]
-        public async Task W13_LiveShareLinksRoundTripAndTheirCookieShowsOnlyTheirSummary()
+        public async Task LiveShareLinksRoundTripAndTheirCookieShowsOnlyTheirSummary()
         {
             using var app = new IdentityApp(true);
             var client = await SignedInRoot(app);

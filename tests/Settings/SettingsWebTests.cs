@@ -29,7 +29,7 @@ namespace Tests.Settings
         static object Change(string path, string value) => new { Changes = new[] { new { Path = path, Value = value } } };
 
         [Fact]
-        public async Task W10_SettingsAreReadSavedClonedAndCreated()
+        public async Task SettingsAreReadSavedClonedAndCreated()
         {
             using var app = new WebApp();
             var settings = await app.GetJson("/api/Settings/getsettings");
@@ -64,7 +64,7 @@ namespace Tests.Settings
         }
 
         [Fact]
-        public async Task W10_ScreensShowTheSettingsTheyAreGiven()
+        public async Task ScreensShowTheSettingsTheyAreGiven()
         {
             using var app = new WebApp();
             var list = await app.GetJson("/cmd/getsettingslist");

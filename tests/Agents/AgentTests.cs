@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Tests.Agents
 {
-    public class AgentJobsTests
+    public class AgentTests
     {
         static JsonElement P(JsonElement e, string name) =>
             e.EnumerateObject().First(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value;
@@ -27,7 +27,7 @@ namespace Tests.Agents
         static async Task<JsonElement> Agent(WebApp app) => (await app.GetJson("/cmd/getAgentsListWithDetails")).EnumerateArray().Single();
 
         [Fact]
-        public async Task W14_AgentsAreCreatedListedRenamedReconnectedDeletedAndTraceHere()
+        public async Task AgentsAreCreatedListedRenamedReconnectedDeletedAndTraceHere()
         {
             using var app = new WebApp();
             await using var hub = await app.Hub();
@@ -74,7 +74,7 @@ namespace Tests.Agents
         }
 
         [Fact]
-        public async Task W15_EntitlementIsUnpaidWithTheRealRunningCountAndTicketsAreWritten()
+        public async Task EntitlementIsUnpaidWithTheRealRunningCountAndTicketsAreWritten()
         {
             using var app = new WebApp();
             var usage = await app.GetJson("/cmd/cloudconnect-entitlement");
@@ -102,7 +102,7 @@ namespace Tests.Agents
         }
 
         [Fact]
-        public async Task W16_SidekickFindsTracesAndSharesItsTargets()
+        public async Task SidekickFindsTracesAndSharesItsTargets()
         {
             using var baseApp = new WebApp();
             using var app = baseApp.WithWebHostBuilder(b => b.UseSetting("Sidekick:Targets:0", "sidekick.test").UseSetting("Sidekick:RunSeconds", "2"));
@@ -130,7 +130,7 @@ namespace Tests.Agents
         }
 
         [Fact]
-        public async Task W18_TheStartLogsTheRenewalsOutcome()
+        public async Task TheStartLogsTheRenewalsOutcome()
         {
             var logs = new Logs();
             using var baseApp = new WebApp();

@@ -25,7 +25,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    public class WebJobsTests
+    public class WebTests
     {
         static JsonElement P(JsonElement e, string name) =>
             e.EnumerateObject().First(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value;
@@ -35,7 +35,7 @@ namespace Tests.Web
         static JsonElement[] Summaries(JsonElement list) => list.EnumerateArray().ToArray();
 
         [Fact]
-        public async Task W1_StartCreatesDatabaseSchemesAndPolicies()
+        public async Task StartCreatesDatabaseSchemesAndPolicies()
         {
             using var app = new WebApp();
             var summaries = await app.GetJson("/cmd/getsummaries");
@@ -57,7 +57,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W2_TracesArePausedResumedChangedResetAndClosed()
+        public async Task TracesArePausedResumedChangedResetAndClosed()
         {
             using var app = new WebApp();
             var id = await app.Trace();
@@ -92,7 +92,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W3_SummariesHoldTheirHosts()
+        public async Task SummariesHoldTheirHosts()
         {
             using var app = new WebApp();
             var id = await app.Trace();
@@ -125,7 +125,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W4_TraceDataComesFromTheTrace()
+        public async Task TraceDataComesFromTheTrace()
         {
             using var app = new WebApp();
             var id = await app.Trace();
@@ -154,7 +154,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W5_SessionFileExportsAndImports()
+        public async Task SessionFileExportsAndImports()
         {
             using var app = new WebApp();
             var id = await app.Trace();
@@ -171,7 +171,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W6_CommentsAreKeptAndAnnounced()
+        public async Task CommentsAreKeptAndAnnounced()
         {
             using var app = new WebApp();
             var id = await app.Trace();
@@ -198,7 +198,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W7_StoredSessionsAreListedOpenedAndDeleted()
+        public async Task StoredSessionsAreListedOpenedAndDeleted()
         {
             using var app = new WebApp();
             var id = await app.Trace();
@@ -218,7 +218,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W8_InsightsRunEveryTestAndReportProgress()
+        public async Task InsightsRunEveryTestAndReportProgress()
         {
             using var app = new WebApp();
             var id = await app.Trace();
@@ -236,7 +236,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W9_ClientsHearOfTheirGroups()
+        public async Task ClientsHearOfTheirGroups()
         {
             using var app = new WebApp();
             var id = await app.Trace();
@@ -265,7 +265,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W9_SavedSettingsUserEditsAndAgentChangesAreAnnounced()
+        public async Task SavedSettingsUserEditsAndAgentChangesAreAnnounced()
         {
             using var app = new IdentityApp(true);
             await app.AddUser("admin", "Secret1!");
@@ -318,7 +318,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public async Task W17_FeedbackAnswersWithTheServersOwnError()
+        public async Task FeedbackAnswersWithTheServersOwnError()
         {
             using var app = new WebApp();
             var (status, body) = await app.Send(HttpMethod.Post, "/api/data/AddFeedback", new { });
