@@ -118,7 +118,7 @@ namespace SelfHostedWebAPI.Services
 			var result = new DataPointBucketResult();
 			
 			// Gets all rows that apply
-            result.Points = ((IEnumerable<IDataPointBucket>)collector
+            result.Points = collector
                 .GetDataPointBuckets(
                     rowID,
                     startTime.ToUniversalTime(),
@@ -127,7 +127,7 @@ namespace SelfHostedWebAPI.Services
                     includeJitter,
 					false
                 )
-				.GetBuckets())
+				.GetBuckets()
                 .Select(p => p as DataPointBucket)
                 .ToList();
 			

@@ -72,9 +72,7 @@ namespace SelfHostedWebAPI.Services
                 ClientPlatform = "web"
             };
 
-            var response = _selfHostedPingServerService.GetPage(request);
-
-            return response;
+            return _selfHostedPingServerService.GetPage(request);
         }
 
         async Task<SummaryDTO> IWebDataService.GetSummaryByName(string name)

@@ -105,9 +105,7 @@ namespace SelfHostedWebAPI.Services
                 var split = uniqueID.Split(new[] { StringTable.GetString43() }, StringSplitOptions.RemoveEmptyEntries);
 
                 //find a local collector that is running for the selected Target Id 
-                var fallbackCollector = await _selfHostedPingServerService.GetCollectorBySessionID(split.First());
-
-                target = fallbackCollector;
+                target = await _selfHostedPingServerService.GetCollectorBySessionID(split.First());
 
                 if (target == null)
                     throw new Exception(StringTable.GetString84() + uniqueID + StringTable.GetString42());
@@ -177,9 +175,8 @@ namespace SelfHostedWebAPI.Services
                     sentinelId = int.Parse(ids.Last());
 
                 var collector = await _selfHostedPingServerService.GetCollectorBySessionID(sessionId);
-                var fallbackCollector = collector;
 
-                var host = fallbackCollector?.GetHosts(sentinelId).FirstOrDefault();
+                var host = collector?.GetHosts(sentinelId).FirstOrDefault();
 
                 // don't try to parse a host that doesn't exist,
                 // as it will throw a hissy fit and hold up our draw task:
@@ -192,22 +189,22 @@ namespace SelfHostedWebAPI.Services
                     try
                     {
                         //get the rows that have data
-                        var route = fallbackCollector.GetTraceStatsByHostIDs(new int[] { host.HostID }, request.Start.ToUniversalTime(), request.End.ToUniversalTime(), statDefs.GetNames());
+                        var route = collector.GetTraceStatsByHostIDs(new int[] { host.HostID }, request.Start.ToUniversalTime(), request.End.ToUniversalTime(), statDefs.GetNames());
                         route.SetStatDefs(statDefs);
 
                         // Rows are numbered from 1 only in Target lists; every other list passes
                         // 0.
-                        var hostData = HostRowFactory.CreateHostRow(fallbackCollector, host, listType == SharedWebAPI.Services.ListType.Target ? i + 1 : 0, route.GetHostStats()[0]);
+                        var hostData = HostRowFactory.CreateHostRow(collector, host, listType == SharedWebAPI.Services.ListType.Target ? i + 1 : 0, route.GetHostStats()[0]);
                         convertedRow = HostRowFactory.ToTraceGraphRow(hostData, deserialisedColumnDefs);
                         convertedRow.Editable = await UserPermission(hostData.Collector) == UserPermissionType.Edit;
 
                         convertedRow.Start = request.Start;
                         convertedRow.End = request.End;
-                        convertedRow.TraceStart = fallbackCollector.GetDataTemporals().Start;
-                        convertedRow.TraceEnd = fallbackCollector.GetDataTemporals().End;
-                        convertedRow.TraceInterval = fallbackCollector.GetTraceInterval().TotalSeconds;
-                        convertedRow.IsRunning = fallbackCollector.GetStatus() == CollectorStatus.Running;
-                        convertedRow.SentinelId = fallbackCollector.SentinelID;
+                        convertedRow.TraceStart = collector.GetDataTemporals().Start;
+                        convertedRow.TraceEnd = collector.GetDataTemporals().End;
+                        convertedRow.TraceInterval = collector.GetTraceInterval().TotalSeconds;
+                        convertedRow.IsRunning = collector.GetStatus() == CollectorStatus.Running;
+                        convertedRow.SentinelId = collector.SentinelID;
 
                         dataCollection.Add(convertedRow);
                     }
