@@ -50,7 +50,7 @@ namespace SelfHostedWebAPI.Services
         /// The row with the host's address and name and a value for each column; the hop column
         /// counts from the row number when the row has one.
         /// </summary>
-        public static TraceGraphRowDTO A(HostRow row, List<C.ColumnDefinition> columns)
+        public static TraceGraphRowDTO A(HostRow row, List<ColumnDefinition> columns)
         {
             var values = new Dictionary<string, object>
             {

@@ -45,7 +45,7 @@ namespace SelfHostedWebAPI.Services
                         if (mappedCollectors.Length == 2)
                         {
                             collector.MappedCollectorId = Int32.Parse(mappedCollectors[1]);
-                            collector.CollectorId = (await _selfHostedPingServerService.GetVMforCollector(mappedCollectors[0])).K();
+                            collector.CollectorId = (await _selfHostedPingServerService.GetVMforCollector(mappedCollectors[0])).GetCollectorID();
                         }
                     }
                 }
@@ -87,11 +87,11 @@ namespace SelfHostedWebAPI.Services
             var summaryFromAzure = await _selfHostedPingServerService.GetSummary(combinedSummaryUniqueId);
 
             var summaryDTO = new SummaryDTO();
-            summaryDTO.Name = summaryFromAzure.G();
+            summaryDTO.Name = summaryFromAzure.GetName();
             summaryDTO.CanClose = true;
-            summaryDTO.TargetCount = summaryFromAzure.C().Count();
+            summaryDTO.TargetCount = summaryFromAzure.GetItems().Count();
             summaryDTO.CanChangeTargets = true;
-            summaryDTO.IsAllTargets = summaryFromAzure.f();
+            summaryDTO.IsAllTargets = summaryFromAzure.IncludesRunning();
             summaryDTO.UniqueID = combinedSummaryUniqueId;
             // With no current-user service, the summary is always editable.
             summaryDTO.Editable = _currentUserService == null || await _currentUserService.HasSummaryManagementClaim();

@@ -9,7 +9,7 @@ namespace SelfHostedWebAPI.Services
     using Seldevel.Controller;
     using Seldevel.Model;
     using A;
-    using SummaryRecord = d.SummaryInfo;
+    using SummaryRecord = SharedWebAPI.Models.SummaryInfo;
 
     public partial class SelfHostedDataService : IWebDataService
     {
@@ -146,7 +146,7 @@ namespace SelfHostedWebAPI.Services
             }
             // The collector is attached only after loading succeeds, so a bad file never changes
             // the summary.
-            await ISummary.A(webId, hostID);
+            await ISummary.AddHost(webId, hostID);
             return Guid;
         }
 

@@ -14,18 +14,18 @@ namespace SelfHostedWebAPI.Services
     /// </summary>
     public partial class SelfHostedPingServerService
     {
-        public async Task<d.CollectorViewModel> GetVMforCollector(string webID)
+        public async Task<CollectorViewModel> GetVMforCollector(string webID)
         {
             var collector = await GetCollectorBySessionID(SessionIdHolder.A(webID).A()) ?? throw new TargetNotFoundException(webID);
-            return new d.CollectorViewModel(collector);
+            return new CollectorViewModel(collector);
         }
 
         /// <summary>
         /// The host the web id names; the target when it names no host.
         /// </summary>
-        public IHost GetHost(d.CollectorViewModel tgm, string webID)
+        public IHost GetHost(CollectorViewModel tgm, string webID)
         {
-            var collector = GetCollectorByID(tgm.K()) ?? throw new TargetNotFoundException(webID);
+            var collector = GetCollectorByID(tgm.GetCollectorID()) ?? throw new TargetNotFoundException(webID);
             var hostNumber = SessionIdHolder.A(webID).a();
             return hostNumber.HasValue ? collector.GetHost(hostNumber.Value) : collector.TargetHost;
         }

@@ -244,12 +244,12 @@ namespace SelfHostedWebAPI.Services
         /// <summary>
         /// Finds a summary by its web id or its unique id.
         /// </summary>
-        public Task<d.SummaryInfo> GetSummary(string summaryID)
+        public Task<SummaryInfo> GetSummary(string summaryID)
         {
             var summary = FindSummaryByUniqueID(summaryID);
             if (summary == null && summaryID != null && summaryID.StartsWith(StringTable.GetString27(), StringComparison.OrdinalIgnoreCase))
                 summary = FindSummaryByUniqueID(A.IdCodec.A(summaryID.Substring(StringTable.GetString27().Length)));
-            return Task.FromResult(summary == null ? null : new d.SummaryInfo(summary));
+            return Task.FromResult(summary == null ? null : new SummaryInfo(summary));
         }
 
         public void RenameSummary(string uniqueID, string newName)
@@ -286,7 +286,7 @@ namespace SelfHostedWebAPI.Services
             {
                 var holder = SessionIdHolder.A(sessionId);
                 var collector = await GetCollectorBySessionID(holder.A()) ?? throw new TargetNotFoundException(sessionId);
-                await summary.A(collector.CollectorID, holder.a() ?? collector.TargetHost.HostID);
+                await summary.AddHost(collector.CollectorID, holder.a() ?? collector.TargetHost.HostID);
             }
         }
 
@@ -376,14 +376,14 @@ namespace SelfHostedWebAPI.Services
             return defs;
         }
 
-        public C.ColumnDefinitionList GetTargetColDefs(string target = null)
+        public ColumnDefinitionList GetTargetColDefs(string target = null)
         {
-            return C.ColumnDefinitionList.For(GetStatDefs(), false);
+            return ColumnDefinitionList.For(GetStatDefs(), false);
         }
 
-        public C.ColumnDefinitionList GetSummaryColDefs(string summary)
+        public ColumnDefinitionList GetSummaryColDefs(string summary)
         {
-            return C.ColumnDefinitionList.For(GetStatDefs(), true);
+            return ColumnDefinitionList.For(GetStatDefs(), true);
         }
 
         #endregion

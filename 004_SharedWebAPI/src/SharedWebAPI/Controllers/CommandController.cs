@@ -1,5 +1,4 @@
 using App.Resources;
-using c;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using ScreenService;
@@ -60,7 +59,7 @@ namespace SharedWebAPI.Controllers
         {
             var summary = await _webDataService.NewSummary(name);
             if (!string.IsNullOrEmpty(addHost))
-                await _webDataService.AddHostToSummary(addHost, SummaryIdNormalizer.A(summary.UniqueID).A());
+                await _webDataService.AddHostToSummary(addHost, SummaryIdNormalizer.Normalize(summary.UniqueID).GetSummaryID());
             return summary;
         }
 
@@ -84,7 +83,7 @@ namespace SharedWebAPI.Controllers
         [HttpGet]
         public async Task<bool> AddHostToSummary([FromQuery(Name = "host")] string hostQuery, [FromQuery(Name = "ID")] string summaryId)
         {
-            await _webDataService.AddHostToSummary(hostQuery, SummaryIdNormalizer.A(summaryId).A());
+            await _webDataService.AddHostToSummary(hostQuery, SummaryIdNormalizer.Normalize(summaryId).GetSummaryID());
             return true;
         }
 

@@ -72,7 +72,7 @@ namespace SharedWebAPI.Controllers
             }
             // The raw ID is run through the summary type before the lookup, so the collector is
             // found by its session form, while the PP2 data itself is fetched with the raw ID.
-            var col = await _webDataService.GetCollectorBySessionId(c.Pp2Summary.A(collectorID).A());
+            var col = await _webDataService.GetCollectorBySessionId(Pp2Summary.FromWebID(collectorID).GetSessionID());
             if (col == null)
                 throw new NotFoundException(StringTable.GetString166() + collectorID + StringTable.GetString167());
             // Missing bounds are passed on rather than rejected: no BeginTime becomes
@@ -115,15 +115,15 @@ namespace SharedWebAPI.Controllers
             // normalized.
             if (!string.IsNullOrEmpty(summaryId))
             {
-                summaryId = c.SummaryIdNormalizer.A(summaryId).a();
+                summaryId = SummaryIdNormalizer.Normalize(summaryId).GetSummaryID();
             }
 
             var collectorId = await _webDataService.ImportPP2File(summaryId, filebytes);
 
             // The new collector ID is wrapped in the summary type so the returned string has the
             // same shape the download action accepts.
-            var dto = new c.Pp2Summary(collectorId);
-            return dto.B();
+            var dto = new Pp2Summary(collectorId);
+            return dto.GetWebID();
         }
 
         [HttpPost("[action]")]

@@ -1,5 +1,3 @@
-using C;
-
 namespace SharedWebAPI.Models {
     /// <summary>
     /// A grid column as the web client gets it.

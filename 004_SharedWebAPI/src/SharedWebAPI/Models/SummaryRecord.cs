@@ -5,8 +5,8 @@ using Seldevel.Controller;
 
 namespace SharedWebAPI.Models {
     /// <summary>
-    /// A summary of the engine: G() its name, C() its items, f() whether it holds every running
-    /// target, A() adds a collector's host to it.
+    /// A summary of the engine: GetName() its name, GetItems() its items, IncludesRunning() whether it
+    /// holds every running target, AddHost() adds a collector's host to it.
     /// </summary>
     public class SummaryRecord {
         readonly ISummary _Summary;
@@ -15,19 +15,19 @@ namespace SharedWebAPI.Models {
             _Summary = summary;
         }
 
-        public string G() {
+        public string GetName() {
             return _Summary.Name;
         }
 
-        public IEnumerable<ISummaryItem> C() {
+        public IEnumerable<ISummaryItem> GetItems() {
             return _Summary.Items?.ToList() ?? new List<ISummaryItem>();
         }
 
-        public bool f() {
+        public bool IncludesRunning() {
             return _Summary.IncludeRunning;
         }
 
-        public Task A(string collectorId, int hostId) {
+        public Task AddHost(string collectorId, int hostId) {
             return _Summary.AddHost(collectorId, hostId);
         }
     }

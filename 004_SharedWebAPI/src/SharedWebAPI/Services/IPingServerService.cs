@@ -25,12 +25,9 @@ namespace SharedWebAPI.Services
         void OnThreadException(Exception ex);
         void SetupServerConnection();
         List<ISummaryDetails> updateSummaryEvents();
-        /// <summary>
-        /// The return and parameter types are qualified by d, and others in this interface by C.
-        /// </summary>
-        Task<d.CollectorViewModel> GetVMforCollector(string webID);
-        IHost GetHost(d.CollectorViewModel tgm, string webID);
-        Task<d.SummaryInfo> GetSummary(string summaryID);
+        Task<CollectorViewModel> GetVMforCollector(string webID);
+        IHost GetHost(CollectorViewModel tgm, string webID);
+        Task<SummaryInfo> GetSummary(string summaryID);
         void SvmOnSummaryRenamed(string summaryuniqueid, string newname);
         DisplaySettings GetCurrentDisplaySettings(string configId);
         IScreenResponse LoadPage(string TemplateName, object requestParams, object workingState);
@@ -47,8 +44,8 @@ namespace SharedWebAPI.Services
         /// <summary>
         /// target defaults to null when the caller omits it.
         /// </summary>
-        C.ColumnDefinitionList GetTargetColDefs(string target = null);
-        C.ColumnDefinitionList GetSummaryColDefs(string summary);
+        ColumnDefinitionList GetTargetColDefs(string target = null);
+        ColumnDefinitionList GetSummaryColDefs(string summary);
         /// <summary>
         /// The caller supplies both the already resolved IP address and the new session ID.
         /// </summary>

@@ -1,10 +1,10 @@
 using System;
 
-namespace c
+namespace SharedWebAPI.Models
 {
     /// <summary>
-    /// The id of a session as a session file names it: the session id, written bare. A() gives the
-    /// id that the engine finds the collector by, B() the form the web client sends back.
+    /// The id of a session as a session file names it: the session id, written bare. GetSessionID()
+    /// gives the id that the engine finds the collector by, GetWebID() the form the web client sends back.
     /// </summary>
     public class Pp2Summary
     {
@@ -15,17 +15,17 @@ namespace c
             _SessionID = (sessionID ?? string.Empty).Trim();
         }
 
-        public static Pp2Summary A(string webID)
+        public static Pp2Summary FromWebID(string webID)
         {
             return new Pp2Summary(webID);
         }
 
-        public string A()
+        public string GetSessionID()
         {
             return _SessionID;
         }
 
-        public string B()
+        public string GetWebID()
         {
             return _SessionID;
         }
@@ -44,20 +44,15 @@ namespace c
             _ID = id;
         }
 
-        public static SummaryIdNormalizer A(string summaryID)
+        public static SummaryIdNormalizer Normalize(string summaryID)
         {
             string id = (summaryID ?? string.Empty).Trim();
             return new SummaryIdNormalizer(Guid.TryParse(id, out Guid guid) ? guid.ToString("N") : id);
         }
 
-        public string A()
+        public string GetSummaryID()
         {
             return _ID;
-        }
-
-        public string a()
-        {
-            return A();
         }
     }
 }

@@ -1,9 +1,9 @@
 using Seldevel.Controller;
 
-namespace d
+namespace SharedWebAPI.Models
 {
     /// <summary>
-    /// A collector as the web screens show it; K() is its id.
+    /// A collector as the web screens show it; GetCollectorID() is its id.
     /// </summary>
     public class CollectorViewModel
     {
@@ -14,7 +14,7 @@ namespace d
             _Collector = collector;
         }
 
-        public string K()
+        public string GetCollectorID()
         {
             return _Collector.CollectorID;
         }
@@ -23,7 +23,7 @@ namespace d
     /// <summary>
     /// A summary as the web screens show it.
     /// </summary>
-    public class SummaryInfo : SharedWebAPI.Models.SummaryRecord
+    public class SummaryInfo : SummaryRecord
     {
         public SummaryInfo(ISummary summary) : base(summary)
         {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Seldevel.Model;
 
-namespace C
+namespace SharedWebAPI.Models
 {
     /// <summary>
     /// A column of the trace grid: the stat it shows and its heading.
