@@ -162,7 +162,7 @@ namespace BandwidthTests
 		private int GetLanProbeHopNumber(TestContext fin)
 		{
 			IHost lFirst = fin.GetWanHop(1);
-			if (!global::A.IpAddressHelper.IsLanAddress(lFirst.IPAddress)) return 1;
+			if (!IpAddressHelper.IsLanAddress(lFirst.IPAddress)) return 1;
 			int lReturnHops = 1;
 			float lFirstHopMovingAvg = fin.RollingMillisecondAverager.GetAverage(fin.GetWanHop(1));
 			// Worked number: a first-hop average of 1 ms gives a limit of 3 ms, and one of 4 ms is

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using A;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Model;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using A;
 using App.Resources;
 using MathNet.Numerics.Statistics;
 using Seldevel.Model;
@@ -312,7 +311,7 @@ namespace BandwidthTests {
 
                 // Hosts whose address is IPAddress.None, or an IPv6 multicast address, get a
                 // placeholder name instead of their display name.
-                bool isNamed = IpAddressHelper.b(host.IPAddress) ? !host.IPAddress.Equals(System.Net.IPAddress.None) : !host.IPAddress.IsIPv6Multicast;
+                bool isNamed = IpAddressHelper.IsIPv4(host.IPAddress) ? !host.IPAddress.Equals(System.Net.IPAddress.None) : !host.IPAddress.IsIPv6Multicast;
                 hosts.Add(new WisdomHost() {
                     Name = isNamed ? host.FullDisplayName : StringTable.GetString112(),
                     HopNumber = i + 1,

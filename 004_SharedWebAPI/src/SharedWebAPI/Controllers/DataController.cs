@@ -94,7 +94,7 @@ namespace SharedWebAPI.Controllers
                 }
             }
             // The name is slugged with '-' as separator before the extension is added.
-            return File(data, StringTable.GetString169(), A.FileNameSlug.A(fileName, '-') + StringTable.GetString170());
+            return File(data, StringTable.GetString169(), FileNameSlug.Create(fileName, '-') + StringTable.GetString170());
         }
 
         [Route("ImportPP2File/{summaryId?}")]

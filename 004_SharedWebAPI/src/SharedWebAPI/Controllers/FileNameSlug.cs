@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace A
+namespace SharedWebAPI.Controllers
 {
     /// <summary>
     /// Makes a name safe to use as a file name: letters and digits stay, every other run of
@@ -8,7 +8,7 @@ namespace A
     /// </summary>
     public static class FileNameSlug
     {
-        public static string A(string name, char separator)
+        public static string Create(string name, char separator)
         {
             StringBuilder slug = new StringBuilder();
             bool pending = false;
