@@ -6,9 +6,9 @@ using Seldevel.Model;
 namespace BandwidthTests
 {
     /// <summary>
-    /// The trace stats of some hosts over a time range, as the tests read them: B() is a host's
-    /// average latency, b() its standard deviation and d() its jitter, all in milliseconds. A host
-    /// without stats reads as zero.
+    /// The trace stats of some hosts over a time range, as the tests read them: a host's average
+    /// latency, standard deviation and jitter are in milliseconds. A host without stats reads as
+    /// zero.
     /// </summary>
     public class InsightStatistics
     {
@@ -24,17 +24,17 @@ namespace BandwidthTests
             return host != null && _Stats.TryGetValue(host.HostID, out IHostTraceStats stats) ? stats : null;
         }
 
-        public float B(IHost host)
+        public float GetAverageLatency(IHost host)
         {
             return Get(host)?.Avg ?? 0;
         }
 
-        public float b(IHost host)
+        public float GetStandardDeviation(IHost host)
         {
             return Get(host)?.StdDev ?? 0;
         }
 
-        public float d(IHost host)
+        public float GetJitter(IHost host)
         {
             return Get(host)?.Jitter ?? 0;
         }

@@ -16,11 +16,11 @@ namespace BandwidthTests
         internal override WisdomResult Execute(TestContext context, bool includeDetails)
         {
             TimeSpan bucketSize = TimeSpan.FromMinutes(1);
-            IHost host = context.e();
+            IHost host = context.GetTargetHost();
 
             // Requests one-minute buckets for the same host that the hop detail below reports on.
-            IDataPointBuckets buckets = context.A(context.e(), bucketSize, true, true);
-            IEnumerable<IHost> hosts = context.H();
+            IDataPointBuckets buckets = context.GetDataPointBuckets(context.GetTargetHost(), bucketSize, true, true);
+            IEnumerable<IHost> hosts = context.GetAllHosts();
 
             ThresholdPair<float, float>[] thresholds =
             {
@@ -37,11 +37,11 @@ namespace BandwidthTests
             // Thresholds are tried in array order, so they must stay sorted by ascending first
             // value; the first pair whose first value exceeds the average minimum latency wins. An
             // average of 45 picks the (60, 300) pair, and one of 150 or more matches none.
-            var threshold = thresholds.FirstOrDefault(t => averageMinimum < t.A());
+            var threshold = thresholds.FirstOrDefault(t => averageMinimum < t.GetFirst());
             // The pair's second value is a percentage of the average minimum. An average of 45
             // gives 45 * 300 / 100 = 135; an average of 200 falls back to 150 percent and gives
             // 300.
-            var minimumThreshold = averageMinimum * ((threshold?.a() ?? defaultPercent) / 100);
+            var minimumThreshold = averageMinimum * ((threshold?.GetSecond() ?? defaultPercent) / 100);
 
             // Stays empty when details are not requested, so callers get an empty list rather than
             // null.
@@ -50,14 +50,14 @@ namespace BandwidthTests
             {
                 // Times are built once and shared by every chart, so each SeriesData array must
                 // come from the same bucket sequence in the same order to line up with them.
-                List<DateTime> times = buckets.GetBuckets().Select(b => context.A(bucketSize, b)).ToList();
+                List<DateTime> times = buckets.GetBuckets().Select(b => context.GetBucketTime(bucketSize, b)).ToList();
                 hopDetails = new List<WisdomTestHopDetail>
                 {
                     new WisdomTestHopDetail
                     {
                         HostId = host.HostID,
                         Name = host.FullDisplayName,
-                        HopNumber = context.B(host),
+                        HopNumber = context.GetHopNumber(host),
                         Details = string.Format(StringTable.GetString134(), bucketSize.TotalMinutes),
                         WisdomCharts = new List<WisdomChart>
                         {

@@ -51,7 +51,7 @@ namespace BandwidthTests
 			// none kept there is nothing to correlate, so the test is not relevant.
 			List<IDataPointBucket> lStressDataPoints = FilterBuckets(lRecentDataPoints, q => GetAverageAggregate(q) < 80 || q.AverageLatency > lTestFailLatencyMax);
 			if (!lStressDataPoints.Any()) return CreateResult(WisdomResultEnum.NotRelevant);
-			List<DateTime> lTimeSeries = lStressDataPoints.Select(q => fin.GetTimeBaseUnit(lTimeSpanOfInterest, q)).ToList();
+			List<DateTime> lTimeSeries = lStressDataPoints.Select(q => fin.GetBucketTime(lTimeSpanOfInterest, q)).ToList();
 
             // check for link utilization on the other testable hops.
 			foreach (IHost lHost in fin.GetAllHosts())

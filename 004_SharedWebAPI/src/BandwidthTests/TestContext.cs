@@ -9,8 +9,7 @@ namespace BandwidthTests
 {
     /// <summary>
     /// What an insight test judges: one collector's route and samples over a time range. The route
-    /// is taken once, so every call of a test sees the same hops in the same order. Short names
-    /// are the same members as the long ones beside them.
+    /// is taken once, so every call of a test sees the same hops in the same order.
     /// </summary>
     public class TestContext
     {
@@ -39,26 +38,14 @@ namespace BandwidthTests
         /// </summary>
         public InsightStatistics Statistics => _Statistics ?? (_Statistics = GetStats(_Hops, _Range));
 
-        public InsightStatistics aQa => Statistics;
-
         public IDateTimeRange GetTimeRange()
         {
             return _Range;
         }
 
-        public IDateTimeRange A()
-        {
-            return GetTimeRange();
-        }
-
         public IHost GetTargetHost()
         {
             return _Collector.TargetHost;
-        }
-
-        public IHost e()
-        {
-            return GetTargetHost();
         }
 
         /// <summary>
@@ -69,15 +56,10 @@ namespace BandwidthTests
             return (IHost[])_Hops.Clone();
         }
 
-        public IHost[] C()
-        {
-            return GetHops();
-        }
-
         /// <summary>
         /// The number of hops on the route.
         /// </summary>
-        public int E()
+        public int GetHopCount()
         {
             return _Hops.Length;
         }
@@ -93,7 +75,7 @@ namespace BandwidthTests
         /// <summary>
         /// The hops that answered within the range.
         /// </summary>
-        public IEnumerable<IHost> D()
+        public IEnumerable<IHost> GetRespondingHosts()
         {
             return _Hops.Where(h => Statistics.GetReceivedCount(h) > 0);
         }
@@ -101,15 +83,15 @@ namespace BandwidthTests
         /// <summary>
         /// The index-th hop that answered.
         /// </summary>
-        public IHost A(int index)
+        public IHost GetRespondingHost(int index)
         {
-            return D().ElementAtOrDefault(index);
+            return GetRespondingHosts().ElementAtOrDefault(index);
         }
 
         /// <summary>
         /// Whether the target answered within the range.
         /// </summary>
-        public bool c()
+        public bool HasTargetResponded()
         {
             return Statistics.GetReceivedCount(GetTargetHost()) > 0;
         }
@@ -133,22 +115,17 @@ namespace BandwidthTests
             return _Hops.Where(h => h.HostID != target.HostID && Statistics.GetSentCount(h) > 0 && Statistics.GetLostPercent(h) > targetLoss).ToList();
         }
 
-        public List<IHost> H()
-        {
-            return GetAllHosts();
-        }
-
         /// <summary>
         /// The hops whose latency is a red herring: they answer more slowly on average than the
         /// target does, so their delay does not carry on to it.
         /// </summary>
-        public List<IHost> h()
+        public List<IHost> GetLatencyRedHerrings()
         {
             IHost target = GetTargetHost();
             if (Statistics.GetReceivedCount(target) == 0)
                 return new List<IHost>();
-            float targetLatency = Statistics.B(target);
-            return _Hops.Where(x => x.HostID != target.HostID && Statistics.GetReceivedCount(x) > 0 && Statistics.B(x) > targetLatency).ToList();
+            float targetLatency = Statistics.GetAverageLatency(target);
+            return _Hops.Where(x => x.HostID != target.HostID && Statistics.GetReceivedCount(x) > 0 && Statistics.GetAverageLatency(x) > targetLatency).ToList();
         }
 
         public int GetHopNumber(IHost host)
@@ -156,25 +133,15 @@ namespace BandwidthTests
             return host.HopNumber;
         }
 
-        public int B(IHost host)
-        {
-            return GetHopNumber(host);
-        }
-
         public IHost GetHost(int hostID)
         {
             return _Collector.GetHost(hostID);
         }
 
-        public IHost B(int hostID)
-        {
-            return GetHost(hostID);
-        }
-
         /// <summary>
         /// The id that names the host across sessions: its session's id and its own.
         /// </summary>
-        public string b(IHost host)
+        public string GetUniqueID(IHost host)
         {
             return _Collector.CollectorID + ":" + host.HostID;
         }
@@ -206,11 +173,6 @@ namespace BandwidthTests
             return _Collector.GetDataPointBuckets(host.HostID, _Range.Start, _Range.End, period.Ticks, includeJitter, includeEmpty);
         }
 
-        public IDataPointBuckets A(IHost host, TimeSpan period, bool includeJitter, bool includeEmpty)
-        {
-            return GetDataPointBuckets(host, period, includeJitter, includeEmpty);
-        }
-
         /// <summary>
         /// The start of the bucket's period: buckets are counted from the range's start.
         /// </summary>
@@ -219,24 +181,9 @@ namespace BandwidthTests
             return _Range.Start + TimeSpan.FromTicks(period.Ticks * bucket.Index);
         }
 
-        public DateTime GetTimeBaseUnit(TimeSpan period, IDataPointBucket bucket)
-        {
-            return GetBucketTime(period, bucket);
-        }
-
-        public DateTime A(TimeSpan period, IDataPointBucket bucket)
-        {
-            return GetBucketTime(period, bucket);
-        }
-
         public InsightStatistics GetStats(IEnumerable<IHost> hosts, IDateTimeRange range)
         {
             return new InsightStatistics(_Collector.GetTraceStats(range.Start, range.End, hosts.Select(x => x.HostID).ToArray()));
-        }
-
-        public InsightStatistics A(IEnumerable<IHost> hosts, IDateTimeRange range)
-        {
-            return GetStats(hosts, range);
         }
 
         internal List<Sample> GetSamples(IHost host)

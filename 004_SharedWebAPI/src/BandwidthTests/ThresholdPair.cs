@@ -23,29 +23,16 @@ namespace BandwidthTests
         {
             return _Second;
         }
-
-        public TFirst A()
-        {
-            return GetFirst();
-        }
-
-        public TSecond a()
-        {
-            return GetSecond();
-        }
     }
 
     /// <summary>
     /// Which of a host's stats a result shows: every stat, those a target's service is judged by
     /// (loss, average latency, jitter), or the mean figures only (average latency and loss).
-    /// aRi and aRJ are the same scopes as Mean and Target.
     /// </summary>
     public enum HopScope
     {
         Default,
         Target,
-        Mean,
-        aRi = Mean,
-        aRJ = Target
+        Mean
     }
 }

@@ -52,11 +52,6 @@ namespace BandwidthTests
             return slices;
         }
 
-        public static List<TimeSlice> A(TimeSpan window, int minimumCount, IDataPointBuckets buckets, IDateTimeRange range, Func<IDataPointBucket, bool> predicate)
-        {
-            return FindSlices(window, minimumCount, buckets, range, predicate);
-        }
-
         static void Close(List<IDataPointBucket> run, List<TimeSlice> slices, TimeSpan window, int minimumCount, IDateTimeRange range)
         {
             if (run.Count >= minimumCount && run.Any())

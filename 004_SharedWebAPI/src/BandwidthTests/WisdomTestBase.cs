@@ -101,7 +101,7 @@ namespace BandwidthTests
                 Name = x.host.FullDisplayName,
                 HopNumber = context.GetHopNumber(x.host),
                 HostID = x.host.HostID,
-                UniqueID = context.b(x.host),
+                UniqueID = context.GetUniqueID(x.host),
                 PearsonScore = x.score
             }).ToList();
             return result;

@@ -19,10 +19,10 @@ namespace BandwidthTests {
         }
 
         internal override WisdomResult Evaluate( TestContext d, bool e ) {
-            List<IHost> g = d.H();
-            IHost h = d.e();
+            List<IHost> g = d.GetAllHosts();
+            IHost h = d.GetTargetHost();
             TimeSpan f = TimeSpan.FromMinutes( 5 );
-            IDataPointBuckets i = d.A( h, f, false, true );
+            IDataPointBuckets i = d.GetDataPointBuckets( h, f, false, true );
 
             //The "best result" host and its correlation to this host
             List< ( IHost host, double correlation ) > j = new List< ( IHost host, double correlation )>();
@@ -35,17 +35,17 @@ namespace BandwidthTests {
                 return A( WisdomResultEnum.NotRelevant );
             }
 
-            List< DateTime > m = l.Select( a => d.A( f, a ) ).ToList();
+            List< DateTime > m = l.Select( a => d.GetBucketTime( f, a ) ).ToList();
 
-            // Hosts are walked in reverse order of d.C(). The loop stops early on a NaN
+            // Hosts are walked in reverse order of d.GetHops(). The loop stops early on a NaN
             // coefficient or on a weak, non-near match, so the order decides which hosts are ever
             // compared.
-            foreach ( IHost host in d.C().Reverse() ) {
+            foreach ( IHost host in d.GetHops().Reverse() ) {
                 if ( host.HostID == h.HostID || g.Any( a => a.HostID == host.HostID ) ) {
                     continue;
                 }
 
-                IDataPointBuckets n = d.A( host, f, false, true );
+                IDataPointBuckets n = d.GetDataPointBuckets( host, f, false, true );
 
                 // Host buckets are matched to the target's kept buckets. A host missing any of
                 // them is skipped, so q and r always line up index for index.
@@ -78,7 +78,7 @@ namespace BandwidthTests {
                 // The hop detail is added before the NaN and threshold checks. With e set, every
                 // host that reaches this point is charted, even the one that ends the loop.
                 if ( e ) {
-                    int u = d.B( host );
+                    int u = d.GetHopNumber( host );
                     t = new WisdomTestHopDetail {
                         HostId        = host.HostID,
                         Name          = host.FullDisplayName,
@@ -169,10 +169,10 @@ namespace BandwidthTests {
                     }
                 };
                 WisdomSegment segment = result.WisdomSegments.First().Segments.First();
-                IHost segmentHost = d.B( result.WisdomHosts.First().HostID );
+                IHost segmentHost = d.GetHost( result.WisdomHosts.First().HostID );
                 IDateTimeRange timeRange = segment.TimeRange;
-                var segmentDataPoints = d.A( new[] { segmentHost }, timeRange );
-                segment.Stats = WisdomTestBase.A( segmentDataPoints, segmentHost, HopScope.aRi );
+                var segmentDataPoints = d.GetStats( new[] { segmentHost }, timeRange );
+                segment.Stats = WisdomTestBase.A( segmentDataPoints, segmentHost, HopScope.Mean );
             }
             // Hop details are attached only when requested and at least one host produced a chart.
             if ( e && k.Any()) {
@@ -262,13 +262,13 @@ namespace BandwidthTests {
         /// </summary>
         internal override WisdomResult Evaluate( TestContext c, bool d ) {
 
-            List<IHost> latencyHosts = c.h();
+            List<IHost> latencyHosts = c.GetLatencyRedHerrings();
 
             List<WisdomHost> hosts = latencyHosts.Select(x => new WisdomHost() {
                 Name = x.FullDisplayName,
-                HopNumber = c.B(x),
+                HopNumber = c.GetHopNumber(x),
                 HostID = x.HostID,
-                UniqueID = c.b(x),
+                UniqueID = c.GetUniqueID(x),
                 RedHerringLatency = true
             }).ToList();
 
@@ -294,14 +294,14 @@ namespace BandwidthTests {
         
         internal override WisdomResult Evaluate( TestContext c, bool d ) {
 
-            List<IHost> packetLossHosts = c.H();
+            List<IHost> packetLossHosts = c.GetAllHosts();
             List<WisdomHost> hosts = new List<WisdomHost>();
 
-            // Hop numbers come from the position in c.C(), counted from 1. This differs from the
-            // c.B(host) numbering used by the other checks.
-            for(int i = 0; i < c.C().Length; i++) {
+            // Hop numbers come from the position in c.GetHops(), counted from 1. This differs from the
+            // c.GetHopNumber(host) numbering used by the other checks.
+            for(int i = 0; i < c.GetHops().Length; i++) {
 
-                IHost host = c.C()[i];
+                IHost host = c.GetHops()[i];
 
                 //packet loss host
                 bool isPacketLossHost = packetLossHosts.Any(x => x == host);
@@ -316,7 +316,7 @@ namespace BandwidthTests {
                     Name = isNamed ? host.FullDisplayName : StringTable.GetString112(),
                     HopNumber = i + 1,
                     HostID = host.HostID,
-                    UniqueID = c.b(host),
+                    UniqueID = c.GetUniqueID(host),
                     RedHerringPacketLoss = true
                 });
             }
@@ -346,13 +346,13 @@ namespace BandwidthTests {
 
         internal override WisdomResult Evaluate( TestContext d, bool e ) {
 
-            int n = d.D().Count();
+            int n = d.GetRespondingHosts().Count();
 
-            bool m = d.c();
+            bool m = d.HasTargetResponded();
 
-            // When m is true and d.E() is 1, the result is an early pass, before any response
+            // When m is true and d.GetHopCount() is 1, the result is an early pass, before any response
             // counts are examined.
-            if ( m && d.E() == 1 ) {
+            if ( m && d.GetHopCount() == 1 ) {
                 WisdomResult R = A( WisdomResultEnum.Pass );
                 R.Description = new[] { StringTable.GetString114() };
                 return R;
@@ -363,13 +363,13 @@ namespace BandwidthTests {
             // The outbound and combined-inbound failures are only possible when m is false. When m
             // is true, the code falls through to the time-exceeded check.
             if ( !m ) {
-                if ( d.E() == 1 ) {
+                if ( d.GetHopCount() == 1 ) {
                     WisdomResult R = A( WisdomResultEnum.Fail_Firewall_OutboundEchoRequestsBlocked );
                     R.ReadMoreUrl = StringTable.GetString116();
                     R.Description = new[] { description, StringTable.GetString117() };
                     return R;
                 }
-                else if ( n == 0 || n == 1 && d.aQa.b( d.A( 0 ) ) < 0.005 ) {
+                else if ( n == 0 || n == 1 && d.Statistics.GetStandardDeviation( d.GetRespondingHost( 0 ) ) < 0.005 ) {
                     WisdomResult R = A( WisdomResultEnum.Fail_Firewall_InboundEchoAndTimeExpiredResponsesBlocked );
                     R.ReadMoreUrl = StringTable.GetString118();
                     R.Description = new[] { description };
@@ -379,7 +379,7 @@ namespace BandwidthTests {
 
             // The same condition as above, reached when m is true, or when m is false and neither
             // earlier failure matched.
-            if ( n == 0 || n == 1 && d.aQa.b( d.A( 0 ) ) < 0.005 ) {
+            if ( n == 0 || n == 1 && d.Statistics.GetStandardDeviation( d.GetRespondingHost( 0 ) ) < 0.005 ) {
                 WisdomResult R = A( WisdomResultEnum.Fail_Firewall_InboundTimeExpiredResponsePackets );
                 R.ReadMoreUrl = StringTable.GetString118();
                 R.Description = new[] { description };
@@ -402,10 +402,10 @@ namespace BandwidthTests {
         }
 
         internal override WisdomResult Evaluate( TestContext d, bool e ) {
-            IHost segmentHost = d.e();
-            float averageLatency = d.aQa.B(segmentHost);
-            float standardDeviation = d.aQa.b(segmentHost);
-            float jitter = d.aQa.d(segmentHost);
+            IHost segmentHost = d.GetTargetHost();
+            float averageLatency = d.Statistics.GetAverageLatency(segmentHost);
+            float standardDeviation = d.Statistics.GetStandardDeviation(segmentHost);
+            float jitter = d.Statistics.GetJitter(segmentHost);
             // This divides by the standard deviation, while the segment test below divides by the
             // average latency. A zero divisor gives infinity or NaN in float, not an exception.
             float jitterRatio = jitter/standardDeviation*100;
@@ -414,11 +414,11 @@ namespace BandwidthTests {
 
             TimeSpan TIME_SEGMENTS = TimeSpan.FromMinutes( 5.0 );
 
-            IDataPointBuckets conversationDataPoints = d.A( d.e(), TIME_SEGMENTS, true, true );
-            IDateTimeRange conversationTimeRange = d.A();
+            IDataPointBuckets conversationDataPoints = d.GetDataPointBuckets( d.GetTargetHost(), TIME_SEGMENTS, true, true );
+            IDateTimeRange conversationTimeRange = d.GetTimeRange();
             const float JITTER_RATIO_THRESHOLD = 50.0f;
 
-            var segments = TimeSliceFinder.A(
+            var segments = TimeSliceFinder.FindSlices(
                 TIME_SEGMENTS,
                 2,
                 conversationDataPoints,
@@ -436,13 +436,13 @@ namespace BandwidthTests {
 
             if ( e ) {
                 List< DateTime > timeSeries = conversationDataPoints.GetBuckets()
-                    .Select( a => d.A( TIME_SEGMENTS, a ) )
+                    .Select( a => d.GetBucketTime( TIME_SEGMENTS, a ) )
                     .ToList();
 
                 WisdomTestHopDetail hopDetail = new WisdomTestHopDetail() {
                     HostId    = segmentHost.HostID,
                     Name      = segmentHost.FullDisplayName,
-                    HopNumber = d.B( segmentHost ),
+                    HopNumber = d.GetHopNumber( segmentHost ),
                     Details   = string.Format( StringTable.GetString120(), TIME_SEGMENTS.TotalMinutes ),
                     WisdomCharts = new List< WisdomChart >() {
                         new WisdomChart() {
@@ -505,7 +505,7 @@ namespace BandwidthTests {
             R.WisdomSegments = new List<WisdomSegments>() {
                 new WisdomSegments() {
                     Title = string.Format(StringTable.GetString124(), JITTER_RATIO_THRESHOLD),
-                    Segments = A( d, segments, HopScope.aRJ ).ToList()
+                    Segments = A( d, segments, HopScope.Target ).ToList()
                 }
             };
             return R;
