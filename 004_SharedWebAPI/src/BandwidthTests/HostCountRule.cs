@@ -179,7 +179,7 @@ namespace BandwidthTests {
 			if (result.WisdomHosts != null) {
 				result.WisdomSegments = new List<WisdomSegments> {
 					new WisdomSegments {
-						Segments = CreateSegments(timeSeries, sampleRate)
+						Segments = BuildSegments(timeSeries, sampleRate)
 					}
 				};
 
@@ -189,7 +189,7 @@ namespace BandwidthTests {
 				var lastHostRange = firstSegment.TimeRange;
 				var stats = context.GetStats(new[] {lastHost}, lastHostRange);
 
-				firstSegment.Stats = CreateStats(stats, lastHost, HopScope.Mean);
+				firstSegment.Stats = BuildStats(stats, lastHost, HopScope.Mean);
 			}
 
 			if (hopDetails.Any()) {

@@ -13,7 +13,7 @@ namespace BandwidthTests
             : base(StringTable.GetString156(), WisdomTestId.LatencyTestJ, FeedbackKind.KindSecond, false)
         {
         }
-        internal override WisdomResult Execute(TestContext context, bool includeDetails)
+        internal override WisdomResult Evaluate(TestContext context, bool includeDetails)
         {
             TimeSpan bucketSize = TimeSpan.FromMinutes(1);
             IHost host = context.GetTargetHost();
@@ -67,7 +67,7 @@ namespace BandwidthTests
                                 Series = new List<string> {StringTable.GetString100()},
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.GetBuckets().Select(b => A(b)).ToArray()
+                                    buckets.GetBuckets().Select(b => GetLossPercent(b)).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,
@@ -79,7 +79,7 @@ namespace BandwidthTests
                                 Series = new List<string> {StringTable.GetString100()},
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.GetBuckets().Select(b => a(b)).ToArray()
+                                    buckets.GetBuckets().Select(b => GetAverageAggregate(b)).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,
@@ -154,7 +154,7 @@ namespace BandwidthTests
                         BoxPlotChart = new WisdomBoxPlotChart
                         {
                             Title = string.Format(StringTable.GetString161(), bucketSize.TotalMinutes),
-                            Data = A(context, host, bucketSize)
+                            Data = BuildBoxPlots(context, host, bucketSize)
                         }
                     }
                 };
@@ -162,7 +162,7 @@ namespace BandwidthTests
 
             // The result is always Pass whatever the computed threshold; minimumThreshold only
             // feeds the chart legend.
-            var result = A(WisdomResultEnum.Pass);
+            var result = CreateResult(WisdomResultEnum.Pass);
             result.ResultEnum = WisdomResultEnum.Pass;
             result.HopDetails = hopDetails;
             return result;

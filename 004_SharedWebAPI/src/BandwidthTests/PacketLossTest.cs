@@ -43,7 +43,7 @@ namespace BandwidthTests
 			
 
 			lSelected.TestID = this.GetTestId();
-			lSelected.TestTitle = this.GetTestTitle();
+			lSelected.TestTitle = this.GetTitle();
 			// Any flagged host in the chosen result turns it into a failure; otherwise it stays
 			// not relevant.
 			lSelected.ResultEnum = WisdomResultEnum.NotRelevant;

@@ -61,7 +61,7 @@ namespace BandwidthTests
 				if (lHost.HostID == lFirstHop.HostID || lFirstHopIpAddresses.Any(q => q.HostID == lHost.HostID)) continue;
 
 				IDataPointBuckets lHostDataPoints = fin.GetDataPointBuckets(lHost, lTimeSpanOfInterest, true, true);
-				List<IDataPointBucket> lDataPointBuckets = AlignBuckets(lStressDataPoints, lHostDataPoints);
+				List<IDataPointBucket> lDataPointBuckets = MatchBuckets(lStressDataPoints, lHostDataPoints);
 
 				// The Pearson and Spearman calls need equal-length series, so a host that cannot
 				// align every stress bucket is dropped.

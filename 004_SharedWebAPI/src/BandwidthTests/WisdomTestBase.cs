@@ -10,8 +10,7 @@ using SharedWebAPI.Wisdom;
 namespace BandwidthTests
 {
     /// <summary>
-    /// An insight test: a rule that judges a TestContext. A test overrides Evaluate or Execute (one
-    /// member under two names). The short names are the same members as the long ones beside them.
+    /// An insight test: a rule that judges a TestContext. A test overrides Evaluate.
     /// </summary>
     public abstract class WisdomTestBase
     {
@@ -35,24 +34,11 @@ namespace BandwidthTests
         /// </summary>
         public bool AllowClientSideOnlyTest { get; }
 
-        internal virtual WisdomResult Evaluate(TestContext context, bool includeDetails)
-        {
-            return Execute(context, includeDetails);
-        }
-
-        internal virtual WisdomResult Execute(TestContext context, bool includeDetails)
-        {
-            return Evaluate(context, includeDetails);
-        }
+        internal abstract WisdomResult Evaluate(TestContext context, bool includeDetails);
 
         public WisdomTestId GetTestId()
         {
             return _TestId;
-        }
-
-        public WisdomTestId GetId()
-        {
-            return GetTestId();
         }
 
         public string GetTitle()
@@ -60,29 +46,14 @@ namespace BandwidthTests
             return _Title;
         }
 
-        public string GetTestTitle()
-        {
-            return GetTitle();
-        }
-
         protected WisdomResult CreateResult(WisdomResultEnum resultEnum)
         {
             return new WisdomResult { TestID = _TestId, TestTitle = _Title, ResultEnum = resultEnum };
         }
 
-        protected WisdomResult A(WisdomResultEnum resultEnum)
-        {
-            return CreateResult(resultEnum);
-        }
-
         protected WisdomResult CreateDefaultResult()
         {
             return CreateResult(WisdomResultEnum.Pending);
-        }
-
-        protected WisdomResult C()
-        {
-            return CreateDefaultResult();
         }
 
         /// <summary>
@@ -107,11 +78,6 @@ namespace BandwidthTests
             return result;
         }
 
-        protected WisdomResult A(TestContext context, List<(IHost host, double score)> hosts)
-        {
-            return BuildResult(context, hosts);
-        }
-
         /// <summary>
         /// A segment per slice, with the target's stats over the slice.
         /// </summary>
@@ -123,11 +89,6 @@ namespace BandwidthTests
                 IDateTimeRange range = slice.GetTimeRange();
                 return new WisdomSegment { TimeRange = range, Stats = BuildStats(context.GetStats(new[] { target }, range), target, scope) };
             });
-        }
-
-        protected static IEnumerable<WisdomSegment> A(TestContext context, List<TimeSlice> slices, HopScope scope)
-        {
-            return BuildSegments(context, slices, scope);
         }
 
         /// <summary>
@@ -145,16 +106,6 @@ namespace BandwidthTests
                     segments.Add(new WisdomSegment { TimeRange = new DateTimeRange(time, time + period) });
             }
             return segments;
-        }
-
-        protected static List<WisdomSegment> CreateSegments(List<DateTime> times, TimeSpan period)
-        {
-            return BuildSegments(times, period);
-        }
-
-        protected static List<WisdomSegment> A(List<DateTime> times, TimeSpan period)
-        {
-            return BuildSegments(times, period);
         }
 
         /// <summary>
@@ -182,24 +133,9 @@ namespace BandwidthTests
             return list;
         }
 
-        protected static List<WisdomStat> CreateStats(InsightStatistics statistics, IHost host, HopScope scope)
-        {
-            return BuildStats(statistics, host, scope);
-        }
-
-        protected static List<WisdomStat> A(InsightStatistics statistics, IHost host, HopScope scope)
-        {
-            return BuildStats(statistics, host, scope);
-        }
-
         protected static List<IDataPointBucket> FilterBuckets(IDataPointBuckets buckets, Func<IDataPointBucket, bool> predicate)
         {
             return buckets.GetBuckets().Where(predicate).ToList();
-        }
-
-        protected static List<IDataPointBucket> A(IDataPointBuckets buckets, Func<IDataPointBucket, bool> predicate)
-        {
-            return FilterBuckets(buckets, predicate);
         }
 
         /// <summary>
@@ -214,7 +150,7 @@ namespace BandwidthTests
         /// Whether the bucket lost at least the given percentage of at least the given number of
         /// probes.
         /// </summary>
-        protected static bool A(IDataPointBucket bucket, float minimumLossPercent, float minimumPings)
+        protected static bool HasMinimumLoss(IDataPointBucket bucket, float minimumLossPercent, float minimumPings)
         {
             return bucket.LostPacketPc >= minimumLossPercent && HasMinimumPings(bucket, (int)Math.Ceiling(minimumPings));
         }
@@ -227,16 +163,6 @@ namespace BandwidthTests
         {
             Dictionary<DateTime, IDataPointBucket> byTime = other.GetBuckets().GroupBy(b => b.Time).ToDictionary(g => g.Key, g => g.First());
             return buckets.Where(b => byTime.ContainsKey(b.Time)).Select(b => byTime[b.Time]).ToList();
-        }
-
-        protected static List<IDataPointBucket> AlignBuckets(List<IDataPointBucket> buckets, IDataPointBuckets other)
-        {
-            return MatchBuckets(buckets, other);
-        }
-
-        protected static List<IDataPointBucket> A(List<IDataPointBucket> buckets, IDataPointBuckets other)
-        {
-            return MatchBuckets(buckets, other);
         }
 
         /// <summary>
@@ -253,11 +179,6 @@ namespace BandwidthTests
             return Math.Max(0, Math.Min(100, rating));
         }
 
-        protected static double a(IDataPointBucket bucket)
-        {
-            return GetAverageAggregate(bucket);
-        }
-
         /// <summary>
         /// The bucket's call-quality score (1 to 4.5) from its rating, as a listener would mark it:
         /// below 4 the loss and delay are heard. The name is the code's own; the score falls as the
@@ -271,17 +192,12 @@ namespace BandwidthTests
             return Math.Min(4.5, 1 + 0.035 * r + 0.000007 * r * (r - 60) * (100 - r));
         }
 
-        protected static double A(IDataPointBucket bucket)
-        {
-            return GetLossPercent(bucket);
-        }
-
         /// <summary>
         /// A box plot of the host's reply latencies for each period of the range that has replies:
         /// quartiles, whiskers at the furthest values within 1.5 inter-quartile ranges, the values
         /// beyond them as outliers, and the spread and shape of the values.
         /// </summary>
-        protected static List<WisdomBoxPlotData> A(TestContext context, IHost host, TimeSpan period)
+        protected static List<WisdomBoxPlotData> BuildBoxPlots(TestContext context, IHost host, TimeSpan period)
         {
             IDateTimeRange range = context.GetTimeRange();
             return context.GetSamples(host)

@@ -28,11 +28,11 @@ namespace BandwidthTests {
             List< ( IHost host, double correlation ) > j = new List< ( IHost host, double correlation )>();
             List< WisdomTestHopDetail > k = new List< WisdomTestHopDetail >();
 
-            // Only buckets passing the WisdomTestBase.A( a, 2f, 7f ) filter are kept. Correlation
+            // Only buckets passing the WisdomTestBase.HasMinimumLoss( a, 2f, 7f ) filter are kept. Correlation
             // needs at least two points, so fewer than two makes the test not relevant.
-            List< IDataPointBucket > l = WisdomTestBase.A( i, a => WisdomTestBase.A( a, 2f, 7f ) );
+            List< IDataPointBucket > l = WisdomTestBase.FilterBuckets( i, a => WisdomTestBase.HasMinimumLoss( a, 2f, 7f ) );
             if ( l.Count < 2 ) {
-                return A( WisdomResultEnum.NotRelevant );
+                return CreateResult( WisdomResultEnum.NotRelevant );
             }
 
             List< DateTime > m = l.Select( a => d.GetBucketTime( f, a ) ).ToList();
@@ -49,7 +49,7 @@ namespace BandwidthTests {
 
                 // Host buckets are matched to the target's kept buckets. A host missing any of
                 // them is skipped, so q and r always line up index for index.
-                List< IDataPointBucket > o = WisdomTestBase.A( l, n );
+                List< IDataPointBucket > o = WisdomTestBase.MatchBuckets( l, n );
 
                 if ( o.Count != l.Count ) {
                     continue;
@@ -161,18 +161,18 @@ namespace BandwidthTests {
 
             // The segment stats below only run when the result has hosts. They take the first
             // segment and the first listed host, index 0 of j.
-            WisdomResult result = A( d, j );
+            WisdomResult result = BuildResult( d, j );
             if ( result.WisdomHosts != null ) {
                 result.WisdomSegments = new List< WisdomSegments >{
                     new WisdomSegments{
-                        Segments = WisdomTestBase.A(m,f)
+                        Segments = WisdomTestBase.BuildSegments(m,f)
                     }
                 };
                 WisdomSegment segment = result.WisdomSegments.First().Segments.First();
                 IHost segmentHost = d.GetHost( result.WisdomHosts.First().HostID );
                 IDateTimeRange timeRange = segment.TimeRange;
                 var segmentDataPoints = d.GetStats( new[] { segmentHost }, timeRange );
-                segment.Stats = WisdomTestBase.A( segmentDataPoints, segmentHost, HopScope.Mean );
+                segment.Stats = WisdomTestBase.BuildStats( segmentDataPoints, segmentHost, HopScope.Mean );
             }
             // Hop details are attached only when requested and at least one host produced a chart.
             if ( e && k.Any()) {
@@ -232,7 +232,7 @@ namespace BandwidthTests {
                 hosts.AddRange(timeSeriesHosts);
             }
 
-            WisdomResult result = C();
+            WisdomResult result = CreateDefaultResult();
             // Not relevant only when both sub-checks gave null or empty host lists.
             if(!hosts.Any()) {
                 result.ResultEnum = WisdomResultEnum.NotRelevant;
@@ -272,7 +272,7 @@ namespace BandwidthTests {
                 RedHerringLatency = true
             }).ToList();
 
-            WisdomResult result = C();
+            WisdomResult result = CreateDefaultResult();
             result.ResultEnum = WisdomResultEnum.Pass;
             result.Title = latencyHosts.Any() ? StringTable.GetString110() : StringTable.GetString109();
             result.WisdomHosts = hosts.Any() ? hosts : null;
@@ -326,7 +326,7 @@ namespace BandwidthTests {
                 hosts = null;
             }
 
-            WisdomResult result = C();
+            WisdomResult result = CreateDefaultResult();
             result.ResultEnum = WisdomResultEnum.Pass;
             result.WisdomHosts = hosts;
 
@@ -353,7 +353,7 @@ namespace BandwidthTests {
             // When m is true and d.GetHopCount() is 1, the result is an early pass, before any response
             // counts are examined.
             if ( m && d.GetHopCount() == 1 ) {
-                WisdomResult R = A( WisdomResultEnum.Pass );
+                WisdomResult R = CreateResult( WisdomResultEnum.Pass );
                 R.Description = new[] { StringTable.GetString114() };
                 return R;
             }
@@ -364,13 +364,13 @@ namespace BandwidthTests {
             // is true, the code falls through to the time-exceeded check.
             if ( !m ) {
                 if ( d.GetHopCount() == 1 ) {
-                    WisdomResult R = A( WisdomResultEnum.Fail_Firewall_OutboundEchoRequestsBlocked );
+                    WisdomResult R = CreateResult( WisdomResultEnum.Fail_Firewall_OutboundEchoRequestsBlocked );
                     R.ReadMoreUrl = StringTable.GetString116();
                     R.Description = new[] { description, StringTable.GetString117() };
                     return R;
                 }
                 else if ( n == 0 || n == 1 && d.Statistics.GetStandardDeviation( d.GetRespondingHost( 0 ) ) < 0.005 ) {
-                    WisdomResult R = A( WisdomResultEnum.Fail_Firewall_InboundEchoAndTimeExpiredResponsesBlocked );
+                    WisdomResult R = CreateResult( WisdomResultEnum.Fail_Firewall_InboundEchoAndTimeExpiredResponsesBlocked );
                     R.ReadMoreUrl = StringTable.GetString118();
                     R.Description = new[] { description };
                     return R;
@@ -380,13 +380,13 @@ namespace BandwidthTests {
             // The same condition as above, reached when m is true, or when m is false and neither
             // earlier failure matched.
             if ( n == 0 || n == 1 && d.Statistics.GetStandardDeviation( d.GetRespondingHost( 0 ) ) < 0.005 ) {
-                WisdomResult R = A( WisdomResultEnum.Fail_Firewall_InboundTimeExpiredResponsePackets );
+                WisdomResult R = CreateResult( WisdomResultEnum.Fail_Firewall_InboundTimeExpiredResponsePackets );
                 R.ReadMoreUrl = StringTable.GetString118();
                 R.Description = new[] { description };
                 return R;
             }
 
-            WisdomResult r = A( WisdomResultEnum.Pass );
+            WisdomResult r = CreateResult( WisdomResultEnum.Pass );
             r.Description = new[] { StringTable.GetString114() };
             return r;
         }
@@ -410,7 +410,7 @@ namespace BandwidthTests {
             // average latency. A zero divisor gives infinity or NaN in float, not an exception.
             float jitterRatio = jitter/standardDeviation*100;
 
-            WisdomResult R = this.C();
+            WisdomResult R = this.CreateDefaultResult();
 
             TimeSpan TIME_SEGMENTS = TimeSpan.FromMinutes( 5.0 );
 
@@ -505,7 +505,7 @@ namespace BandwidthTests {
             R.WisdomSegments = new List<WisdomSegments>() {
                 new WisdomSegments() {
                     Title = string.Format(StringTable.GetString124(), JITTER_RATIO_THRESHOLD),
-                    Segments = A( d, segments, HopScope.Target ).ToList()
+                    Segments = BuildSegments( d, segments, HopScope.Target ).ToList()
                 }
             };
             return R;

@@ -47,7 +47,7 @@ namespace SelfHostedWebAPI.Services
             {
                 // Tests whose id is not in the list are dropped, and ids matching no test are
                 // ignored.
-                testTypes = testTypes.Where(t => testIds.Any(tid => tid == t.GetId()));
+                testTypes = testTypes.Where(t => testIds.Any(tid => tid == t.GetTestId()));
             }
 
             // The runner receives UTC bounds; a Local or Unspecified input is converted, so
