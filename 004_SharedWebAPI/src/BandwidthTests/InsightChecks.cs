@@ -18,84 +18,84 @@ namespace BandwidthTests {
         ) {
         }
 
-        internal override WisdomResult Evaluate( TestContext d, bool e ) {
-            List<IHost> g = d.GetAllHosts();
-            IHost h = d.GetTargetHost();
-            TimeSpan f = TimeSpan.FromMinutes( 5 );
-            IDataPointBuckets i = d.GetDataPointBuckets( h, f, false, true );
+        internal override WisdomResult Evaluate( TestContext context, bool includeDetails ) {
+            List<IHost> allHosts = context.GetAllHosts();
+            IHost targetHost = context.GetTargetHost();
+            TimeSpan sampleRate = TimeSpan.FromMinutes( 5 );
+            IDataPointBuckets targetBuckets = context.GetDataPointBuckets( targetHost, sampleRate, false, true );
 
             //The "best result" host and its correlation to this host
-            List< ( IHost host, double correlation ) > j = new List< ( IHost host, double correlation )>();
-            List< WisdomTestHopDetail > k = new List< WisdomTestHopDetail >();
+            List< ( IHost host, double correlation ) > results = new List< ( IHost host, double correlation )>();
+            List< WisdomTestHopDetail > hopDetails = new List< WisdomTestHopDetail >();
 
-            // Only buckets passing the WisdomTestBase.HasMinimumLoss( a, 2f, 7f ) filter are kept. Correlation
-            // needs at least two points, so fewer than two makes the test not relevant.
-            List< IDataPointBucket > l = WisdomTestBase.FilterBuckets( i, a => WisdomTestBase.HasMinimumLoss( a, 2f, 7f ) );
-            if ( l.Count < 2 ) {
+            // Only buckets passing the WisdomTestBase.HasMinimumLoss( a, 2f, 7f ) filter are kept.
+            // Correlation needs at least two points, so fewer than two makes the test not relevant.
+            List< IDataPointBucket > targetBucketsToTest = WisdomTestBase.FilterBuckets( targetBuckets, a => WisdomTestBase.HasMinimumLoss( a, 2f, 7f ) );
+            if ( targetBucketsToTest.Count < 2 ) {
                 return CreateResult( WisdomResultEnum.NotRelevant );
             }
 
-            List< DateTime > m = l.Select( a => d.GetBucketTime( f, a ) ).ToList();
+            List< DateTime > timeSeries = targetBucketsToTest.Select( a => context.GetBucketTime( sampleRate, a ) ).ToList();
 
-            // Hosts are walked in reverse order of d.GetHops(). The loop stops early on a NaN
+            // Hosts are walked in reverse order of context.GetHops(). The loop stops early on a NaN
             // coefficient or on a weak, non-near match, so the order decides which hosts are ever
             // compared.
-            foreach ( IHost host in d.GetHops().Reverse() ) {
-                if ( host.HostID == h.HostID || g.Any( a => a.HostID == host.HostID ) ) {
+            foreach ( IHost host in context.GetHops().Reverse() ) {
+                if ( host.HostID == targetHost.HostID || allHosts.Any( a => a.HostID == host.HostID ) ) {
                     continue;
                 }
 
-                IDataPointBuckets n = d.GetDataPointBuckets( host, f, false, true );
+                IDataPointBuckets hostBuckets = context.GetDataPointBuckets( host, sampleRate, false, true );
 
                 // Host buckets are matched to the target's kept buckets. A host missing any of
-                // them is skipped, so q and r always line up index for index.
-                List< IDataPointBucket > o = WisdomTestBase.MatchBuckets( l, n );
+                // them is skipped, so targetLoss and hostLoss always line up index for index.
+                List< IDataPointBucket > comparedBuckets = WisdomTestBase.MatchBuckets( targetBucketsToTest, hostBuckets );
 
-                if ( o.Count != l.Count ) {
+                if ( comparedBuckets.Count != targetBucketsToTest.Count ) {
                     continue;
                 }
 
                 // we need to filter out common entries that have no packet loss noise (both hosts)
-                int p = o.Count( a => a.LatencyCount + a.LostPacketCount > 0 );
+                int activeCount = comparedBuckets.Count( a => a.LatencyCount + a.LostPacketCount > 0 );
                 // Skip hosts where fewer than 60% of the shared buckets saw any traffic. With 10
                 // buckets, at least 6 must have latency or lost-packet samples.
-                if ( p < o.Count * .6 ) {
+                if ( activeCount < comparedBuckets.Count * .6 ) {
                     continue;
                 }
 
-                double[] q = l
+                double[] targetLoss = targetBucketsToTest
                     .Select( a => a.LostPacketPc )
                     .ToArray();
-                var r = o
+                var hostLoss = comparedBuckets
                     .Select( a => a.LostPacketPc )
                     .ToArray();
                 // Pearson needs variance in both series. A constant loss series gives NaN, which
                 // ends the whole scan below rather than skipping just this host.
-                double s = Correlation.Pearson( r, q );
+                double coeff = Correlation.Pearson( hostLoss, targetLoss );
 
-                WisdomTestHopDetail t;
+                WisdomTestHopDetail hopDetail;
 
-                // The hop detail is added before the NaN and threshold checks. With e set, every
-                // host that reaches this point is charted, even the one that ends the loop.
-                if ( e ) {
-                    int u = d.GetHopNumber( host );
-                    t = new WisdomTestHopDetail {
+                // The hop detail is added before the NaN and threshold checks. With includeDetails
+                // set, every host that reaches this point is charted, even the one that ends the loop.
+                if ( includeDetails ) {
+                    int hopNumber = context.GetHopNumber( host );
+                    hopDetail = new WisdomTestHopDetail {
                         HostId        = host.HostID,
                         Name          = host.FullDisplayName,
-                        HopNumber     = u,
-                        Details       = string.Format( StringTable.GetString105(), r.Length, s ),
+                        HopNumber     = hopNumber,
+                        Details       = string.Format( StringTable.GetString105(), hostLoss.Length, coeff ),
                         WisdomCharts = new List< WisdomChart > {
                             new WisdomChart {
                                 Title            = StringTable.GetString99(),
                                 Series          = new List< string > {
-                                    StringTable.GetString100(), string.Format( StringTable.GetString101(), u )
+                                    StringTable.GetString100(), string.Format( StringTable.GetString101(), hopNumber )
                                 },
                                 SeriesData       = new List< double[] > {
-                                    q, r
+                                    targetLoss, hostLoss
                                 },
-                                TimeSeries       = m,
-                                TimeBaseUnitStep = ( int ) f.TotalMinutes,
-                                ColSize          = q.Length < 20 ? 6 : 12
+                                TimeSeries       = timeSeries,
+                                TimeBaseUnitStep = ( int ) sampleRate.TotalMinutes,
+                                ColSize          = targetLoss.Length < 20 ? 6 : 12
                             },
                             new WisdomChart {
                                 Title            = StringTable.GetString106(),
@@ -103,27 +103,27 @@ namespace BandwidthTests {
                                     StringTable.GetString103(),
                                 },
                                 SeriesData       = new List< double[] > {
-                                    q.Select( (a,b) => a-r[b] ).ToArray()
+                                    targetLoss.Select( (a,b) => a-hostLoss[b] ).ToArray()
                                 },
-                                TimeSeries       = m,
-                                TimeBaseUnitStep = ( int ) f.TotalMinutes,
-                                ColSize          = q.Length < 20 ? 6 : 12
+                                TimeSeries       = timeSeries,
+                                TimeBaseUnitStep = ( int ) sampleRate.TotalMinutes,
+                                ColSize          = targetLoss.Length < 20 ? 6 : 12
                             }
                         }
                     };
-                    k.Add(t);
+                    hopDetails.Add(hopDetail);
                 }
 
-                if ( Double.IsNaN( s ) ) {
+                if ( Double.IsNaN( coeff ) ) {
                     break;
                 }
 
                 // The first host above 0.7 starts the list. Later hosts above 0.7 are handled by
                 // the else branch further down.
-                if ( s > 0.7f && !j.Any() ) {
-                    j.Add((host, s));
+                if ( coeff > 0.7f && !results.Any() ) {
+                    results.Add((host, coeff));
                 }
-                else if ( s < 0.7f ) {
+                else if ( coeff < 0.7f ) {
                     // so this is the highest ranked coeff packet loss host now. we're done, not going to be any
                     // better of a match.
 
@@ -131,10 +131,10 @@ namespace BandwidthTests {
 
                     bool near = true;
                     // The host counts as near only if its loss times 1.1 reaches the target's loss
-                    // in every bucket. For example, r = 9 and q = 10 gives 9.9 < 10, so it is not
-                    // near and the loop stops.
-                    for ( int z = 0; z < q.Length; z++ ) {
-                        if ( r[ z ] * 1.1 < q[ z ] ) {
+                    // in every bucket. For example, hostLoss = 9 and targetLoss = 10 gives 9.9 < 10,
+                    // so it is not near and the loop stops.
+                    for ( int z = 0; z < targetLoss.Length; z++ ) {
+                        if ( hostLoss[ z ] * 1.1 < targetLoss[ z ] ) {
                             near = false;
                             break;
                         }
@@ -145,38 +145,38 @@ namespace BandwidthTests {
                     }
                 }
                 else {
-                    (IHost highestCorrelationHost, double highestCorrelation) = j.First();
+                    (IHost highestCorrelationHost, double highestCorrelation) = results.First();
                     // Example: best 0.95 and this host 0.78 differ by 0.17, so this host is added
                     // after the others. Best 0.9 and this host 0.8 differ by only 0.1, so the list
                     // is reset to this host alone.
-                    if ( highestCorrelation - s > 0.15f/*15 percent buffer between packet loss hosts*/ ) {
-                        j.Add((host, s));
+                    if ( highestCorrelation - coeff > 0.15f/*15 percent buffer between packet loss hosts*/ ) {
+                        results.Add((host, coeff));
                     }
                     else {
-                        j.Clear();
-                        j.Add( ( host, s ) );
+                        results.Clear();
+                        results.Add( ( host, coeff ) );
                     }
                 }
             }
 
             // The segment stats below only run when the result has hosts. They take the first
-            // segment and the first listed host, index 0 of j.
-            WisdomResult result = BuildResult( d, j );
+            // segment and the first listed host, index 0 of results.
+            WisdomResult result = BuildResult( context, results );
             if ( result.WisdomHosts != null ) {
                 result.WisdomSegments = new List< WisdomSegments >{
                     new WisdomSegments{
-                        Segments = WisdomTestBase.BuildSegments(m,f)
+                        Segments = WisdomTestBase.BuildSegments(timeSeries,sampleRate)
                     }
                 };
                 WisdomSegment segment = result.WisdomSegments.First().Segments.First();
-                IHost segmentHost = d.GetHost( result.WisdomHosts.First().HostID );
+                IHost segmentHost = context.GetHost( result.WisdomHosts.First().HostID );
                 IDateTimeRange timeRange = segment.TimeRange;
-                var segmentDataPoints = d.GetStats( new[] { segmentHost }, timeRange );
+                var segmentDataPoints = context.GetStats( new[] { segmentHost }, timeRange );
                 segment.Stats = WisdomTestBase.BuildStats( segmentDataPoints, segmentHost, HopScope.Mean );
             }
             // Hop details are attached only when requested and at least one host produced a chart.
-            if ( e && k.Any()) {
-                result.HopDetails = k;
+            if ( includeDetails && hopDetails.Any()) {
+                result.HopDetails = hopDetails;
             }
 
             return result;
@@ -197,13 +197,13 @@ namespace BandwidthTests {
         /// Combines the packet-loss hop list with the latency hop list. The packet-loss list goes
         /// first, and duplicates are matched by host id, as the two lists number hops differently.
         /// </summary>
-        internal override WisdomResult Evaluate( TestContext c, bool d ) {
+        internal override WisdomResult Evaluate( TestContext context, bool includeDetails ) {
 
             UnreachableHopsCheck highestRatingTest = new UnreachableHopsCheck();
-            List<WisdomHost> highRatingHosts = highestRatingTest.Evaluate(c, d).WisdomHosts;
+            List<WisdomHost> highRatingHosts = highestRatingTest.Evaluate(context, includeDetails).WisdomHosts;
 
             HostListCheck timeSeries = new HostListCheck();
-            List<WisdomHost> timeSeriesHosts = timeSeries.Evaluate(c, d).WisdomHosts;
+            List<WisdomHost> timeSeriesHosts = timeSeries.Evaluate(context, includeDetails).WisdomHosts;
 
 
             //combine the two list of hosts into one, removing duplicates
@@ -260,15 +260,15 @@ namespace BandwidthTests {
         /// Always passes. The host list is null rather than empty when no latency hosts exist,
         /// which the merge check depends on.
         /// </summary>
-        internal override WisdomResult Evaluate( TestContext c, bool d ) {
+        internal override WisdomResult Evaluate( TestContext context, bool includeDetails ) {
 
-            List<IHost> latencyHosts = c.GetLatencyRedHerrings();
+            List<IHost> latencyHosts = context.GetLatencyRedHerrings();
 
             List<WisdomHost> hosts = latencyHosts.Select(x => new WisdomHost() {
                 Name = x.FullDisplayName,
-                HopNumber = c.GetHopNumber(x),
+                HopNumber = context.GetHopNumber(x),
                 HostID = x.HostID,
-                UniqueID = c.GetUniqueID(x),
+                UniqueID = context.GetUniqueID(x),
                 RedHerringLatency = true
             }).ToList();
 
@@ -292,16 +292,16 @@ namespace BandwidthTests {
         ) {
         }
         
-        internal override WisdomResult Evaluate( TestContext c, bool d ) {
+        internal override WisdomResult Evaluate( TestContext context, bool includeDetails ) {
 
-            List<IHost> packetLossHosts = c.GetAllHosts();
+            List<IHost> packetLossHosts = context.GetAllHosts();
             List<WisdomHost> hosts = new List<WisdomHost>();
 
-            // Hop numbers come from the position in c.GetHops(), counted from 1. This differs from the
-            // c.GetHopNumber(host) numbering used by the other checks.
-            for(int i = 0; i < c.GetHops().Length; i++) {
+            // Hop numbers come from the position in context.GetHops(), counted from 1. This differs
+            // from the context.GetHopNumber(host) numbering used by the other checks.
+            for(int i = 0; i < context.GetHops().Length; i++) {
 
-                IHost host = c.GetHops()[i];
+                IHost host = context.GetHops()[i];
 
                 //packet loss host
                 bool isPacketLossHost = packetLossHosts.Any(x => x == host);
@@ -316,7 +316,7 @@ namespace BandwidthTests {
                     Name = isNamed ? host.FullDisplayName : StringTable.GetString112(),
                     HopNumber = i + 1,
                     HostID = host.HostID,
-                    UniqueID = c.GetUniqueID(host),
+                    UniqueID = context.GetUniqueID(host),
                     RedHerringPacketLoss = true
                 });
             }
@@ -344,15 +344,15 @@ namespace BandwidthTests {
         ) {
         }
 
-        internal override WisdomResult Evaluate( TestContext d, bool e ) {
+        internal override WisdomResult Evaluate( TestContext context, bool includeDetails ) {
 
-            int n = d.GetRespondingHosts().Count();
+            int respondingHostCount = context.GetRespondingHosts().Count();
 
-            bool m = d.HasTargetResponded();
+            bool targetResponded = context.HasTargetResponded();
 
-            // When m is true and d.GetHopCount() is 1, the result is an early pass, before any response
-            // counts are examined.
-            if ( m && d.GetHopCount() == 1 ) {
+            // When targetResponded is true and context.GetHopCount() is 1, the result is an early
+            // pass, before any response counts are examined.
+            if ( targetResponded && context.GetHopCount() == 1 ) {
                 WisdomResult R = CreateResult( WisdomResultEnum.Pass );
                 R.Description = new[] { StringTable.GetString114() };
                 return R;
@@ -360,16 +360,16 @@ namespace BandwidthTests {
             
             string description = StringTable.GetString115();
 
-            // The outbound and combined-inbound failures are only possible when m is false. When m
-            // is true, the code falls through to the time-exceeded check.
-            if ( !m ) {
-                if ( d.GetHopCount() == 1 ) {
+            // The outbound and combined-inbound failures are only possible when targetResponded is
+            // false. When it is true, the code falls through to the time-exceeded check.
+            if ( !targetResponded ) {
+                if ( context.GetHopCount() == 1 ) {
                     WisdomResult R = CreateResult( WisdomResultEnum.Fail_Firewall_OutboundEchoRequestsBlocked );
                     R.ReadMoreUrl = StringTable.GetString116();
                     R.Description = new[] { description, StringTable.GetString117() };
                     return R;
                 }
-                else if ( n == 0 || n == 1 && d.Statistics.GetStandardDeviation( d.GetRespondingHost( 0 ) ) < 0.005 ) {
+                else if ( respondingHostCount == 0 || respondingHostCount == 1 && context.Statistics.GetStandardDeviation( context.GetRespondingHost( 0 ) ) < 0.005 ) {
                     WisdomResult R = CreateResult( WisdomResultEnum.Fail_Firewall_InboundEchoAndTimeExpiredResponsesBlocked );
                     R.ReadMoreUrl = StringTable.GetString118();
                     R.Description = new[] { description };
@@ -377,9 +377,9 @@ namespace BandwidthTests {
                 }
             }
 
-            // The same condition as above, reached when m is true, or when m is false and neither
-            // earlier failure matched.
-            if ( n == 0 || n == 1 && d.Statistics.GetStandardDeviation( d.GetRespondingHost( 0 ) ) < 0.005 ) {
+            // The same condition as above, reached when targetResponded is true, or when it is
+            // false and neither earlier failure matched.
+            if ( respondingHostCount == 0 || respondingHostCount == 1 && context.Statistics.GetStandardDeviation( context.GetRespondingHost( 0 ) ) < 0.005 ) {
                 WisdomResult R = CreateResult( WisdomResultEnum.Fail_Firewall_InboundTimeExpiredResponsePackets );
                 R.ReadMoreUrl = StringTable.GetString118();
                 R.Description = new[] { description };
@@ -401,11 +401,11 @@ namespace BandwidthTests {
         ) {
         }
 
-        internal override WisdomResult Evaluate( TestContext d, bool e ) {
-            IHost segmentHost = d.GetTargetHost();
-            float averageLatency = d.Statistics.GetAverageLatency(segmentHost);
-            float standardDeviation = d.Statistics.GetStandardDeviation(segmentHost);
-            float jitter = d.Statistics.GetJitter(segmentHost);
+        internal override WisdomResult Evaluate( TestContext context, bool includeDetails ) {
+            IHost segmentHost = context.GetTargetHost();
+            float averageLatency = context.Statistics.GetAverageLatency(segmentHost);
+            float standardDeviation = context.Statistics.GetStandardDeviation(segmentHost);
+            float jitter = context.Statistics.GetJitter(segmentHost);
             // This divides by the standard deviation, while the segment test below divides by the
             // average latency. A zero divisor gives infinity or NaN in float, not an exception.
             float jitterRatio = jitter/standardDeviation*100;
@@ -414,8 +414,8 @@ namespace BandwidthTests {
 
             TimeSpan TIME_SEGMENTS = TimeSpan.FromMinutes( 5.0 );
 
-            IDataPointBuckets conversationDataPoints = d.GetDataPointBuckets( d.GetTargetHost(), TIME_SEGMENTS, true, true );
-            IDateTimeRange conversationTimeRange = d.GetTimeRange();
+            IDataPointBuckets conversationDataPoints = context.GetDataPointBuckets( context.GetTargetHost(), TIME_SEGMENTS, true, true );
+            IDateTimeRange conversationTimeRange = context.GetTimeRange();
             const float JITTER_RATIO_THRESHOLD = 50.0f;
 
             var segments = TimeSliceFinder.FindSlices(
@@ -434,15 +434,15 @@ namespace BandwidthTests {
 
             List< WisdomTestHopDetail > hopDetails = null;
 
-            if ( e ) {
+            if ( includeDetails ) {
                 List< DateTime > timeSeries = conversationDataPoints.GetBuckets()
-                    .Select( a => d.GetBucketTime( TIME_SEGMENTS, a ) )
+                    .Select( a => context.GetBucketTime( TIME_SEGMENTS, a ) )
                     .ToList();
 
                 WisdomTestHopDetail hopDetail = new WisdomTestHopDetail() {
                     HostId    = segmentHost.HostID,
                     Name      = segmentHost.FullDisplayName,
-                    HopNumber = d.GetHopNumber( segmentHost ),
+                    HopNumber = context.GetHopNumber( segmentHost ),
                     Details   = string.Format( StringTable.GetString120(), TIME_SEGMENTS.TotalMinutes ),
                     WisdomCharts = new List< WisdomChart >() {
                         new WisdomChart() {
@@ -493,7 +493,7 @@ namespace BandwidthTests {
             }
 
             // Hop details are set before the pass or fail decision, so both outcomes carry the
-            // charts when e is set.
+            // charts when includeDetails is set.
             R.HopDetails = hopDetails;
             
             if ( !segments.Any() ) {
@@ -505,7 +505,7 @@ namespace BandwidthTests {
             R.WisdomSegments = new List<WisdomSegments>() {
                 new WisdomSegments() {
                     Title = string.Format(StringTable.GetString124(), JITTER_RATIO_THRESHOLD),
-                    Segments = BuildSegments( d, segments, HopScope.Target ).ToList()
+                    Segments = BuildSegments( context, segments, HopScope.Target ).ToList()
                 }
             };
             return R;
