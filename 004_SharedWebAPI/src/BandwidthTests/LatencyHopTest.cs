@@ -132,7 +132,7 @@ namespace BandwidthTests
                                 Series = new List<string> {StringTable.GetString159()},
                                 SeriesData = new List<double[]>
                                 {
-                                    buckets.GetBuckets().Select(b => (double)(b.Jitter / b.AverageLatency * 100d)).ToArray()
+                                    buckets.GetBuckets().Select(b => b.Jitter / b.AverageLatency * 100d).ToArray()
                                 },
                                 TimeSeries = times,
                                 TimeBaseUnitStep = (int)bucketSize.TotalMinutes,

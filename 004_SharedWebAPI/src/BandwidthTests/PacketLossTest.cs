@@ -14,15 +14,15 @@ namespace BandwidthTests
 			: base(StringTable.GetString155(), WisdomTestId.LatencyTestH, FeedbackKind.KindSecond, false)
 	    {
 	    }
-		internal override WisdomResult Evaluate(TestContext aTestHostingPath, bool aTIn)
+		internal override WisdomResult Evaluate(TestContext context, bool includeDetails)
 	    {
 			HopDetectionRule lLINKBottleneckIn = new HopDetectionRule();
-			WisdomResult lLINKBottleneck = lLINKBottleneckIn.Evaluate(aTestHostingPath, aTIn);
+			WisdomResult lLINKBottleneck = lLINKBottleneckIn.Evaluate(context, includeDetails);
 
 			WisdomHost lLINKBottleneckLast = lLINKBottleneck?.WisdomHosts?.LastOrDefault();
 
 			HopLossCorrelationCheck lLINKBufferingSwingIn = new HopLossCorrelationCheck();
-			WisdomResult lLINKBufferingSwing = lLINKBufferingSwingIn.Evaluate(aTestHostingPath, aTIn);
+			WisdomResult lLINKBufferingSwing = lLINKBufferingSwingIn.Evaluate(context, includeDetails);
 
 			WisdomHost lLINKBufferingSwingLast = lLINKBufferingSwing?.WisdomHosts?.LastOrDefault();
 

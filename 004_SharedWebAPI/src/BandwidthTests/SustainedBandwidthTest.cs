@@ -19,13 +19,13 @@ namespace BandwidthTests
 			: base(StringTable.GetString144(), WisdomTestId.LatencyTestI, FeedbackKind.KindSecond, false)
 	    {
 	    }
-	    internal override WisdomResult Evaluate(TestContext fin, Boolean aTIn)
+	    internal override WisdomResult Evaluate(TestContext context, Boolean includeDetails)
 	    {
 	        TimeSpan lTimeSpanOfInterest = TimeSpan.FromMinutes(2.5);
-	        IHost lFirstHop = fin.GetWanHopOfInterest();
+	        IHost lFirstHop = context.GetWanHopOfInterest();
 
-	        IDataPointBuckets lRecentDataPoints = fin.GetDataPointBuckets(lFirstHop, lTimeSpanOfInterest, true, true);
-			List<IHost> lFirstHopIpAddresses = fin.GetHostsWithinFiveHops();
+	        IDataPointBuckets lRecentDataPoints = context.GetDataPointBuckets(lFirstHop, lTimeSpanOfInterest, true, true);
+			List<IHost> lFirstHopIpAddresses = context.GetHostsWithinFiveHops();
 
 			// define the link thresholds between the average minimum latency and the percentage
 			// of it that is allowed before a bucket counts as loaded.
@@ -51,16 +51,16 @@ namespace BandwidthTests
 			// none kept there is nothing to correlate, so the test is not relevant.
 			List<IDataPointBucket> lStressDataPoints = FilterBuckets(lRecentDataPoints, q => GetAverageAggregate(q) < 80 || q.AverageLatency > lTestFailLatencyMax);
 			if (!lStressDataPoints.Any()) return CreateResult(WisdomResultEnum.NotRelevant);
-			List<DateTime> lTimeSeries = lStressDataPoints.Select(q => fin.GetBucketTime(lTimeSpanOfInterest, q)).ToList();
+			List<DateTime> lTimeSeries = lStressDataPoints.Select(q => context.GetBucketTime(lTimeSpanOfInterest, q)).ToList();
 
             // check for link utilization on the other testable hops.
-			foreach (IHost lHost in fin.GetAllHosts())
+			foreach (IHost lHost in context.GetAllHosts())
 			{
 				// The hop of interest and hosts within five hops are skipped, so they never
 				// compete as the correlated hop.
 				if (lHost.HostID == lFirstHop.HostID || lFirstHopIpAddresses.Any(q => q.HostID == lHost.HostID)) continue;
 
-				IDataPointBuckets lHostDataPoints = fin.GetDataPointBuckets(lHost, lTimeSpanOfInterest, true, true);
+				IDataPointBuckets lHostDataPoints = context.GetDataPointBuckets(lHost, lTimeSpanOfInterest, true, true);
 				List<IDataPointBucket> lDataPointBuckets = MatchBuckets(lStressDataPoints, lHostDataPoints);
 
 				// The Pearson and Spearman calls need equal-length series, so a host that cannot
@@ -70,15 +70,15 @@ namespace BandwidthTests
 				// 10 buckets, fewer than 6 skips the host.
 				if (lDataPointBuckets.Count(q => (q.LatencyCount + q.LostPacketCount) > 0) < lDataPointBuckets.Count * 0.6) continue;
 
-				double[] lData = lStressDataPoints.Select(q => (double)GetAverageAggregate(q)).ToArray();
-				double[] lStressDataPointArray = lDataPointBuckets.Select(q => (double)GetAverageAggregate(q)).ToArray();
+				double[] lData = lStressDataPoints.Select(q => GetAverageAggregate(q)).ToArray();
+				double[] lStressDataPointArray = lDataPointBuckets.Select(q => GetAverageAggregate(q)).ToArray();
 
 				Double lPearsonScore = Correlation.Pearson(lStressDataPointArray, lData);
 				Double lSpearmanScore = Correlation.Spearman(lStressDataPointArray, lData);
 
-				if (aTIn)
+				if (includeDetails)
 				{
-					Int32 lHopNumber = fin.GetHopNumber(lHost);
+					Int32 lHopNumber = context.GetHopNumber(lHost);
 					WisdomTestHopDetail d = new WisdomTestHopDetail() { HostId = lHost.HostID, Name = lHost.FullDisplayName, HopNumber = lHopNumber, Details = $"Sample Size:{lStressDataPointArray.Length}, Pearson:{lPearsonScore}, Spearman:{lSpearmanScore}.", };
 
 					//charting
@@ -109,7 +109,7 @@ namespace BandwidthTests
 	            }
 			}
 
-			WisdomResult lResult = BuildResult(fin, lPasses);
+			WisdomResult lResult = BuildResult(context, lPasses);
 			if (lHopDetails.Any()) lResult.HopDetails = lHopDetails;
             // A Pass here means no hop was flagged, and is reported as not relevant rather than as
             // a pass.
@@ -119,15 +119,15 @@ namespace BandwidthTests
                 return lResult;
             }
 			
-			SharedWebAPI.Wisdom.WisdomHost lMax = lResult.WisdomHosts.First();
+			WisdomHost lMax = lResult.WisdomHosts.First();
 			if (lResult.WisdomHosts != null)
 				lResult.WisdomSegments = new List<WisdomSegments>{ new WisdomSegments() { Segments = BuildSegments(lTimeSeries, lTimeSpanOfInterest) } };
-			Int32 lProbeNumber = GetLanProbeHopNumber(fin);
+			Int32 lProbeNumber = GetLanProbeHopNumber(context);
 			// The flagged hop sits right after the last home-network hop, so its address decides
 			// which side of the provider border is blamed.
 			if (lProbeNumber + 1 == lMax.HopNumber)
 			{
-				IPAddress lHopFourAddress = fin.GetWanHop(lMax.HopNumber).IPAddress;
+				IPAddress lHopFourAddress = context.GetWanHop(lMax.HopNumber).IPAddress;
 				if (IsPrivateAddress(lHopFourAddress))
 				{
 					lResult.TestTitle = "Large sustained transfers show the bottleneck is at the home network / Consumer side of the ISP border";
@@ -159,28 +159,28 @@ namespace BandwidthTests
 		/// Returns the last hop still taken as home network; hop 1 is returned when the first hop
 		/// is not a LAN address.
 		/// </summary>
-		private int GetLanProbeHopNumber(TestContext fin)
+		private int GetLanProbeHopNumber(TestContext context)
 		{
-			IHost lFirst = fin.GetWanHop(1);
+			IHost lFirst = context.GetWanHop(1);
 			if (!IpAddressHelper.IsLanAddress(lFirst.IPAddress)) return 1;
 			int lReturnHops = 1;
-			float lFirstHopMovingAvg = fin.RollingMillisecondAverager.GetAverage(fin.GetWanHop(1));
+			float lFirstHopMovingAvg = context.RollingMillisecondAverager.GetAverage(context.GetWanHop(1));
 			// Worked number: a first-hop average of 1 ms gives a limit of 3 ms, and one of 4 ms is
 			// capped at 5 ms.
 			float lMaxLatencyOnLanLink = Math.Min(5, lFirstHopMovingAvg * 3);
 
 
 			int lCurrentHop = 2;
-			var lIHost = fin.GetWanHop(lCurrentHop);
+			var lIHost = context.GetWanHop(lCurrentHop);
 			// The walk goes on while hops stay private and are either within the latency limit
 			// over hop 1 or share its first two octets.
 			while (!lIHost.IsEmpty() && IsPrivateAddress(lIHost.IPAddress) &&
-			       (fin.RollingMillisecondAverager.GetAverage(lIHost) - lFirstHopMovingAvg < lMaxLatencyOnLanLink ||
+			       (context.RollingMillisecondAverager.GetAverage(lIHost) - lFirstHopMovingAvg < lMaxLatencyOnLanLink ||
 			        IsSameSlash16(lFirst.IPAddress, lIHost.IPAddress)))
 			{
 				lReturnHops = lCurrentHop;
 				lCurrentHop++;
-				lIHost = fin.GetWanHop(lCurrentHop);
+				lIHost = context.GetWanHop(lCurrentHop);
 			}
 			return lReturnHops;
 		}

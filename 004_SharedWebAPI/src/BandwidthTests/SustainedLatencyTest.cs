@@ -41,10 +41,10 @@ namespace BandwidthTests
 
       // A bucket counts when either condition holds. It must do so in at least 2 windows.
       List<TimeSlice> sustainedFindings = TimeSliceFinder.FindSlices(window, 2, buckets, timeRange, b => GetLossPercent(b) < latencyExpectedByBoundaries || b.AverageLatency > latencyToExpect);
-      if (sustainedFindings.Any<TimeSlice>())
+      if (sustainedFindings.Any())
       {
         List<WisdomSegment> source = BuildSegments(context, sustainedFindings, HopScope.Default).OrderByDescending(segment => segment.TimeRange.Start.Date).ToList();
-        wisdomSegmentsList.Add(new WisdomSegments { Title = string.Format(StringTable.GetString133(), (object)latencyExpectedByBoundaries), Segments = source });
+        wisdomSegmentsList.Add(new WisdomSegments { Title = string.Format(StringTable.GetString133(), latencyExpectedByBoundaries), Segments = source });
         wisdomResultEnum = WisdomResultEnum.Fail_Target_SustainedPoorQualityOfService;
       }
 
@@ -60,7 +60,7 @@ namespace BandwidthTests
             HostId = host.HostID,
             Name = host.FullDisplayName,
             HopNumber = context.GetHopNumber(host),
-            Details = string.Format(StringTable.GetString134(), (object) window.TotalMinutes),
+            Details = string.Format(StringTable.GetString134(), window.TotalMinutes),
             WisdomCharts = new List<WisdomChart> {
               new WisdomChart {
                 Title = StringTable.GetString135(),
@@ -72,7 +72,7 @@ namespace BandwidthTests
               },
               new WisdomChart {
                 Title = StringTable.GetString122(),
-                Series = new List<string> { string.Format(StringTable.GetString136(), (object) latencyToExpect), string.Format(StringTable.GetString137(), (object) series.Average(f => f.LatencyMinimum)) },
+                Series = new List<string> { string.Format(StringTable.GetString136(), latencyToExpect), string.Format(StringTable.GetString137(), series.Average(f => f.LatencyMinimum)) },
                 SeriesData = new List<double[]> { series.Select(f => (double) f.AverageLatency).ToArray(), series.Select(f => (double) f.LatencyMinimum).ToArray()  },
                 TimeSeries = timeSeries,
                 TimeBaseUnitStep = (int) window.TotalMinutes,

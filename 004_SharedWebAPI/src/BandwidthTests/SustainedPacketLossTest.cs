@@ -29,7 +29,7 @@ namespace BandwidthTests
       // #1, #2 - PACKET LOSS overall unstable and severe than 10%
       List<TimeSlice> severeLoss = TimeSliceFinder.FindSlices(window, 2, buckets, timeRange, bucket => bucket.LostPacketPc >= 10f);
       // Loss of 10% or more in at least 2 windows counts as a WAN-level failure.
-      if (severeLoss.Any<TimeSlice>())
+      if (severeLoss.Any())
       {
         // Shows the most recent slices first.
         severeLoss = severeLoss.OrderByDescending(slice => slice.GetTimeRange().Start).ToList();
@@ -40,7 +40,7 @@ namespace BandwidthTests
 
       // #1, #2 - PACKET LOSS overall unstable, above 2% and below 10%
       List<TimeSlice> moderateLoss = TimeSliceFinder.FindSlices(window, 2, buckets, timeRange, bucket => bucket.LostPacketPc > 2f && bucket.LostPacketPc < 10f);
-      if (moderateLoss.Any<TimeSlice>())
+      if (moderateLoss.Any())
       {
         // Segments with no loss stat get -1 and sort first. Ties are broken by newest date.
         List<WisdomSegment> wisdomSegmentList = BuildSegments(context, moderateLoss, HopScope.Target).OrderBy(segment => segment.Stats.FirstOrDefault(stat => stat.Key == StringTable.GetString12())?.Value ?? -1f).ThenByDescending(segment => segment.TimeRange.Start.Date).ToList();
@@ -53,14 +53,14 @@ namespace BandwidthTests
       // The slice search uses loss above num - 1 (1%). Only segments whose loss stat is at least
       // num (2%) are kept.
       int num = 2;
-      List<TimeSlice> lossCount = TimeSliceFinder.FindSlices(window, 2, buckets, timeRange, bucket => bucket.LostPacketPc > (float)num - 1f);
-      if (lossCount.Any<TimeSlice>())
+      List<TimeSlice> lossCount = TimeSliceFinder.FindSlices(window, 2, buckets, timeRange, bucket => bucket.LostPacketPc > num - 1f);
+      if (lossCount.Any())
       {
-        List<WisdomSegment> wisdomSegmentList = BuildSegments(context, lossCount, HopScope.Target).Where(segment => (segment.Stats.FirstOrDefault(stat => stat.Key == StringTable.GetString12())?.Value ?? -1f) >= (float)num).OrderByDescending(segment => segment.TimeRange.Start.Date).ToList();
+        List<WisdomSegment> wisdomSegmentList = BuildSegments(context, lossCount, HopScope.Target).Where(segment => (segment.Stats.FirstOrDefault(stat => stat.Key == StringTable.GetString12())?.Value ?? -1f) >= num).OrderByDescending(segment => segment.TimeRange.Start.Date).ToList();
         // The band is added only if the segment filter leaves at least one segment.
-        if (wisdomSegmentList.Any<WisdomSegment>())
+        if (wisdomSegmentList.Any())
         {
-          wisdomSegmentsList.Add(new WisdomSegments { Title = string.Format(StringTable.GetString128(), (object)num), Segments = wisdomSegmentList });
+          wisdomSegmentsList.Add(new WisdomSegments { Title = string.Format(StringTable.GetString128(), num), Segments = wisdomSegmentList });
           if (wisdomResultEnum == WisdomResultEnum.Pass)
             wisdomResultEnum = WisdomResultEnum.Fail_Target_SustainedPoorQualityOfService;
         }
@@ -81,7 +81,7 @@ namespace BandwidthTests
             HostId = host.HostID,
             Name = host.FullDisplayName,
             HopNumber = context.GetHopNumber(host),
-            Details = string.Format(StringTable.GetString129(), (object) window.TotalMinutes),
+            Details = string.Format(StringTable.GetString129(), window.TotalMinutes),
             WisdomCharts = new List<WisdomChart> {
               new WisdomChart {
                 Title = StringTable.GetString130(),
@@ -109,7 +109,7 @@ namespace BandwidthTests
       wisdomResult.TestTitle = GetTitle();
       wisdomResult.ResultEnum = wisdomResultEnum;
       // An empty list is reported as null rather than as an empty collection.
-      wisdomResult.WisdomSegments = wisdomSegmentsList.Any<WisdomSegments>() ? wisdomSegmentsList : null;
+      wisdomResult.WisdomSegments = wisdomSegmentsList.Any() ? wisdomSegmentsList : null;
       wisdomResult.HopDetails = testHopDetailList;
       return wisdomResult;
     }
