@@ -55,7 +55,7 @@ namespace BandwidthTests {
 			// Each bucket spans 2.5 minutes, so 10 buckets cover 25 minutes.
 			var sampleRate = TimeSpan.FromMinutes(2.5);
 			var targetHostDataPointBuckets = context.GetDataPointBuckets(firstHostInHops, sampleRate, true, true);
-			var results = new List<(IHost host, double c)>();
+			var results = new List<(IHost host, double coeff)>();
 			var hopDetails = new List<WisdomTestHopDetail>();
 
 			// Only consider buckets where we have sent at least 7 pings
@@ -165,7 +165,7 @@ namespace BandwidthTests {
 				// Reached only when results is non-empty, because a first coefficient above 0.7
 				// was already taken. A drop of more than 0.15 keeps the earlier hop and puts this
 				// one first; otherwise this hop replaces the list.
-				if ((results.First().c - coeff) > 0.15f) {
+				if ((results.First().coeff - coeff) > 0.15f) {
 					// No point including previous modem for example, note the -ive
 					results.Insert(0, (host, coeff));
 				} else {
