@@ -3,8 +3,9 @@ using System;
 namespace SharedWebAPI.Models
 {
     /// <summary>
-    /// The id of a session as a session file names it: the session id, written bare. GetSessionID()
-    /// gives the id that the engine finds the collector by, GetWebID() the form the web client sends back.
+    /// The id of a session as a session file names it: the session id, written bare.
+    /// GetSessionID() gives the id that the engine finds the collector by, GetWebID() the form the
+    /// web client sends back.
     /// </summary>
     public class Pp2Summary
     {
