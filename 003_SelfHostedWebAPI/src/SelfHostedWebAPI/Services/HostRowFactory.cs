@@ -45,7 +45,7 @@ namespace SelfHostedWebAPI.Services
         /// The row with the host's address and name and a value for each column; the hop column
         /// counts from the row number when the row has one.
         /// </summary>
-        public static TraceGraphRowDTO ToTraceGraphRow(HostRow row, List<C.ColumnDefinition> columns)
+        public static TraceGraphRowDTO ToTraceGraphRow(HostRow row, List<ColumnDefinition> columns)
         {
             var values = new Dictionary<string, object>
             {

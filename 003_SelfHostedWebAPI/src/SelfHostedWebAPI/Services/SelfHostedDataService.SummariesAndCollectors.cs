@@ -8,7 +8,7 @@ namespace SelfHostedWebAPI.Services
     using System.Threading.Tasks;
     using Seldevel.Controller;
     using Seldevel.Model;
-    using SummaryRecord = d.SummaryInfo;
+    using SummaryRecord = SharedWebAPI.Models.SummaryInfo;
 
     public partial class SelfHostedDataService : IWebDataService
     {
@@ -121,13 +121,13 @@ namespace SelfHostedWebAPI.Services
         }
         public async Task<string> CreatePingServerCollector(string summaryId, byte[] fileBytes)
         {
-            SummaryRecord ISummary = null;
+            SummaryRecord summary = null;
             // A blank id or the reserved value means the file is loaded without being attached to
             // a summary.
             if (!(string.IsNullOrWhiteSpace(summaryId) || summaryId == StringStore.StringTable.GetString110()))
             {
-                ISummary = await this._selfHostedPingServerService.GetSummary(summaryId);
-                if (ISummary == null)
+                summary = await this._selfHostedPingServerService.GetSummary(summaryId);
+                if (summary == null)
                 {
                     throw new Exception(StringStore.StringTable.GetString111() + summaryId + StringStore.StringTable.GetString112());
                 }
@@ -139,13 +139,13 @@ namespace SelfHostedWebAPI.Services
             int hostID = (await this._selfHostedPingServerService.GetPingServer().GetCollectorByIDAsync(webId)).TargetHost.HostID;
             // With no summary the caller gets the new id and host ID combined into one formatted
             // string; otherwise only the new id is returned.
-            if (ISummary == null)
+            if (summary == null)
             {
                 return string.Format(StringStore.StringTable.GetString113(), sessionID, hostID);
             }
             // The collector is attached only after loading succeeds, so a bad file never changes
             // the summary.
-            await ISummary.A(webId, hostID);
+            await summary.AddHost(webId, hostID);
             return sessionID;
         }
 
