@@ -21,7 +21,7 @@ namespace Tests.Agents
 {
     public class AgentTests
     {
-        static JsonElement P(JsonElement e, string name) =>
+        static JsonElement Property(JsonElement e, string name) =>
             e.EnumerateObject().First(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value;
 
         static async Task<JsonElement> Agent(WebApp app) => (await app.GetJson("/cmd/getAgentsListWithDetails")).EnumerateArray().Single();
@@ -35,26 +35,26 @@ namespace Tests.Agents
             await app.Get("/cmd/createAgent?name=" + Uri.EscapeDataString("Lab%20agent"));
             Assert.True(await hub.InvokeAsync<bool>("GetDisplayCloudConnectPage"));
             var agent = await Agent(app);
-            var uid = P(agent, "UniqueID").GetString();
-            Assert.Equal("Lab agent", P(agent, "Name").GetString());
-            Assert.True(P(agent, "IsOnline").GetBoolean());
-            Assert.Equal(app.Engine.AgentHub.Find(uid).SecurityKey, P(agent, "SecurityKey").GetString());
+            var uid = Property(agent, "UniqueID").GetString();
+            Assert.Equal("Lab agent", Property(agent, "Name").GetString());
+            Assert.True(Property(agent, "IsOnline").GetBoolean());
+            Assert.Equal(app.Engine.AgentHub.Find(uid).SecurityKey, Property(agent, "SecurityKey").GetString());
             Assert.EndsWith(app.Engine.AgentHub.Find(uid).ConfigLinkID, await app.Get("/cmd/download-link/" + uid));
 
             await hub.InvokeAsync("UpdateSentinelName", uid, Uri.EscapeDataString("Büro 2/3"));
-            Assert.Equal("Büro 2/3", P(await Agent(app), "Name").GetString());
+            Assert.Equal("Büro 2/3", Property(await Agent(app), "Name").GetString());
 
-            var session = await app.Get("/cmd/newtarget?target=127.0.0.1&traceInterval=200&agentID=" + P(agent, "ID").GetInt64());
+            var session = await app.Get("/cmd/newtarget?target=127.0.0.1&traceInterval=200&agentID=" + Property(agent, "ID").GetInt64());
             await WebApp.Until(() => app.Collector(session)?.GetSampleCount() > 1);
             Assert.Equal(uid, app.Collector(session).SentinelID);
             Assert.NotEmpty(app.Collector(session).GetRoute());
             agent = await Agent(app);
-            Assert.Equal(1, P(agent, "OpenSessions").GetInt32());
-            Assert.Equal(1, P(agent, "TotalSessions").GetInt32());
+            Assert.Equal(1, Property(agent, "OpenSessions").GetInt32());
+            Assert.Equal(1, Property(agent, "TotalSessions").GetInt32());
 
             await app.Get("/cmd/forceReconnect?sentinelId=" + uid);
             Assert.Equal(2, app.Engine.AgentHub.Find(uid).Connections);
-            Assert.True(P(await Agent(app), "IsOnline").GetBoolean());
+            Assert.True(Property(await Agent(app), "IsOnline").GetBoolean());
 
             await app.Get("/cmd/deleteAgent?shouldUninstall=true&sentinelId=" + uid);
             Assert.Empty((await app.GetJson("/cmd/getagentlist")).EnumerateArray());
@@ -78,8 +78,8 @@ namespace Tests.Agents
         {
             using var app = new WebApp();
             var usage = await app.GetJson("/cmd/cloudconnect-entitlement");
-            Assert.Equal(0, P(usage, "EntitledTraces").GetInt32());
-            Assert.Equal(0, P(usage, "ActiveTraces").GetInt32());
+            Assert.Equal(0, Property(usage, "EntitledTraces").GetInt32());
+            Assert.Equal(0, Property(usage, "ActiveTraces").GetInt32());
 
             var agent = await app.Engine.CreateSentinel("a");
             await app.Get("/cmd/newtarget?target=127.0.0.1&agentID=" + agent.ID);
@@ -87,8 +87,8 @@ namespace Tests.Agents
             app.Engine.AgentHub.SetEntitlement(5);
             await using var hub = await app.Hub();
             usage = await hub.InvokeAsync<JsonElement>("GetEntitledAndRunningSessionCountForMagnetosAccount");
-            Assert.Equal(5, P(usage, "EntitledTraces").GetInt32());
-            Assert.Equal(1, P(usage, "ActiveTraces").GetInt32());
+            Assert.Equal(5, Property(usage, "EntitledTraces").GetInt32());
+            Assert.Equal(1, Property(usage, "ActiveTraces").GetInt32());
 
             var log = new StringContent("\"client log\"", Encoding.UTF8, "application/json");
             (await app.Post("/cmd/sendsupportticket?name=Ann&email=ann@test&problemStatement=slow", log)).EnsureSuccessStatusCode();
@@ -108,25 +108,25 @@ namespace Tests.Agents
             using var app = baseApp.WithWebHostBuilder(b => b.UseSetting("Sidekick:Targets:0", "sidekick.test").UseSetting("Sidekick:RunSeconds", "2"));
             var client = app.CreateClient();
             async Task<JsonElement> State() => JsonDocument.Parse(await client.GetStringAsync("/api/Sidekick/SidekickState")).RootElement;
-            Assert.Equal((int)SidekickStage.Uninitialized, P(await State(), "Stage").GetInt32());
+            Assert.Equal((int)SidekickStage.Uninitialized, Property(await State(), "Stage").GetInt32());
 
             Assert.Equal("true", await client.GetStringAsync("/api/Sidekick/StartDiscovery"));
             var stages = new List<int>();
-            await WebApp.Until(() => { stages.Add(P(State().Result, "Stage").GetInt32()); return stages[^1] == (int)SidekickStage.Done; }, 30);
+            await WebApp.Until(() => { stages.Add(Property(State().Result, "Stage").GetInt32()); return stages[^1] == (int)SidekickStage.Done; }, 30);
             Assert.Contains((int)SidekickStage.Running, stages);
 
             var exports = JsonDocument.Parse(await client.GetStringAsync("/api/Sidekick/GetShareUrlsForSidekickTargets")).RootElement.EnumerateArray().ToList();
-            Assert.Equal(P(await State(), "Targets").GetArrayLength(), exports.Count);
-            var export = exports.Single(e => P(P(e, "TargetDefinition"), "Name").GetString() == "sidekick.test");
-            var target = P(export, "TargetDefinition");
-            var collector = app.Services.GetRequiredService<SelfHostedPingServerService>().GetCollectorByID(P(target, "SessionID").GetString());
-            Assert.Equal("127.0.0.1", P(target, "TraceTarget").GetString());
+            Assert.Equal(Property(await State(), "Targets").GetArrayLength(), exports.Count);
+            var export = exports.Single(e => Property(Property(e, "TargetDefinition"), "Name").GetString() == "sidekick.test");
+            var target = Property(export, "TargetDefinition");
+            var collector = app.Services.GetRequiredService<SelfHostedPingServerService>().GetCollectorByID(Property(target, "SessionID").GetString());
+            Assert.Equal("127.0.0.1", Property(target, "TraceTarget").GetString());
             Assert.True(collector.GetSampleCount() > 0);
 
-            var parts = new Uri(P(export, "ShareUrl").GetString()).AbsolutePath.Split('/');
+            var parts = new Uri(Property(export, "ShareUrl").GetString()).AbsolutePath.Split('/');
             var link = JsonDocument.Parse(await client.GetStringAsync("/api/liveshare/" + parts[^2])).RootElement;
-            Assert.Equal(parts[^1], P(link, "SecurePW").GetString());
-            Assert.Equal(P(target, "SummaryID").GetString(), P(link, "SummaryID").GetString());
+            Assert.Equal(parts[^1], Property(link, "SecurePW").GetString());
+            Assert.Equal(Property(target, "SummaryID").GetString(), Property(link, "SummaryID").GetString());
         }
 
         [Fact]

@@ -109,6 +109,6 @@ namespace Tests.Web
             }
         }
 
-        public static string Q(DateTime time) => Uri.EscapeDataString(time.ToString("o"));
+        public static string QueryTime(DateTime time) => Uri.EscapeDataString(time.ToString("o"));
     }
 }

@@ -27,7 +27,7 @@ namespace Tests.Web
 {
     public class WebTests
     {
-        static JsonElement P(JsonElement e, string name) =>
+        static JsonElement Property(JsonElement e, string name) =>
             e.EnumerateObject().First(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value;
 
         static string Host(string id, int host = 1) => new SessionIdHolder(id, host).ToSessionWebId();
@@ -39,7 +39,7 @@ namespace Tests.Web
         {
             using var app = new WebApp();
             var summaries = await app.GetJson("/cmd/getsummaries");
-            Assert.Contains(Summaries(summaries), s => P(s, "IsAllTargets").GetBoolean());
+            Assert.Contains(Summaries(summaries), s => Property(s, "IsAllTargets").GetBoolean());
             Assert.True(File.Exists(Path.Combine(app.DataFolder, IdentitySetup.DatabaseFileName)));
 
             var schemes = (await app.Services.GetRequiredService<IAuthenticationSchemeProvider>().GetAllSchemesAsync()).Select(s => s.Name).ToList();
@@ -97,21 +97,21 @@ namespace Tests.Web
             using var app = new WebApp();
             var id = await app.Trace();
             var summary = await app.GetJson("/cmd/newsummary?name=first");
-            var summaryId = P(summary, "UniqueID").GetString();
-            JsonElement Find() => Summaries(app.GetJson("/cmd/getsummaries").Result).SingleOrDefault(s => P(s, "UniqueID").GetString() == summaryId);
+            var summaryId = Property(summary, "UniqueID").GetString();
+            JsonElement Find() => Summaries(app.GetJson("/cmd/getsummaries").Result).SingleOrDefault(s => Property(s, "UniqueID").GetString() == summaryId);
 
             await app.Get($"/cmd/addhost?host={id}&ID={summaryId}");
-            Assert.Equal(1, P(Find(), "TargetCount").GetInt32());
+            Assert.Equal(1, Property(Find(), "TargetCount").GetInt32());
             await app.Get($"/cmd/renamesummary?name=second&ID={summaryId}");
-            Assert.Equal("second", P(Find(), "Name").GetString());
+            Assert.Equal("second", Property(Find(), "Name").GetString());
             await app.Get($"/cmd/removefromsummary?host={Uri.EscapeDataString(Host(id))}&ID={summaryId}");
-            Assert.Equal(0, P(Find(), "TargetCount").GetInt32());
+            Assert.Equal(0, Property(Find(), "TargetCount").GetInt32());
             await app.Get($"/cmd/closesummary?ID={summaryId}");
             Assert.Equal(JsonValueKind.Undefined, Find().ValueKind);
-            var withHost = P(await app.GetJson($"/cmd/newsummary?name=third&addhost={id}"), "UniqueID").GetString();
-            Assert.Equal(1, P(Summaries(await app.GetJson("/cmd/getsummaries")).Single(s => P(s, "UniqueID").GetString() == withHost), "TargetCount").GetInt32());
+            var withHost = Property(await app.GetJson($"/cmd/newsummary?name=third&addhost={id}"), "UniqueID").GetString();
+            Assert.Equal(1, Property(Summaries(await app.GetJson("/cmd/getsummaries")).Single(s => Property(s, "UniqueID").GetString() == withHost), "TargetCount").GetInt32());
             await app.Get("/cmd/createsummary");
-            Assert.Contains(Summaries(await app.GetJson("/cmd/getsummaries")), s => P(s, "Name").GetString() == "Default");
+            Assert.Contains(Summaries(await app.GetJson("/cmd/getsummaries")), s => Property(s, "Name").GetString() == "Default");
 
             await using var hub = await app.Hub();
             var hubSummary = await hub.InvokeAsync<string>("CreateSummary", "hub");
@@ -132,21 +132,21 @@ namespace Tests.Web
             var end = DateTime.Now.AddMinutes(1);
             var start = DateTime.Now.AddMinutes(-5);
 
-            var buckets = await app.GetJson($"/api/data/DataPointBuckets?targetId={Uri.EscapeDataString(Host(id))}&startTime={WebApp.Q(start)}&endTime={WebApp.Q(end)}&periodSeconds=60&includeJitter=true");
-            Assert.Contains(P(buckets, "Points").EnumerateArray(), b => P(b, "LatencyCount").GetInt32() > 0);
+            var buckets = await app.GetJson($"/api/data/DataPointBuckets?targetId={Uri.EscapeDataString(Host(id))}&startTime={WebApp.QueryTime(start)}&endTime={WebApp.QueryTime(end)}&periodSeconds=60&includeJitter=true");
+            Assert.Contains(Property(buckets, "Points").EnumerateArray(), b => Property(b, "LatencyCount").GetInt32() > 0);
             Assert.NotEmpty((await app.GetJson($"/api/data/ColumnDefs?uniqueID={id}")).EnumerateArray());
             Assert.Contains("127.0.0.1", await app.Get("/api/data/GetDefaultTraceHistory"));
-            var httpRows = await app.GetJson($"/api/data/TraceGraphRows?requests[0].ID={Uri.EscapeDataString(Host(id))}&requests[0].Start={WebApp.Q(start)}&requests[0].End={WebApp.Q(end)}&listType=1&uniqueID={id}");
-            var row = Assert.Single(P(httpRows, "Rows").EnumerateArray());
-            Assert.Equal("127.0.0.1", P(P(row, "Values"), "IPAddress").GetString());
-            Assert.True(P(P(row, "Values"), "Count").GetDouble() > 0);
+            var httpRows = await app.GetJson($"/api/data/TraceGraphRows?requests[0].ID={Uri.EscapeDataString(Host(id))}&requests[0].Start={WebApp.QueryTime(start)}&requests[0].End={WebApp.QueryTime(end)}&listType=1&uniqueID={id}");
+            var row = Assert.Single(Property(httpRows, "Rows").EnumerateArray());
+            Assert.Equal("127.0.0.1", Property(Property(row, "Values"), "IPAddress").GetString());
+            Assert.True(Property(Property(row, "Values"), "Count").GetDouble() > 0);
 
             await using var hub = await app.Hub();
             var rows = await hub.InvokeAsync<JsonElement>("TraceGraphRows", new[] { new { ID = "", Start = start, End = end } }, new string[0], 1, id);
-            Assert.Single(P(rows, "Rows").EnumerateArray());
+            Assert.Single(Property(rows, "Rows").EnumerateArray());
             Assert.NotEmpty((await hub.InvokeAsync<JsonElement[]>("ColumnDefs", id)));
             var display = await hub.InvokeAsync<JsonElement>("DisplaySettings", (string)null);
-            Assert.True(P(display, "Bad").GetDouble() >= P(display, "Warn").GetDouble());
+            Assert.True(Property(display, "Bad").GetDouble() >= Property(display, "Warn").GetDouble());
             Assert.False(await hub.InvokeAsync<bool>("GetIsMagneto"));
             await hub.InvokeAsync("ReresolveHost", Host(id));
             await hub.InvokeAsync("UpdateHostValue", Host(id), "site", "lab");
@@ -183,14 +183,14 @@ namespace Tests.Web
             var now = DateTime.Now;
             var created = JsonDocument.Parse(await app.Call(HttpMethod.Put, "/cmd/createcomment",
                 new { SessionWebID = id, Text = "first", StartTime = now.AddMinutes(-1), EndTime = now, CreatedAt = now, Type = "note", Role = "user" })).RootElement;
-            var commentId = P(created, "CommentID").GetInt64();
-            var range = $"startDate={WebApp.Q(now.AddHours(-1))}&endDate={WebApp.Q(now.AddHours(1))}";
+            var commentId = Property(created, "CommentID").GetInt64();
+            var range = $"startDate={WebApp.QueryTime(now.AddHours(-1))}&endDate={WebApp.QueryTime(now.AddHours(1))}";
             Assert.Contains("first", await app.Get($"/cmd/getcomments?sessionWebId={id}&{range}"));
 
             await app.Call(HttpMethod.Patch, "/cmd/updatecomment",
                 new { SessionWebID = id, CommentID = commentId, Text = "second", StartTime = now.AddMinutes(-1), EndTime = now, CreatedAt = now, Type = "note", Role = "user" });
             var listed = await hub.InvokeAsync<JsonElement[]>("GetComments", id, now.AddHours(-1), now.AddHours(1));
-            Assert.Equal("second", P(Assert.Single(listed), "Text").GetString());
+            Assert.Equal("second", Property(Assert.Single(listed), "Text").GetString());
 
             await app.Call(HttpMethod.Delete, $"/cmd/deletecomment?sessionWebId={id}&commentId={commentId}");
             Assert.DoesNotContain("second", await app.Get($"/cmd/getcomments?sessionWebId={id}&{range}"));
@@ -223,13 +223,13 @@ namespace Tests.Web
             using var app = new WebApp();
             var id = await app.Trace();
             var range = await app.GetJson($"/api/data/GetWisdomDefaultTimeRange?id={id}&periodMinutes=5");
-            Assert.True(P(range, "End").GetDateTime() > P(range, "Start").GetDateTime());
+            Assert.True(Property(range, "End").GetDateTime() > Property(range, "Start").GetDateTime());
 
             await using var hub = await app.Hub();
             var progress = 0;
             hub.On<JsonElement>(SignalRRegistrationConstants.WISDOM_TEST_PROGRESS_UPDATED_MESSAGE, _ => System.Threading.Interlocked.Increment(ref progress));
             await hub.InvokeAsync("RegisterForWisdom", id);
-            var insight = await app.GetJson($"/api/data/RunTargetWisdomTests?id={id}&startTime={WebApp.Q(DateTime.Now.AddMinutes(-5))}&endTime={WebApp.Q(DateTime.Now.AddMinutes(1))}&includeDetails=true");
+            var insight = await app.GetJson($"/api/data/RunTargetWisdomTests?id={id}&startTime={WebApp.QueryTime(DateTime.Now.AddMinutes(-5))}&endTime={WebApp.QueryTime(DateTime.Now.AddMinutes(1))}&includeDetails=true");
             var results = insight.EnumerateObject().First(p => p.Value.ValueKind == JsonValueKind.Array).Value.GetArrayLength();
             Assert.True(results >= 15);
             await WebApp.Until(() => progress == results);
@@ -253,7 +253,7 @@ namespace Tests.Web
             await WebApp.Until(() => { lock (hops) return hops.Count > 0; });
             Assert.All(hops, h => Assert.Equal(id, h));
 
-            var allTargets = P(Summaries(await app.GetJson("/cmd/getsummaries")).First(s => P(s, "IsAllTargets").GetBoolean()), "UniqueID").GetString();
+            var allTargets = Property(Summaries(await app.GetJson("/cmd/getsummaries")).First(s => Property(s, "IsAllTargets").GetBoolean()), "UniqueID").GetString();
             await hub.InvokeAsync("RegisterForChangesToSummary", allTargets);
             await WebApp.Until(() => summaryHops > 0);
             var summaryId = await hub.InvokeAsync<string>("CreateSummary", "watched");
@@ -314,7 +314,7 @@ namespace Tests.Web
 
             var bobs = await hub.InvokeAsync<string>("CreateSummary", "bob's");
             await hub.InvokeAsync("AddToSummary", bobs, trace);
-            Assert.Equal(0, P(Summaries(await IdentityApp.Json(admin, HttpMethod.Get, "/cmd/getsummaries")).Single(s => P(s, "UniqueID").GetString() == bobs), "TargetCount").GetInt32());
+            Assert.Equal(0, Property(Summaries(await IdentityApp.Json(admin, HttpMethod.Get, "/cmd/getsummaries")).Single(s => Property(s, "UniqueID").GetString() == bobs), "TargetCount").GetInt32());
         }
 
         [Fact]
