@@ -67,7 +67,7 @@ namespace SelfHostedWebAPI.Services
             var webId = SessionIdHolder.FromSessionWebId(newComment.SessionWebId);
             var collector = await GetCollectorBySessionId(webId.CollectorId);
             var newCommentObj = new CommentRecord();
-            // The comment text is stored through SessionId(), and GetCommentsAsync reads it back
+            // The comment text is stored through Text(), and GetCommentsAsync reads it back
             // through the same member.
             newCommentObj.Text(newComment.Text);
             newCommentObj.Date(newComment.When.ToUniversalTime());
